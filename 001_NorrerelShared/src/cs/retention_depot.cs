@@ -1,0 +1,10 @@
+namespace Norrerel.Shared;
+
+/// <summary>
+/// Claims the daily reward.
+/// </summary>
+public sealed class DepotActionDailyClaim : DepotAction {
+    public DepotActionDailyClaim()
+        : base("daily-claim") {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Norrerel.Client.Net
+{
+    public interface ISessionStore
+    {
+        string Get(string key);
+        void Set(string key, string value);
+        void Remove(string key);
+    }
+}

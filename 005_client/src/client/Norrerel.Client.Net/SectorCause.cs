@@ -1,0 +1,8 @@
+namespace Norrerel.Client.Net
+{
+    public enum SectorCause
+    {
+        Jump = 0,
+        Handshake = 1,
+    }
+}
