@@ -18,20 +18,20 @@ internal static class EffectCatalog
 		return JsNumbers.Round(value * 100d) / 100d;
 	}
 
-	public static EffectDef Def(string id, string label, string kind, double duration, double magnitude, string stack, double? maxStacks = null, double? interval = null, bool? direct = null, bool? hidden = null)
+	public static EffectDef Def(string id, string label, string kind, double time, double intensity, string stack = "refresh", double? cap = null, double? perHit = null, bool? casterImmune = null, bool? source = null)
 	{
 		return new EffectDef
 		{
 			Id = id,
 			Label = label,
 			Kind = kind,
-			Duration = duration,
-			Magnitude = magnitude,
+			Duration = time,
+			Magnitude = intensity,
 			Stack = stack,
-			MaxStacks = maxStacks,
-			Interval = interval,
-			Direct = direct,
-			Hidden = hidden
+			MaxStacks = cap,
+			Interval = perHit,
+			Direct = casterImmune,
+			Hidden = source
 		};
 	}
 

@@ -454,7 +454,7 @@ public static partial class Rules
             if (model == null || have == null || !have(model))
                 return;
             drawn.Model = model;
-            drawn.ModelScale = scale;
+            drawn.ModelScale = scale ?? drawn.ModelScale;
             if (engines != null)
                 drawn.Engines = engines;
             if (muzzles != null)
@@ -620,7 +620,7 @@ public static partial class Rules
         return chosen;
     }
 
-    private static SkinPalette Colour(string id, string label, string swatch, bool ready, double? price = null)
+    private static SkinPalette Colour(string id, string label, string swatch, bool ready = true, double? price = null)
     {
         return new SkinPalette
         {

@@ -393,7 +393,7 @@ public static class JsNumbers {
       return "0"; // −0 dahil
     }
     if (x == Math.Floor(x) && Math.Abs(x) < 1e21) {
-      return ((decimal)x).ToString(CultureInfo.InvariantCulture);
+      return x.ToString("F0", CultureInfo.InvariantCulture);
     }
     return DoubleFormat.RoundTrip(x);
   }

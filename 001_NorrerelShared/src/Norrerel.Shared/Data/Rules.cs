@@ -441,17 +441,17 @@ namespace Norrerel.Shared
 		/// </summary>
 		public static RivalPilot EstimatePilot(double level)
 		{
-			double l = NumericHelpers2.ClampWhole(level, 30);
-			return new RivalPilot { Level = l, Weapon = NumericHelpers2.OnLadder(l, 20), Kit = NumericHelpers2.OnLadder(l, MainMaxLevel) };
+			double l = NumericHelpers.ClampWhole(level, 30);
+			return new RivalPilot { Level = l, Weapon = NumericHelpers.OnLadder(l, 20), Kit = NumericHelpers.OnLadder(l, MainMaxLevel) };
 		}
 
 		/// <summary>A pilot a client sent along, fields checked and bounded. A missing one is every ladder's first rung.</summary>
 		public static RivalPilot SanitiseRivalPilot(object? value)
 		{
-			double level = value is JsonElement element ? NumericHelpers2.Field(element, "level") : value is RivalPilot direct ? direct.Level : value == null || value is string || value is ValueType ? 1 : NumericHelpers2.Member(value, "level");
-			double weapon = value is JsonElement element2 ? NumericHelpers2.Field(element2, "weapon") : value is RivalPilot direct2 ? direct2.Weapon : value == null || value is string || value is ValueType ? 1 : NumericHelpers2.Member(value, "weapon");
-			double kit = value is JsonElement element3 ? NumericHelpers2.Field(element3, "kit") : value is RivalPilot direct3 ? direct3.Kit : value == null || value is string || value is ValueType ? 1 : NumericHelpers2.Member(value, "kit");
-			return new RivalPilot { Level = NumericHelpers2.ClampWhole(level, 30), Weapon = NumericHelpers2.ClampWhole(weapon, 20), Kit = NumericHelpers2.ClampWhole(kit, MainMaxLevel) };
+			double level = value is JsonElement element ? NumericHelpers.Field(element, "level") : value is RivalPilot direct ? direct.Level : value == null || value is string || value is ValueType ? 1 : NumericHelpers.Member(value, "level");
+			double weapon = value is JsonElement element2 ? NumericHelpers.Field(element2, "weapon") : value is RivalPilot direct2 ? direct2.Weapon : value == null || value is string || value is ValueType ? 1 : NumericHelpers.Member(value, "weapon");
+			double kit = value is JsonElement element3 ? NumericHelpers.Field(element3, "kit") : value is RivalPilot direct3 ? direct3.Kit : value == null || value is string || value is ValueType ? 1 : NumericHelpers.Member(value, "kit");
+			return new RivalPilot { Level = NumericHelpers.ClampWhole(level, 30), Weapon = NumericHelpers.ClampWhole(weapon, 20), Kit = NumericHelpers.ClampWhole(kit, MainMaxLevel) };
 		}
 
 		public static bool SamePilot(RivalPilot a, RivalPilot b) { return a.Level == b.Level && a.Weapon == b.Weapon && a.Kit == b.Kit; }

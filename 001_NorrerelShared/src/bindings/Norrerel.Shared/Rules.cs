@@ -110,7 +110,7 @@ public static partial class Rules
       double seedV=double.IsFinite(rawSeed)?JsNumbers.ToUint32(rawSeed):0;
       return new DrillSpec
       {
-        Entries=list,Respawn=options.Respawn!=null?(double)options.Respawn:0,Seed=(uint)(seedV),Pilot=options.Pilot==null?RookiePilot.Clone():SanitiseRivalPilot(options.Pilot),
+        Entries=list,Respawn=options.Respawn!=null?(bool)options.Respawn:false,Seed=(uint)(seedV),Pilot=options.Pilot==null?RookiePilot.Clone():SanitiseRivalPilot(options.Pilot),
       };
     }
 

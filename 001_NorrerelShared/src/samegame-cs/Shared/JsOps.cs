@@ -8,7 +8,7 @@ using System.Text.Json;
 internal static class NumericHelpers
 {
     /// <summary>One element of a drop table.</summary>
-    public static MaterialDrop Drop(string id, double min, double max, double chance) =>
+    public static MaterialDrop Drop(string id, double min, double max, double chance = 1) =>
         new() { Id = id, Min = min, Max = max, Chance = chance };
 
     /// <summary><c>counts[id] ?? 0</c>.</summary>
@@ -46,5 +46,29 @@ internal static class NumericHelpers
                   c == 'E' || c == '+' || c == '-')) return double.NaN;
         return double.TryParse(t, NumberStyles.Float, CultureInfo.InvariantCulture, out var d)
             ? d : double.NaN;
+    }
+
+    /// <summary>A whole number from 1 to <paramref name="max"/>; anything
+    /// that is not a number is 1.</summary>
+    public static double ClampWhole(double value, double max) =>
+        double.IsNaN(value) ? 1 : Math.Max(1, Math.Min(max, Math.Floor(value)));
+
+    /// <summary>A level's rung on a ladder that stops at <paramref name="top"/>.</summary>
+    public static double OnLadder(double level, double top) => ClampWhole(level, top);
+
+    /// <summary>Number(raw[name]); NaN when the value is no object or lacks it.</summary>
+    public static double Field(JsonElement raw, string name) =>
+        raw.ValueKind == JsonValueKind.Object && raw.TryGetProperty(name, out var value)
+            ? ToNumber(value) : double.NaN;
+
+    /// <summary>Number(value[name]) over a field or property of any object,
+    /// its name matched without case.</summary>
+    public static double Member(object value, string name)
+    {
+        const System.Reflection.BindingFlags flags = System.Reflection.BindingFlags.Public |
+            System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.IgnoreCase;
+        var type = value.GetType();
+        var found = type.GetField(name, flags)?.GetValue(value) ?? type.GetProperty(name, flags)?.GetValue(value);
+        return NumberLadders.ToNumber(found);
     }
 }

@@ -64,10 +64,10 @@ public static partial class Rules
         if (n <= MainMaxLevel)
         {
             var u = (n - 1) / (MainMaxLevel - 1);
-            return def.Weapon!.At1 * Math.Pow(def.Weapon!.At10 / def.Weapon!.At1, u);
+            return def.Weapon!.AtLevel1 * Math.Pow(def.Weapon!.AtLevel10 / def.Weapon!.AtLevel1, u);
         }
         var v = (n - MainMaxLevel) / (20 - MainMaxLevel);
-        return def.Weapon!.At10 * Math.Pow(def.Weapon!.At20 / def.Weapon!.At10, v);
+        return def.Weapon!.AtLevel10 * Math.Pow(def.Weapon!.AtLevel20 / def.Weapon!.AtLevel10, v);
     }
 
     public static double WeaponMultiplier(Dictionary<string, double> xp, string id)
