@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using NativeWebSocket;
 using Norrerel.Shared;
+using Js = Norrerel.Shared.JsNumbers;
 
 namespace Norrerel.Client.Net
 {

@@ -1,5 +1,6 @@
 using System;
 using Norrerel.Shared;
+using Js = Norrerel.Shared.JsNumbers;
 
 namespace Norrerel.Client.Net
 {

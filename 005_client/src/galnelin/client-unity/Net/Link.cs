@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Norrerel.Shared;
+using Js = Norrerel.Shared.JsNumbers;
 
 namespace Norrerel.Client.Net
 {
@@ -386,6 +387,46 @@ namespace Norrerel.Client.Net
             frame.Tick = clientTick;
             frame.FaceYaw = faceYaw;
             Rules.CopyShipState(state, frame.State);
+        }
+
+        /// <summary>
+        /// Call once per simulated tick, before stepping: send the course, facing,
+        /// fire and lock the pilot wants wherever they differ from what was last sent.
+        /// </summary>
+        public void SyncIntent(ShipState state, double? facing, bool firing, int? burst, int? lockTarget, bool lockPilot)
+        {
+            if (!started) return;
+
+            if (state.HasTarget && (!sentHasTarget || state.TargetX != sentTargetX || state.TargetZ != sentTargetZ))
+            {
+                Issue(new CourseCommand { TargetX = state.TargetX, TargetZ = state.TargetZ });
+                sentTargetX = state.TargetX;
+                sentTargetZ = state.TargetZ;
+            }
+            else if (!state.HasTarget && sentHasTarget)
+            {
+                Issue(new StopCommand());
+            }
+            sentHasTarget = state.HasTarget;
+
+            if (FacingChanged(sentFaceYaw, facing))
+            {
+                Issue(new FaceCommand { Yaw = facing });
+                sentFaceYaw = facing;
+            }
+
+            if (firing != sentFiring)
+            {
+                Issue(new FireCommand { On = firing, Burst = burst });
+                sentFiring = firing;
+            }
+
+            if (lockTarget != sentLock || lockPilot != sentLockPilot)
+            {
+                Issue(new LockCommand { Target = lockTarget, Pilot = lockPilot });
+                sentLock = lockTarget;
+                sentLockPilot = lockPilot;
+            }
         }
 
         /// <summary>Consume a pending correction (already stepped, idle-clamped and facing-resolved).</summary>
@@ -813,7 +854,7 @@ namespace Norrerel.Client.Net
             switch (cmd)
             {
                 case CourseCommand c:
-                    Rules.SetMoveTarget(state, c.X, c.Z, bounds);
+                    Rules.SetMoveTarget(state, c.TargetX, c.TargetZ, bounds);
                     break;
                 case StopCommand _:
                     Rules.ClearMoveTarget(state);

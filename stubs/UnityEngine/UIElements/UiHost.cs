@@ -1,0 +1,109 @@
+// Stand-in for Unity's UI Toolkit (UnityEngine.UIElements): the host's hands and eyes on the active UIDocuments -
+// click an element as a user would, type into a text field, press a key on the focused element, and read the
+// screens as text. Not a Unity API; the host program (example/Player) calls it.
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace UnityEngine.UIElements
+{
+    public static class UiHost
+    {
+        static VisualElement hovered;
+
+        // Active documents on a panel, bottom to top.
+        static IEnumerable<UIDocument> Documents => UIDocument.active
+            .Where(d => d.rootVisualElement?.panel != null)
+            .OrderBy(d => d.panelSettings.sortingOrder).ThenBy(d => d.sortingOrder);
+
+        // The shown element with this name, looked for from the topmost document down.
+        static VisualElement Find(string name) => Documents.Reverse()
+            .SelectMany(d => d.rootVisualElement.Query<VisualElement>(name).ToList())
+            .FirstOrDefault(e => e.displayedInHierarchy);
+
+        static void Send(VisualElement target, EventBase evt) { using (evt) target.SendEvent(evt); }
+
+        /// <summary>Clicks the shown element of that name at its centre: pointer enter, down, up, then click.
+        /// False when no such element is shown or it is disabled (a disabled element ignores the press).</summary>
+        public static bool ClickByName(string name)
+        {
+            var e = Find(name);
+            if (e == null) return false;
+            var panel = e.elementPanel;
+            panel.Layout();
+            Vector2 at = e.worldBound.center;
+            if (hovered != e)
+            {
+                if (hovered?.elementPanel != null) Send(hovered, PointerLeaveEvent.Make(0, at, 0));
+                hovered = e;
+                Send(e, PointerEnterEvent.Make(0, at, 0));
+            }
+            var focus = e.enabledInHierarchy ? e : null;
+            while (focus != null && !focus.focusable) focus = focus.hierarchyParent;
+            if (focus != null) focus.Focus();
+            else if (panel.focusController.focusedElement is VisualElement old) old.Blur();
+            Send(e, PointerDownEvent.Make(0, at, 0));
+            Send(panel.CapturedBy(0) ?? e, PointerUpEvent.Make(0, at, 0));
+            if (e.elementPanel != null) Send(e, ClickEvent.Make(0, at, 0));
+            return e.enabledInHierarchy;
+        }
+
+        /// <summary>Focuses the shown TextField of that name and replaces its text, as typing would
+        /// (cut to maxLength; listeners get a ChangeEvent). False when there is no such enabled field.</summary>
+        public static bool Type(string name, string text)
+        {
+            if (!(Find(name) is TextField field) || !field.enabledInHierarchy) return false;
+            field.Focus();
+            field.value = field.maxLength >= 0 && text.Length > field.maxLength ? text.Substring(0, field.maxLength) : text;
+            return true;
+        }
+
+        /// <summary>Sends a KeyDownEvent to the focused element, or to the topmost panel's root when none has focus.
+        /// (Input.GetKeyDown is fed separately, through the engine host.)</summary>
+        public static void Key(KeyCode key)
+        {
+            var panels = Panel.all.AsEnumerable().Reverse().ToList();
+            if (panels.Count == 0) return;
+            var target = panels.Select(p => p.focusController.focusedElement as VisualElement).FirstOrDefault(f => f != null) ?? panels[0].visualTree;
+            Send(target, new KeyDownEvent { keyCode = key, character = (int)key < 128 ? (char)key : '\0' });
+        }
+
+        /// <summary>What the active documents show, one line per shown element that has a name or text:
+        /// type#name "text or value" in tree order, indented by depth; display:none and hidden elements
+        /// and all under them are left out.</summary>
+        public static string Dump()
+        {
+            var text = new StringBuilder();
+            foreach (var d in Documents)
+            {
+                text.Append('[').Append(d.gameObject.name).Append("]\n");
+                foreach (var kid in d.rootVisualElement.kids) Write(text, kid, 1);
+            }
+            return text.ToString();
+        }
+
+        static void Write(StringBuilder text, VisualElement e, int depth)
+        {
+            if (e.resolvedStyle.display == DisplayStyle.None || e.inline.visibility.keyword == StyleKeyword.Undefined && e.inline.visibility.value == Visibility.Hidden) return;
+            string shown = e switch
+            {
+                TextField f => f.value.Length == 0 ? "" : f.isPasswordField ? new string(f.maskChar, f.value.Length) : f.value,
+                Toggle t => (t.value ? "[x] " : "[ ] ") + (t.text ?? t.label),
+                Slider s => s.value.ToString(System.Globalization.CultureInfo.InvariantCulture),
+                TextElement t => t.text,
+                _ => "",
+            };
+            if (!string.IsNullOrEmpty(e.name) || shown.Length > 0)
+            {
+                text.Append(' ', depth * 2).Append(e.GetType().Name);
+                if (!string.IsNullOrEmpty(e.name)) text.Append('#').Append(e.name);
+                if (shown.Length > 0) text.Append(" \"").Append(shown.Replace("\n", "\\n")).Append('"');
+                if (e is TextField tf && tf.value.Length == 0 && !string.IsNullOrEmpty(tf.textEdition.placeholder)) text.Append(" (").Append(tf.textEdition.placeholder).Append(')');
+                if (!e.enabledSelf) text.Append(" [disabled]");
+                text.Append('\n');
+                depth++;
+            }
+            foreach (var kid in e.kids) Write(text, kid, depth);
+        }
+    }
+}
