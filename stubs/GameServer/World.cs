@@ -1,0 +1,607 @@
+// Stand-in for the Norrerel game server (the real one is not in this repository): accounts kept in
+// memory, the sign-in, the 50 ms tick and each command, every answer worked out by Norrerel.Shared.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text.Json;
+using System.Threading;
+using System.Threading.Tasks;
+using Norrerel.Shared;
+
+namespace Norrerel.GameServer
+{
+    sealed class Account
+    {
+        public string Name = "";
+        public string Password;
+        public AccountDetails Details;
+        public string Token = Guid.NewGuid().ToString("N");
+        public string Race = "";
+        public string ShipClass = "";
+        public string Look;
+        public bool Admin;
+        public Inventory Inventory;
+        public Loadout Loadout;
+        public Wallet Wallet = new Wallet();
+        public CombatLedger Ledger = new CombatLedger();
+        public Dictionary<string, double> MainXp = new Dictionary<string, double>();
+        public double Xp, Kills;
+        public Clan Clan;
+        public string Sector;
+        public double Level => Rules.ProgressFor(Xp).Level;
+    }
+
+    sealed class Pilot
+    {
+        public Account Account;
+        public Peer Peer;
+        public int Id;
+        public bool Gone;
+        public string Sector = "";
+        public string FieldKey = "";
+        public ShipState Ship;
+        public ShipConfig Hull;
+        public LoadoutStats Stats;
+        public VitalsConfig VitalsConfig;
+        public VitalsState Vitals;
+        public readonly EffectSet Effects = Rules.CreateEffects();
+        public readonly MovementConfig Scratch = Rules.ScratchMovement();
+        public readonly SnapshotEncoder Encoder = new SnapshotEncoder();
+        public double? FaceYaw;
+        public bool Firing;
+        public double Burst;
+        public double? Lock;
+        public bool LockPilot;
+        public double Ack;
+        public double FireCooldown;
+        public double RespawnIn;
+        public double[] Cooldowns = new double[0];
+        public double[] ModuleCooldowns = new double[0];
+        public HaulEvent Haul;
+        public DrillSpec Drill;
+        public DrillTally Tally;
+        public Party Party;
+        public Pilot Invite;
+        public bool Alive => Vitals.Hull > 0;
+        public string ShipClass => Hull.ShipClass;
+    }
+
+    public sealed partial class World
+    {
+        const string NeedChoice = "new pilot: choose a race and class first";
+        static readonly double Dt = Rules.TickMs / 1000.0;
+
+        // The rules name no hull hit radius and no pilot respawn delay; the stand-in picks these.
+        const double ShipRadius = 14;
+        const double RespawnSeconds = 5;
+
+        readonly object gate = new object();
+        readonly string admin;
+        readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
+        readonly List<Pilot> pilots = new List<Pilot>();
+        readonly Random random = new Random();
+        int nextId = 1;
+        double tick;
+
+        public World(string admin) { this.admin = admin; }
+
+        public async Task Serve(WebSocket socket)
+        {
+            var peer = new Peer(socket);
+            Task pump = peer.Pump();
+            Pilot pilot = null;
+            var buffer = new byte[16384];
+            try
+            {
+                while (socket.State == WebSocketState.Open)
+                {
+                    WebSocketReceiveResult result;
+                    using var frame = new MemoryStream();
+                    do
+                    {
+                        result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                        frame.Write(buffer, 0, result.Count);
+                    } while (!result.EndOfMessage);
+                    if (result.MessageType == WebSocketMessageType.Close) break;
+
+                    ClientMessage message;
+                    try
+                    {
+                        using var doc = JsonDocument.Parse(frame.ToArray());
+                        message = MessageReader.ReadClientMessage(doc.RootElement);
+                    }
+                    catch (JsonException) { continue; }
+                    if (message == null || peer.Closed) continue;
+
+                    lock (gate)
+                    {
+                        if (pilot == null)
+                        {
+                            if (message is HelloMessage hello) pilot = Admit(peer, hello);
+                        }
+                        else if (!pilot.Gone) Handle(pilot, message);
+                    }
+                }
+            }
+            catch (WebSocketException) { }
+            lock (gate) { if (pilot != null) Drop(pilot); }
+            peer.End();
+            await pump;
+            if (socket.State == WebSocketState.CloseReceived)
+                await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+        }
+
+        Pilot Refuse(Peer peer, string reason)
+        {
+            peer.Bye(reason);
+            return null;
+        }
+
+        Pilot Admit(Peer peer, HelloMessage hello)
+        {
+            if (hello.Version != Rules.ProtocolVersion)
+                return Refuse(peer, "protocol mismatch: server speaks v" + JsNumbers.Str(Rules.ProtocolVersion));
+
+            Account account;
+            switch (hello.Auth)
+            {
+                case CredentialsRegister register:
+                    if (accounts.ContainsKey(register.Username)) return Refuse(peer, "that username is taken");
+                    if (hello.Pilot == null) return Refuse(peer, NeedChoice);
+                    account = Open(register.Username, register.Password, hello.Pilot);
+                    account.Details = register.Details;
+                    break;
+                case CredentialsPassword password:
+                    if (!accounts.TryGetValue(password.Username, out account) || account.Password != password.Password)
+                        return Refuse(peer, "wrong username or password");
+                    break;
+                case CredentialsToken token:
+                    account = accounts.Values.FirstOrDefault(a => a.Token == token.Token);
+                    if (account == null) return Refuse(peer, "your session expired — sign in again");
+                    break;
+                default:
+                    // A guest, known by name alone.
+                    if (!accounts.TryGetValue(hello.Name ?? "", out account))
+                    {
+                        if (hello.Pilot == null) return Refuse(peer, NeedChoice);
+                        account = Open(hello.Name ?? "", null, hello.Pilot);
+                    }
+                    else if (account.Password != null) return Refuse(peer, "wrong username or password");
+                    break;
+            }
+            if (hello.Look != null) account.Look = hello.Look;
+
+            foreach (var old in pilots.Where(p => p.Account == account).ToList())
+            {
+                old.Peer.Bye("signed in elsewhere");
+                Drop(old);
+            }
+
+            var pilot = new Pilot { Account = account, Peer = peer, Id = nextId++ };
+            Refit(pilot);
+            pilot.Vitals = Rules.CreateVitals(pilot.VitalsConfig);
+            string sector = account.Sector ?? Rules.HomeSectorFor(account.Race).Id;
+            var spawn = Rules.SpawnPoint(Rules.SectorById(sector), pilot.Id);
+            Place(pilot, sector, sector, spawn.X, spawn.Z, spawn.Heading);
+            pilots.Add(pilot);
+
+            peer.Send(new WelcomeMessage
+            {
+                Version = Rules.ProtocolVersion,
+                Token = account.Token,
+                Race = account.Race,
+                ShipClass = pilot.ShipClass,
+                You = pilot.Id,
+                Tick = tick,
+                TickRate = 1000 / Rules.TickMs,
+                Admin = account.Admin ? true : null,
+                Warp = account.Admin ? true : null,
+                Sector = pilot.Sector,
+                Players = pilots.Select(Info).ToList(),
+                Looks = Rules.Looks.ToList(),
+                Ships = ShipsIn(pilot.FieldKey),
+            });
+            SendOutfit(pilot, null);
+            foreach (var other in pilots)
+                if (other != pilot) other.Peer.Send(new JoinMessage { Player = Info(pilot), Ship = ShipOf(pilot) });
+            return pilot;
+        }
+
+        Account Open(string name, string password, PilotChoice choice)
+        {
+            var account = new Account
+            {
+                Name = name, Password = password, Race = choice.Race, ShipClass = choice.ShipClass,
+                Admin = name == admin,
+            };
+            // A new pilot's save names only the chosen hull; the shared readers fill in the rest.
+            string hull = Rules.HullFor(choice.Race, choice.ShipClass).Id;
+            var saved = JsonDocument.Parse("{\"ships\":[\"" + hull + "\"],\"shipId\":\"" + hull + "\"}").RootElement;
+            account.Inventory = Rules.CreateInventory(saved);
+            account.Loadout = Rules.CreateLoadout(saved);
+            accounts[name] = account;
+            return account;
+        }
+
+        void Drop(Pilot pilot)
+        {
+            if (pilot.Gone) return;
+            pilot.Gone = true;
+            pilot.Account.Sector = pilot.Drill != null || Rules.MapIdOf(pilot.Sector) == Rules.StarPortalSector
+                ? null : pilot.Sector;
+            LeaveParty(pilot);
+            pilots.Remove(pilot);
+            if (pilot.FieldKey.Contains('#')) fields.Remove(pilot.FieldKey);
+            foreach (var other in pilots) other.Peer.Send(new LeaveMessage { Id = pilot.Id });
+        }
+
+        /// <summary>The hull flown and the vitals it stands at, from the loadout's own rules.</summary>
+        void Refit(Pilot pilot)
+        {
+            var account = pilot.Account;
+            pilot.Hull = Rules.FindShip(account.Loadout.ShipId) ?? Rules.HullFor(account.Race, account.ShipClass);
+            pilot.Stats = Rules.LoadoutStats(account.Inventory, account.Loadout, new PilotStanding
+            {
+                Level = account.Level,
+                MainXp = account.MainXp,
+                MainFitted = Rules.FittedLevels(account.Inventory, pilot.Hull.ShipClass),
+            });
+            pilot.VitalsConfig = new VitalsConfig
+            {
+                MaxHull = pilot.Stats.MaxHull,
+                MaxShield = pilot.Stats.MaxShield,
+                ShieldRegen = pilot.Hull.Vitals.ShieldRegen,
+                ShieldDelay = pilot.Hull.Vitals.ShieldDelay,
+                HullRepair = pilot.Hull.Vitals.HullRepair,
+            };
+            if (pilot.Vitals != null)
+            {
+                pilot.Vitals.Hull = Math.Min(pilot.Vitals.Hull, pilot.VitalsConfig.MaxHull);
+                pilot.Vitals.Shield = Math.Min(pilot.Vitals.Shield, pilot.VitalsConfig.MaxShield);
+            }
+            var abilities = Rules.AbilitiesForClass(pilot.Hull.ShipClass);
+            if (pilot.Cooldowns.Length != abilities.Count) pilot.Cooldowns = new double[abilities.Count];
+            if (pilot.ModuleCooldowns.Length != account.Inventory.SideModules.Count)
+                pilot.ModuleCooldowns = new double[account.Inventory.SideModules.Count];
+        }
+
+        void SendOutfit(Pilot pilot, DepotResult result)
+        {
+            var account = pilot.Account;
+            pilot.Peer.Send(new OutfitMessage
+            {
+                Inventory = account.Inventory,
+                Loadout = account.Loadout,
+                Bought = result != null && result.Ok ? result.Label : null,
+                Refused = result?.Failure,
+                Stowed = result?.Stowed,
+                Spin = result?.Spin,
+                Spins = result?.Spins,
+                MainModules = Rules.MainModulesFor(pilot.ShipClass).Select(def => def.Id).ToList(),
+                MainXp = account.MainXp,
+                Abilities = Rules.AbilitiesForClass(pilot.ShipClass).ToList(),
+                Ledger = account.Ledger,
+            });
+        }
+
+        PlayerInfo Info(Pilot pilot) => new PlayerInfo
+        {
+            Id = pilot.Id,
+            Name = pilot.Account.Name,
+            Ship = pilot.Hull.Id,
+            Race = pilot.Account.Race,
+            Look = pilot.Account.Look,
+            Clan = pilot.Account.Clan?.Tag,
+        };
+
+        ShipSnapshot ShipOf(Pilot pilot)
+        {
+            var ship = new ShipSnapshot
+            {
+                Id = pilot.Id,
+                Hull = pilot.VitalsConfig.MaxHull > 0 ? JsNumbers.Round(pilot.Vitals.Hull / pilot.VitalsConfig.MaxHull * 100) : 0,
+                Shield = pilot.VitalsConfig.MaxShield > 0 ? JsNumbers.Round(pilot.Vitals.Shield / pilot.VitalsConfig.MaxShield * 100) : 0,
+                Energy = Rules.EffectBits(pilot.Effects),
+            };
+            Rules.CopyShipState(pilot.Ship, ship);
+            return ship;
+        }
+
+        List<ShipSnapshot> ShipsIn(string fieldKey) =>
+            pilots.Where(p => p.FieldKey == fieldKey).Select(ShipOf).ToList();
+
+        /// <summary>Puts a pilot into a sector's field at a spot, telling the client when the sector changed.</summary>
+        void Place(Pilot pilot, string sector, string fieldKey, double x, double z, double heading)
+        {
+            bool moved = pilot.Sector != "" && pilot.Sector != sector;
+            pilot.Sector = sector;
+            pilot.FieldKey = fieldKey;
+            pilot.Ship = Rules.CreateShipState(x, z, heading);
+            pilot.FaceYaw = null;
+            pilot.Lock = null;
+            pilot.Firing = false;
+            FieldOf(pilot);
+            if (moved) pilot.Peer.Send(new SectorMessage { Id = sector });
+        }
+
+        void Handle(Pilot pilot, ClientMessage message)
+        {
+            switch (message)
+            {
+                case PingMessage ping:
+                    pilot.Peer.Send(new PongMessage { Sent = ping.Sent });
+                    break;
+                case CommandMessage command:
+                    Apply(pilot, command.Cmd);
+                    pilot.Ack = Math.Max(pilot.Ack, command.Seq);
+                    break;
+                case LookMessage look:
+                    pilot.Account.Look = look.Look;
+                    foreach (var other in pilots)
+                        other.Peer.Send(new RestyleMessage { Id = pilot.Id, Look = look.Look, Ship = pilot.Hull.Id, Skin = pilot.Account.Inventory.SkinOn.TryGetValue(pilot.Hull.Id, out var skin) ? skin : null });
+                    break;
+                case BoardRequestMessage board:
+                    pilot.Peer.Send(Board(pilot, board.Kind));
+                    break;
+                case ClanMessage clan:
+                    pilot.Peer.Send(ClanAct(pilot, clan.Act));
+                    break;
+                case BazaarRequestMessage:
+                    pilot.Peer.Send(Bazaar(pilot));
+                    break;
+            }
+        }
+
+        void Apply(Pilot pilot, Command command)
+        {
+            var bounds = Rules.PlayerBoundsOf(Rules.BoundsFor(pilot.Sector));
+            switch (command)
+            {
+                case CourseCommand course:
+                    if (pilot.Alive) Rules.SetMoveTarget(pilot.Ship, course.TargetX, course.TargetZ, bounds);
+                    break;
+                case StopCommand:
+                    Rules.ClearMoveTarget(pilot.Ship);
+                    break;
+                case FaceCommand face:
+                    pilot.FaceYaw = face.Yaw;
+                    break;
+                case FireCommand fire:
+                    pilot.Firing = fire.On;
+                    pilot.Burst = fire.Burst ?? 0;
+                    break;
+                case LockCommand lockOn:
+                    pilot.Lock = lockOn.Target;
+                    pilot.LockPilot = lockOn.Pilot == true;
+                    break;
+                case LaserCommand laser:
+                    if (Rules.LaserAmmo.Any(ammo => ammo.Tier == laser.Tier))
+                    {
+                        pilot.Account.Loadout.LaserTier = laser.Tier;
+                        Refit(pilot);
+                    }
+                    break;
+                case CastCommand cast:
+                    Cast(pilot, (int)cast.Slot, cast.Aim);
+                    break;
+                case UseModuleCommand use:
+                    UseModule(pilot, (int)use.Slot);
+                    break;
+                case PickCommand pick:
+                    Pick(pilot, pick.Id);
+                    break;
+                case JumpCommand jump:
+                    Jump(pilot, jump.To);
+                    break;
+                case WarpCommand warp:
+                    if (pilot.Account.Admin && Rules.Sectors.Any(s => s.Id == warp.To))
+                    {
+                        var spot = Rules.SpawnPoint(Rules.SectorById(warp.To), pilot.Id);
+                        Place(pilot, warp.To, warp.To, spot.X, spot.Z, spot.Heading);
+                    }
+                    break;
+                case PortalCommand portal:
+                    Portal(pilot, portal.Do);
+                    break;
+                case DepotCommand depot:
+                    Depot(pilot, depot.Act);
+                    break;
+                case GroupCommand group:
+                    GroupAct(pilot, group.Act);
+                    break;
+                case DrillCommand drill:
+                    DrillAct(pilot, drill.Act);
+                    break;
+            }
+        }
+
+        void Jump(Pilot pilot, string to)
+        {
+            var here = Rules.SectorById(pilot.Sector);
+            var door = Rules.PortalAt(here, pilot.Ship.X, pilot.Ship.Z);
+            if (door == null || door.To != to || !pilot.Alive) return;
+            var there = Rules.SectorById(to);
+            if (pilot.Account.Level < door.MinLevel || !Rules.RaceMayEnter(pilot.Account.Race, there, pilot.Account.Level)) return;
+            var (x, z) = Rules.ArrivalPoint(pilot.Sector, to);
+            Place(pilot, to, to, x, z, Math.Atan2(-x, -z));
+        }
+
+        void Portal(Pilot pilot, string what)
+        {
+            var inventory = pilot.Account.Inventory;
+            if (what == "enter")
+            {
+                string refused = Rules.PortalEnterRefusal(inventory, pilot.Account.Level, Rules.MapIdOf(pilot.Sector), pilot.Ship.X, pilot.Ship.Z, pilot.Alive);
+                if (refused == null)
+                {
+                    var door = Rules.NearestPortalGate(inventory, Rules.MapIdOf(pilot.Sector), pilot.Ship.X, pilot.Ship.Z);
+                    var arrival = Rules.StarPortalArrival();
+                    Place(pilot, Rules.StarPortalSector, Rules.StarPortalSector + "#" + door.Kind + "#" + pilot.Id, arrival.X, arrival.Z, arrival.Heading);
+                }
+                pilot.Peer.Send(new PortalMessage { Event = refused == null ? "enter" : null, Refused = refused, Gates = inventory.PortalGates });
+                return;
+            }
+            if (Rules.MapIdOf(pilot.Sector) != Rules.StarPortalSector) return;
+            if (what == "break")
+                inventory.PortalGates.RemoveAll(door => pilot.FieldKey.Contains("#" + door.Kind + "#"));
+            fields.Remove(pilot.FieldKey);
+            GoHome(pilot);
+            pilot.Peer.Send(new PortalMessage { Event = what, Gates = inventory.PortalGates });
+        }
+
+        void GoHome(Pilot pilot)
+        {
+            var home = Rules.HomeSectorFor(pilot.Account.Race);
+            var spot = Rules.SpawnPoint(home, pilot.Id);
+            Place(pilot, home.Id, home.Id, spot.X, spot.Z, spot.Heading);
+        }
+
+        void Depot(Pilot pilot, DepotAction action)
+        {
+            var account = pilot.Account;
+            var sector = Rules.SectorById(pilot.Sector);
+            var context = new DepotContext
+            {
+                Wallet = account.Wallet,
+                Inventory = account.Inventory,
+                Loadout = account.Loadout,
+                Level = account.Level,
+                Race = account.Race,
+                ShipClass = pilot.ShipClass,
+                Sheltered = Rules.InBase(sector, pilot.Ship.X, pilot.Ship.Z),
+                InBase = Rules.InBase(sector, pilot.Ship.X, pilot.Ship.Z),
+                Random = random.NextDouble,
+                SectorId = pilot.Sector,
+                X = pilot.Ship.X,
+                Z = pilot.Ship.Z,
+                Heading = pilot.Ship.Heading,
+                PortalRunning = Rules.MapIdOf(pilot.Sector) == Rules.StarPortalSector ? pilot.FieldKey.Split('#')[1] : null,
+                UnderAttack = pilot.Vitals.SinceHit < pilot.VitalsConfig.ShieldDelay,
+                Now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                ClanReserve = (name, tag) => ReserveClan(pilot, name, tag),
+                ClanDonate = (stars, crystal) => DonateClan(pilot, stars, crystal),
+                Ledger = account.Ledger,
+                PilotId = account.Name,
+                PilotName = account.Name,
+                Market = Desk(),
+                Alive = pilot.Alive,
+            };
+            var result = Rules.ApplyDepot(context, action);
+            if (account.Loadout.ShipId != pilot.Hull.Id) account.ShipClass = (Rules.FindShip(account.Loadout.ShipId) ?? pilot.Hull).ShipClass;
+            Refit(pilot);
+            SendOutfit(pilot, result);
+        }
+
+        void DrillAct(Pilot pilot, DrillAction action)
+        {
+            if (action is DrillActionStart start)
+            {
+                var spec = Rules.SanitiseDrill(start.Entries, new SanitiseDrillOptions { Respawn = start.Respawn, Pilot = start.Pilot, Seed = random.Next() });
+                if (Rules.IsDrillEmpty(spec)) { pilot.Peer.Send(new DrillMessage { Spec = null }); return; }
+                pilot.Drill = spec;
+                pilot.Tally = Rules.CreateTally(Rules.DrillCount(spec));
+                var arena = Rules.SectorById(Rules.DrillSector);
+                var spot = Rules.SpawnPoint(arena, pilot.Id);
+                fields.Remove(Rules.DrillSector + "#" + pilot.Id);
+                Place(pilot, arena.Id, Rules.DrillSector + "#" + pilot.Id, spot.X, spot.Z, spot.Heading);
+                pilot.Peer.Send(new DrillMessage { Spec = spec });
+                return;
+            }
+            if (pilot.Drill == null) return;
+            pilot.Drill = null;
+            pilot.Tally = null;
+            fields.Remove(pilot.FieldKey);
+            GoHome(pilot);
+            pilot.Peer.Send(new DrillMessage { Spec = null });
+        }
+
+        /// <summary>The tick thread: steps every live field, then sends each pilot its snapshot.</summary>
+        public void Run()
+        {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
+            double due = 0;
+            while (true)
+            {
+                due += Rules.TickMs;
+                double wait = due - clock.Elapsed.TotalMilliseconds;
+                if (wait > 0) Thread.Sleep(TimeSpan.FromMilliseconds(wait));
+                lock (gate) Step();
+            }
+        }
+
+        void Step()
+        {
+            tick += 1;
+            foreach (var key in fields.Keys.ToList())
+                if (pilots.Any(p => p.FieldKey == key)) StepField(fields[key]);
+            foreach (var pilot in pilots.ToList())
+            {
+                var field = FieldOf(pilot);
+                pilot.Peer.SendBinary(pilot.Encoder.Encode(Snapshot(pilot, field), pilot.Id));
+                pilot.Haul = null;
+                if (pilot.Party != null && tick % 20 == 0) pilot.Peer.Send(new GroupMessage { Group = View(pilot.Party) });
+            }
+            foreach (var field in fields.Values)
+            {
+                field.Shots.Clear();
+                field.Hits.Clear();
+            }
+        }
+
+        SnapshotMessage Snapshot(Pilot pilot, Field field)
+        {
+            var account = pilot.Account;
+            var progress = Rules.ProgressFor(account.Xp);
+            return new SnapshotMessage
+            {
+                Tick = tick,
+                Ack = pilot.Ack,
+                Ships = ShipsIn(pilot.FieldKey),
+                Hostiles = field.Hostiles.Select(HostileView).ToList(),
+                Shots = field.Shots.ToList(),
+                Hits = field.Hits.ToList(),
+                Vitals = new VitalsSnapshot
+                {
+                    Hull = pilot.Vitals.Hull,
+                    Shield = pilot.Vitals.Shield,
+                    MaxHull = pilot.VitalsConfig.MaxHull,
+                    MaxShield = pilot.VitalsConfig.MaxShield,
+                    RespawnIn = pilot.RespawnIn,
+                },
+                Purse = new PurseSnapshot
+                {
+                    Stars = account.Wallet.Stars,
+                    Crystal = account.Wallet.Crystal,
+                    Xp = account.Xp,
+                    Level = progress.Level,
+                    Kills = account.Kills,
+                },
+                Loot = field.Crates.Select(c => new LootSnapshot { Id = c.Id, X = c.X, Z = c.Z, K = Rules.LootKinds.IndexOf(c.Kind) }).ToList(),
+                Haul = pilot.Haul,
+                Drill = pilot.Tally,
+                Mob = pilot.Effects.Mods.Mobility,
+                Abil = pilot.Cooldowns.Select(cd => new AbilityView { CooldownLeft = cd, CastLeft = 0 }).ToList(),
+                Mcd = pilot.ModuleCooldowns.ToList(),
+                Fx = Rules.EffectView(pilot.Effects),
+            };
+        }
+
+        /// <summary>The console's restart: the warning, then after it the parting word to every pilot.</summary>
+        public void Restart(double seconds = 10)
+        {
+            lock (gate)
+                foreach (var pilot in pilots) pilot.Peer.Send(new RestartMessage { Seconds = seconds });
+            Task.Delay(TimeSpan.FromSeconds(seconds)).ContinueWith(_ =>
+            {
+                lock (gate)
+                    foreach (var pilot in pilots.ToList())
+                    {
+                        pilot.Peer.Bye("server restarting");
+                        Drop(pilot);
+                    }
+            });
+        }
+    }
+}
