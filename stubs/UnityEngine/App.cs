@@ -52,7 +52,6 @@ namespace UnityEngine
         public static int width { get; internal set; } = 1600;
         public static int height { get; internal set; } = 900;
         public static float dpi => 96f;
-        public static bool fullScreen { get; set; }
     }
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
@@ -197,7 +196,6 @@ namespace UnityEngine
         public static void SetQualityLevel(int index, bool applyExpensiveChanges) => level = Math.Clamp(index, 0, names.Length - 1);
         public static RenderPipelineAsset renderPipeline { get; set; }
         public static int antiAliasing { get; set; }
-        public static float shadowDistance { get; set; } = 50f;
     }
 
     [Serializable]
@@ -207,7 +205,6 @@ namespace UnityEngine
         public int value { get => mask; set => mask = value; }
         public static implicit operator int(LayerMask m) => m.mask;
         public static implicit operator LayerMask(int m) => new LayerMask { mask = m };
-        public static int NameToLayer(string layerName) => layerName switch { "Default" => 0, "TransparentFX" => 1, "Ignore Raycast" => 2, "Water" => 4, "UI" => 5, _ => -1 };
     }
 
     public class TextAsset : Object

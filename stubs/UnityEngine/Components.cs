@@ -53,7 +53,6 @@ namespace UnityEngine
             get => subMeshes.SelectMany(s => s.indices).ToArray();
             set { subMeshes.Clear(); subMeshes.Add(((int[])value.Clone(), MeshTopology.Triangles)); RecalculateBounds(); }
         }
-        public int[] GetTriangles(int submesh) => (int[])subMeshes[submesh].indices.Clone();
 
         public void SetVertices(List<Vector3> v) { verts = v.ToArray(); }
         public void SetVertices(Vector3[] v) { verts = (Vector3[])v.Clone(); }
@@ -70,13 +69,10 @@ namespace UnityEngine
         public void SetUVs(int channel, Vector3[] v) { uvs[channel] = v.Select(x => (Vector4)x).ToList(); }
         public void SetUVs(int channel, List<Vector4> v) { uvs[channel] = new List<Vector4>(v); }
         public void SetUVs(int channel, Vector4[] v) { uvs[channel] = v.ToList(); }
-        public void GetUVs(int channel, List<Vector2> into) { into.Clear(); if (uvs[channel] != null) into.AddRange(uvs[channel].Select(x => (Vector2)x)); }
-        public void GetUVs(int channel, List<Vector4> into) { into.Clear(); if (uvs[channel] != null) into.AddRange(uvs[channel]); }
         public void SetTriangles(int[] t, int submesh) => SetTriangles(t, submesh, true);
         public void SetTriangles(int[] t, int submesh, bool calculateBounds) { SetIndices(t, MeshTopology.Triangles, submesh, calculateBounds); }
         public void SetTriangles(List<int> t, int submesh) => SetTriangles(t.ToArray(), submesh, true);
         public void SetTriangles(List<int> t, int submesh, bool calculateBounds) => SetTriangles(t.ToArray(), submesh, calculateBounds);
-        public void GetTriangles(List<int> into, int submesh) { into.Clear(); into.AddRange(subMeshes[submesh].indices); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) => SetIndices(indices, topology, submesh, true);
         public void SetIndices(int[] indices, MeshTopology topology, int submesh, bool calculateBounds)
         {
@@ -194,7 +190,6 @@ namespace UnityEngine
         public LightProbeUsage lightProbeUsage { get; set; } = LightProbeUsage.BlendProbes;
         public ReflectionProbeUsage reflectionProbeUsage { get; set; } = ReflectionProbeUsage.BlendProbes;
         public int sortingOrder { get; set; }
-        public uint renderingLayerMask { get; set; } = 1;
         public bool allowOcclusionWhenDynamic { get; set; } = true;
         public virtual Bounds bounds
         {
@@ -260,7 +255,6 @@ namespace UnityEngine
         public float range { get; set; } = 10f;
         public LightShadows shadows { get; set; }
         public int cullingMask { get; set; } = -1;
-        public uint renderingLayerMask { get; set; } = 1;
     }
 
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
@@ -284,15 +278,12 @@ namespace UnityEngine
                 return null;
             }
         }
-        public static Camera current => main;
-        public static Camera[] allCameras => cameras.Where(c => c && c.isActiveAndEnabled).ToArray();
 
         public float fieldOfView { get; set; } = 60f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
         public float orthographicSize { get; set; } = 5f;
-        public float depth { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
         public int cullingMask { get; set; } = -1;
@@ -340,17 +331,7 @@ namespace UnityEngine
             return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
         }
         public Vector3 ScreenToViewportPoint(Vector3 p) { var r = pixelRect; return new Vector3((p.x - r.x) / r.width, (p.y - r.y) / r.height, p.z); }
-        /// <summary>The point at viewport (x, y) lying p.z world units in front of the camera.</summary>
-        public Vector3 ViewportToWorldPoint(Vector3 p)
-        {
-            var inv = (projectionMatrix * worldToCameraMatrix).inverse;
-            var near = inv.MultiplyPoint(new Vector3(p.x * 2f - 1f, p.y * 2f - 1f, -1f));
-            var far = inv.MultiplyPoint(new Vector3(p.x * 2f - 1f, p.y * 2f - 1f, 1f));
-            var fwd = transform.forward;
-            float dn = Vector3.Dot(near - transform.position, fwd), df = Vector3.Dot(far - transform.position, fwd);
-            float t = df != dn ? (p.z - dn) / (df - dn) : 0f;
-            return Vector3.LerpUnclamped(near, far, t);
-        }
+        /// <summary>From the near plane through the far plane at that viewport point.</summary>
         public Ray ViewportPointToRay(Vector3 p)
         {
             var inv = (projectionMatrix * worldToCameraMatrix).inverse;
@@ -359,7 +340,6 @@ namespace UnityEngine
             return new Ray(near, far - near);
         }
         public Ray ScreenPointToRay(Vector3 p) => ViewportPointToRay(ScreenToViewportPoint(p));
-        public Ray ScreenPointToRay(Vector2 p) => ScreenPointToRay((Vector3)p);
 
         /// <summary>Nothing is drawn; a target texture keeps its contents.</summary>
         public void Render() { }

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine API (legacy input): keys, mouse and scroll as the host sets them through EngineHost
-// (Loop.cs); "down" and "up" hold for the one frame in which the state changed. No touches.
+// (Loop.cs); "down" and "up" hold for the one frame in which the state changed. No touches; no cursor drawn.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -18,6 +18,13 @@ namespace UnityEngine
         F1 = 282, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12,
         Numlock = 300, CapsLock, ScrollLock, RightShift, LeftShift, RightControl, LeftControl, RightAlt, LeftAlt, RightCommand, LeftCommand,
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
+    }
+
+    public enum CursorMode { Auto, ForceSoftware }
+    /// <summary>There is no pointer to draw: setting its shape does nothing.</summary>
+    public static class Cursor
+    {
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
     }
 
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }

@@ -412,11 +412,9 @@ namespace UnityEngine
             deltaTime = Mathf.Min(real, maximumDeltaTime) * timeScale;
             lastScaled += deltaTime;
             time = (float)lastScaled;
-            timeAsDouble = lastScaled;
             frameCount++;
         }
         public static float time { get; private set; }
-        public static double timeAsDouble { get; private set; }
         public static float deltaTime { get; private set; }
         public static float unscaledTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
@@ -458,7 +456,6 @@ namespace UnityEngine.SceneManagement
     {
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
         internal static void RaiseLoaded(Scene s) { var e = sceneLoaded; if (e != null) Loop.Guard(() => e(s, LoadSceneMode.Single)); }
-        public static Scene GetActiveScene() => new Scene(Loop.SceneHandle);
         public static void LoadScene(string sceneName) => Loop.LoadScene(sceneName);
     }
 }

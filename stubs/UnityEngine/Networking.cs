@@ -163,8 +163,7 @@ namespace UnityEngine.Networking
     public struct DownloadedTextureParams
     {
         public bool readable, mipmapChain, linearColorSpace;
-        public int mipCount;
-        public static DownloadedTextureParams Default => new DownloadedTextureParams { readable = true, mipmapChain = true, mipCount = -1 };
+        public static DownloadedTextureParams Default => new DownloadedTextureParams { readable = true, mipmapChain = true };
     }
 
     /// <summary>The picture's size is read from its header; the pixels stay blank (see Texture2D.LoadImage).</summary>

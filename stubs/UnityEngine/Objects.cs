@@ -262,7 +262,6 @@ namespace UnityEngine
             hasChanged = true;
         }
         static float Div(float a, float b) => b == 0f ? a : a / b;
-        public void SetSiblingIndex(int i) { if (parentT == null) return; parentT.children.Remove(this); parentT.children.Insert(Math.Clamp(i, 0, parentT.children.Count), this); }
         public Transform Find(string path)
         {
             var t = this;
@@ -387,8 +386,7 @@ namespace UnityEngine
     public sealed class WaitForSecondsRealtime : CustomYieldInstruction
     {
         readonly float until;
-        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.realtimeSinceStartup + time; }
-        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { until = Time.realtimeSinceStartup + time; }
         public override bool keepWaiting => Time.realtimeSinceStartup < until;
     }
     public sealed class WaitForEndOfFrame : YieldInstruction { }

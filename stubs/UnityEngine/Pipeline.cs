@@ -181,7 +181,6 @@ namespace UnityEngine.Rendering.Universal
     public class UniversalRenderPipelineAsset : RenderPipelineAsset
     {
         public bool supportsHDR { get; set; } = true;
-        public float shadowDistance { get; set; } = 50f;
     }
 }
 

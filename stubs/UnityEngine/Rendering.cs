@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine API (rendering): textures, sprites, fonts, shaders, materials, meshes, renderers,
-// lights and cameras. They keep the data they are given and draw nothing; Camera does real projection maths.
+// Stand-in for the Unity engine API (rendering assets): textures, render textures, sprites, fonts, shaders, materials
+// and property blocks. They keep the data they are given and draw nothing.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -41,13 +41,7 @@ namespace UnityEngine
         public static Texture2D whiteTexture => white ??= new Texture2D(4, 4) { name = "UnityWhite" };
         internal override Object CloneObject() { var t = (Texture2D)base.CloneObject(); t.pixels = (Color[])pixels.Clone(); return t; }
 
-        public Color GetPixel(int x, int y) => pixels[Math.Clamp(y, 0, height - 1) * width + Math.Clamp(x, 0, width - 1)];
         public void SetPixel(int x, int y, Color c) { if (x >= 0 && y >= 0 && x < width && y < height) pixels[y * width + x] = c; }
-        public void SetPixels(Color[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
         public Color32[] GetPixels32() => pixels.Select(c => (Color32)c).ToArray();
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < Math.Min(colors.Length, pixels.Length); i++) pixels[i] = colors[i]; }
         /// <summary>Raw pixel bytes in the texture's format (Alpha8/R8: one byte; RGBA32: four).</summary>
@@ -103,14 +97,12 @@ namespace UnityEngine
     public struct RenderTextureDescriptor
     {
         public RenderTextureDescriptor(int width, int height, RenderTextureFormat colorFormat, int depthBufferBits) : this()
-        { this.width = width; this.height = height; this.colorFormat = colorFormat; depthBufferBits_ = depthBufferBits; msaaSamples = 1; }
+        { this.width = width; this.height = height; this.colorFormat = colorFormat; this.depthBufferBits = depthBufferBits; }
         public int width { get; set; }
         public int height { get; set; }
         public RenderTextureFormat colorFormat { get; set; }
-        int depthBufferBits_;
-        public int depthBufferBits { get => depthBufferBits_; set => depthBufferBits_ = value; }
+        public int depthBufferBits { get; set; }
         public bool sRGB { get; set; }
-        public int msaaSamples { get; set; }
         public bool useMipMap { get; set; }
     }
 
@@ -215,16 +207,10 @@ namespace UnityEngine
         internal static string NameOf(int id) => id > 0 && id <= idNames.Count ? idNames[id - 1] : "";
         public static void SetGlobalFloat(string name, float v) => globals[PropertyToID(name)] = v;
         public static void SetGlobalFloat(int id, float v) => globals[id] = v;
-        public static void SetGlobalInt(string name, int v) => globals[PropertyToID(name)] = (float)v;
-        public static void SetGlobalInt(int id, int v) => globals[id] = (float)v;
         public static void SetGlobalVector(string name, Vector4 v) => globals[PropertyToID(name)] = v;
         public static void SetGlobalVector(int id, Vector4 v) => globals[id] = v;
-        public static void SetGlobalColor(string name, Color v) => globals[PropertyToID(name)] = (Vector4)v;
-        public static void SetGlobalColor(int id, Color v) => globals[id] = (Vector4)v;
         public static void SetGlobalTexture(string name, Texture v) => globals[PropertyToID(name)] = v;
         public static void SetGlobalTexture(int id, Texture v) => globals[id] = v;
-        public static void SetGlobalMatrix(string name, Matrix4x4 v) => globals[PropertyToID(name)] = v;
-        public static void SetGlobalMatrix(int id, Matrix4x4 v) => globals[id] = v;
         public static float GetGlobalFloat(string name) => GetGlobalFloat(PropertyToID(name));
         public static float GetGlobalFloat(int id) => globals.TryGetValue(id, out var v) && v is float f ? f : 0f;
         public static Vector4 GetGlobalVector(string name) => GetGlobalVector(PropertyToID(name));
@@ -236,7 +222,6 @@ namespace UnityEngine
         public static bool IsKeywordEnabled(string keyword) => globalKeywords.Contains(keyword);
         public static void EnableKeyword(ref readonly GlobalKeyword keyword) => globalKeywords.Add(keyword.name);
         public static void DisableKeyword(ref readonly GlobalKeyword keyword) => globalKeywords.Remove(keyword.name);
-        public static void SetKeyword(ref readonly GlobalKeyword keyword, bool value) { if (value) globalKeywords.Add(keyword.name); else globalKeywords.Remove(keyword.name); }
         public static bool IsKeywordEnabled(ref readonly GlobalKeyword keyword) => globalKeywords.Contains(keyword.name);
     }
 
@@ -268,15 +253,11 @@ namespace UnityEngine
         /// <summary>A placeholder shader declares no properties: a property "exists" once something set it.</summary>
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int id) => props.values.ContainsKey(id);
-        public bool HasFloat(string name) => props.values.TryGetValue(Shader.PropertyToID(name), out var v) && v is float;
-        public bool HasColor(string name) => props.values.TryGetValue(Shader.PropertyToID(name), out var v) && v is Vector4;
 
         public void SetFloat(string name, float v) => SetFloat(Shader.PropertyToID(name), v);
         public void SetFloat(int id, float v) => props.values[id] = v;
         public void SetInt(string name, int v) => SetFloat(name, v);
         public void SetInt(int id, int v) => SetFloat(id, v);
-        public void SetInteger(string name, int v) => SetFloat(name, v);
-        public void SetInteger(int id, int v) => SetFloat(id, v);
         public void SetColor(string name, Color v) => SetColor(Shader.PropertyToID(name), v);
         public void SetColor(int id, Color v) => props.values[id] = (Vector4)v;
         public void SetVector(string name, Vector4 v) => SetVector(Shader.PropertyToID(name), v);
@@ -331,8 +312,5 @@ namespace UnityEngine
         public Vector4 GetVector(int id) => props.Get(id, Vector4.zero);
         public Texture GetTexture(int id) => props.Get<Texture>(id, null);
         public bool HasProperty(int id) => props.values.ContainsKey(id);
-        public bool HasFloat(int id) => props.values.TryGetValue(id, out var v) && v is float;
-        public bool HasVector(int id) => props.values.TryGetValue(id, out var v) && v is Vector4;
-        public bool HasColor(int id) => HasVector(id);
     }
 }
