@@ -130,4 +130,77 @@ namespace UnityEngine.UIElements
             if (!evt.isDefaultPrevented && !Skip(target)) target.ExecuteDefaultAction(evt);
         }
     }
+
+    // The runtime event system's part: the mouse (Input) as pointer 0 on the topmost panel under it -
+    // enter/leave, move, down (which also moves the focus), up, and a click when up lands where down did.
+    static class PointerInput
+    {
+        static VisualElement hovered, pressed;
+        static Vector2 last = new Vector2(float.NaN, float.NaN);
+        static bool wasDown;
+
+        static void Send<T>(VisualElement target, Vector2 at) where T : PointerEventBase<T>, new()
+        {
+            using (var evt = PointerEventBase<T>.Make(0, at, 0)) target.SendEvent(evt);
+        }
+
+        static VisualElement Captured()
+        {
+            foreach (var p in Panel.all) if (p.CapturedBy(0) is VisualElement e) return e;
+            return null;
+        }
+
+        internal static void Hover(VisualElement e, Vector2 at)
+        {
+            if (hovered == e) return;
+            if (hovered?.elementPanel != null) Send<PointerLeaveEvent>(hovered, at);
+            hovered = e;
+            if (e != null) Send<PointerEnterEvent>(e, at);
+        }
+
+        internal static void Down(VisualElement e, Vector2 at)
+        {
+            var focus = e != null && e.enabledInHierarchy ? e : null;
+            while (focus != null && !focus.focusable) focus = focus.hierarchyParent;
+            if (focus != null) focus.Focus();
+            else foreach (var p in Panel.all) (p.focusController.focusedElement as VisualElement)?.Blur();
+            pressed = e;
+            if (e != null) Send<PointerDownEvent>(e, at);
+        }
+
+        internal static void Up(VisualElement e, Vector2 at)
+        {
+            var target = Captured() ?? e;
+            if (target != null) Send<PointerUpEvent>(target, at);
+            if (e != null && e == pressed && e.elementPanel != null) Send<ClickEvent>(e, at);
+            pressed = null;
+        }
+
+        // Once a frame, from UiScheduler.Tick.
+        internal static void Read()
+        {
+            Vector2 screen = Input.mousePosition;
+            bool down = Input.GetMouseButton(0);
+            if (screen == last && down == wasDown) return;
+            VisualElement hit = null;
+            Vector2 at = default;
+            for (int i = Panel.all.Count - 1; i >= 0 && hit == null; i--)
+            {
+                var panel = Panel.all[i];
+                if (panel.settings.targetTexture != null) continue;
+                at = new Vector2(screen.x, Screen.height - screen.y) / panel.ScaleFactor;
+                hit = panel.Pick(at);
+            }
+            if (screen != last)
+            {
+                var target = Captured() ?? hit;
+                if (target != null) Send<PointerMoveEvent>(target, at);
+                Hover(hit, at);
+            }
+            if (down && !wasDown) Down(hit, at);
+            else if (!down && wasDown) Up(hit, at);
+            last = screen;
+            wasDown = down;
+        }
+    }
 }

@@ -91,7 +91,7 @@ namespace UnityEngine.UIElements
         }
     }
 
-    /// <summary>The UI update the frame loop calls once per frame: scheduled items, custom styles, layout, repaint.</summary>
+    /// <summary>The UI update the frame loop calls once per frame: mouse input, scheduled items, custom styles, layout, repaint.</summary>
     public static class UiScheduler
     {
         internal static readonly List<ScheduledItem> items = new List<ScheduledItem>();
@@ -101,6 +101,7 @@ namespace UnityEngine.UIElements
         public static void Tick(float time)
         {
             now = (long)(time * 1000.0);
+            PointerInput.Read();
             foreach (var item in items.ToArray()) if (item.isActive) item.Step(now);
             foreach (var panel in Panel.all.ToArray()) panel.Update();
         }

@@ -54,6 +54,7 @@ namespace UnityEngine.UIElements
                 root.style.position = Position.Absolute;
                 root.style.left = root.style.top = root.style.right = root.style.bottom = 0f;
             }
+            root.RemoveFromHierarchy();
             root.Clear();
             _visualTreeAsset?.CloneTree(root);
             Attach();

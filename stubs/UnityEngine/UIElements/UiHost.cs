@@ -4,12 +4,13 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine.UIElements
 {
     public static class UiHost
     {
-        static VisualElement hovered;
+        static readonly Regex RichTag = new Regex("</?[a-z-]+(=[^<>]*)?>");
 
         // Active documents on a panel, bottom to top.
         static IEnumerable<UIDocument> Documents => UIDocument.active
@@ -21,8 +22,6 @@ namespace UnityEngine.UIElements
             .SelectMany(d => d.rootVisualElement.Query<VisualElement>(name).ToList())
             .FirstOrDefault(e => e.displayedInHierarchy);
 
-        static void Send(VisualElement target, EventBase evt) { using (evt) target.SendEvent(evt); }
-
         /// <summary>Clicks the shown element of that name at its centre: pointer enter, down, up, then click.
         /// False when no such element is shown or it is disabled (a disabled element ignores the press).</summary>
         public static bool ClickByName(string name)
@@ -32,19 +31,9 @@ namespace UnityEngine.UIElements
             var panel = e.elementPanel;
             panel.Layout();
             Vector2 at = e.worldBound.center;
-            if (hovered != e)
-            {
-                if (hovered?.elementPanel != null) Send(hovered, PointerLeaveEvent.Make(0, at, 0));
-                hovered = e;
-                Send(e, PointerEnterEvent.Make(0, at, 0));
-            }
-            var focus = e.enabledInHierarchy ? e : null;
-            while (focus != null && !focus.focusable) focus = focus.hierarchyParent;
-            if (focus != null) focus.Focus();
-            else if (panel.focusController.focusedElement is VisualElement old) old.Blur();
-            Send(e, PointerDownEvent.Make(0, at, 0));
-            Send(panel.CapturedBy(0) ?? e, PointerUpEvent.Make(0, at, 0));
-            if (e.elementPanel != null) Send(e, ClickEvent.Make(0, at, 0));
+            PointerInput.Hover(e, at);
+            PointerInput.Down(e, at);
+            PointerInput.Up(e, at);
             return e.enabledInHierarchy;
         }
 
@@ -65,10 +54,10 @@ namespace UnityEngine.UIElements
             var panels = Panel.all.AsEnumerable().Reverse().ToList();
             if (panels.Count == 0) return;
             var target = panels.Select(p => p.focusController.focusedElement as VisualElement).FirstOrDefault(f => f != null) ?? panels[0].visualTree;
-            Send(target, new KeyDownEvent { keyCode = key, character = (int)key < 128 ? (char)key : '\0' });
+            using (var evt = new KeyDownEvent { keyCode = key, character = (int)key < 128 ? (char)key : '\0' }) target.SendEvent(evt);
         }
 
-        /// <summary>What the active documents show, one line per shown element that has a name or text:
+        /// <summary>What the active documents show, one line per shown element that has a name or text (rich-text tags left out):
         /// type#name "text or value" in tree order, indented by depth; display:none and hidden elements
         /// and all under them are left out.</summary>
         public static string Dump()
@@ -90,7 +79,7 @@ namespace UnityEngine.UIElements
                 TextField f => f.value.Length == 0 ? "" : f.isPasswordField ? new string(f.maskChar, f.value.Length) : f.value,
                 Toggle t => (t.value ? "[x] " : "[ ] ") + (t.text ?? t.label),
                 Slider s => s.value.ToString(System.Globalization.CultureInfo.InvariantCulture),
-                TextElement t => t.text,
+                TextElement t => t.enableRichText ? RichTag.Replace(t.text, "") : t.text,
                 _ => "",
             };
             if (!string.IsNullOrEmpty(e.name) || shown.Length > 0)

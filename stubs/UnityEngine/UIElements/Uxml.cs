@@ -78,7 +78,7 @@ namespace UnityEngine.UIElements
                 if (type == null) { Debug.LogError("UXML " + name + ": no element type " + tag); return null; }
                 e = (VisualElement)Activator.CreateInstance(type);
             }
-            foreach (var a in x.Attributes())
+            foreach (var a in x.Attributes().OrderBy(a => a.Name.LocalName == "value"))   // value after its range
                 if (!a.IsNamespaceDeclaration && a.Name.LocalName != "template") Apply(e, a.Name.LocalName, a.Value);
             foreach (var child in x.Elements())
             {
