@@ -13,6 +13,8 @@ using Norrerel.Client.Net;
 using Norrerel.Client.UI;
 using Norrerel.Client.World;
 using Norrerel.Shared;
+using AbilitySlot = Norrerel.Client.UI.AbilitySlot;
+using GroupView = Norrerel.Shared.GroupView;
 
 namespace Norrerel.Client.Core
 {
@@ -154,6 +156,7 @@ namespace Norrerel.Client.Core
         void BuildCombat()
         {
             combat = new CombatController(this, hud, gameAudio, cameraRig, cam, worldRoot);
+            combat.DriveCreatureDeaths = true;   // the deaths it sees play through HostileDied/HostileRespawned
             remotes.TieOf = combat.TieOf;
 
             CombatParts p = combat.Parts;
@@ -223,7 +226,7 @@ namespace Norrerel.Client.Core
 
         void UpdateCombatKeys()
         {
-            if (combatInput == null) return;
+            if (combatInput == null) { UpdateMenuKeys(); return; }
             combatInput.Enabled = inWorld && haveFix;
             combatInput.Update();
         }
@@ -406,7 +409,7 @@ namespace Norrerel.Client.Core
                     if (!inWorld || !haveFix || ownHull == null || !ownHull.Root.activeSelf) return false;
                     at = drawnAt;   // where the hull is drawn
                     return true;
-                case DamageAnchor.Creature:
+                case DamageAnchor.Hostile:
                     if (enemies == null || !enemies.TryGet(id, out EnemyFleet.Sample m) || !m.Visible) return false;
                     at = new Vector2(m.X, m.Z);
                     return true;
@@ -840,7 +843,7 @@ namespace Norrerel.Client.Core
                 {
                     GateBlock.Race => Strings.Events.RaceLocked(target.Destination.Label),
                     GateBlock.Group => Strings.Events.GroupGate((int)target.BlockValue),
-                    GateBlock.Defeat => Strings.Events.CombatLocked((double)target.BlockValue),
+                    GateBlock.Combat => Strings.Events.CombatLocked((double)target.BlockValue),
                     _ => Strings.Events.NeedLevel((int)target.BlockValue)
                 };
                 hud?.Announce(reason, false);
@@ -973,7 +976,7 @@ namespace Norrerel.Client.Core
             foreach ((Vector2 at, EnemyFleet.BlipClass kind) in scratchCreatures)
             {
                 BlipKind colour = kind == EnemyFleet.BlipClass.Boss ? BlipKind.Boss
-                    : kind == EnemyFleet.BlipClass.Elite ? BlipKind.Elite : BlipKind.Creature;
+                    : kind == EnemyFleet.BlipClass.Hostile ? BlipKind.Elite : BlipKind.Creature;
                 contacts.Add(new MapBlip(at.x, at.y, colour));
             }
             foreach (PortalConfig p in sector.Portals)
@@ -1020,8 +1023,8 @@ namespace Norrerel.Client.Core
             for (int i = 0; i < abilitySlots.Count; i++)
             {
                 AbilityView v = state != null && i < state.Count ? state[i] : null;
-                abilitySlots[i].Cooldown = v != null ? (float)v.Cd : 0f;
-                abilitySlots[i].Cast = v != null ? (float)v.Ct : 0f;
+                abilitySlots[i].Cooldown = v != null ? (float)v.CooldownLeft : 0f;
+                abilitySlots[i].Cast = v != null ? (float)v.CastLeft : 0f;
             }
             hud.SetAbilities(abilitySlots, (int)level);
         }
@@ -1369,7 +1372,7 @@ namespace Norrerel.Client.Core
                     signIn?.Ask(null, false);
                 return;
             }
-            Norrerel.Client.UI.AccountDetails d = request.Details;
+            Norrerel.Shared.AccountDetails d = request.Details;
             session.SubmitRegistration(request.Username, request.Password,
                 d == null ? null : new Norrerel.Shared.AccountDetails { FirstName = d.FirstName, LastName = d.LastName, BirthDate = d.BirthDate, Email = d.Email, Phone = d.Phone },
                 null);
@@ -1674,7 +1677,7 @@ namespace Norrerel.Client.Core
             if (!inWorld || !haveFix || session?.Link == null) return;
             SectorBounds bounds = session.Link.PlayerBounds;
 
-            if (phase == CoursePhase.End)
+            if (phase == CoursePhase.End || phase == CoursePhase.Travel)
             {
                 // A release flies to the point.
                 steerWanted = steerBearing = null;

@@ -28,8 +28,8 @@ namespace Norrerel.Client.UI {
 
     /// <summary>The hover tip on the Depot grid: name, level, whether it is ready, what it does, where.</summary>
     public static string Tip(MainModuleDef def, MainView row, bool mastered) {
-      var lines = new List<string> { Title(def, row.L), StatusLine(def, row) };
-      lines.AddRange(PowerLines(def, row.L, mastered));
+      var lines = new List<string> { Title(def, row.Level), StatusLine(def, row) };
+      lines.AddRange(PowerLines(def, row.Level, mastered));
       lines.Add(ArenaWords(def));
       return string.Join(NL, lines.Where(line => line != ""));
     }
@@ -57,11 +57,11 @@ namespace Norrerel.Client.UI {
     private static string StatusLine(MainModuleDef def, MainView row) {
       var parts = new List<string>();
       if (def.Trigger == "always") parts.Add(StringsExtra.Strip.Always);
-      else if (row.O > 0) parts.Add(StringsExtra.Strip.OpenLeft(LeftText(row.O)));
-      else if (row.Cd > 0) parts.Add(StringsExtra.Strip.CoolingLeft(LeftText(row.Cd)));
+      else if (row.Open > 0) parts.Add(StringsExtra.Strip.OpenLeft(LeftText(row.Open)));
+      else if (row.Cooldown > 0) parts.Add(StringsExtra.Strip.CoolingLeft(LeftText(row.Cooldown)));
       else parts.Add(StringsExtra.Strip.ReadyWhen(def));
-      if (row.S != null) parts.Add(StringsExtra.Strip.Shots(StringsExtra.Js(row.S.Value)));
-      if (row.C != null) parts.Add(StringsExtra.Strip.Charges(StringsExtra.Js(row.C.Value)));
+      if (row.Shots != null) parts.Add(StringsExtra.Strip.Shots(StringsExtra.Js(row.Shots.Value)));
+      if (row.Charges != null) parts.Add(StringsExtra.Strip.Charges(StringsExtra.Js(row.Charges.Value)));
       return string.Join(" · ", parts);
     }
 

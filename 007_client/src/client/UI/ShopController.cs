@@ -58,14 +58,14 @@ namespace Norrerel.Client.UI
         /// <summary>
         /// Страницы не-участника — те же, что у участника, меняется только порядок.
         /// </summary>
-        static readonly string[] ClanPagesMember = { "mine", "list", "control", "apply", "create" };
+        static readonly string[] ClanPagesMember = { "mine", "list", "apply", "create" };
 
-        static readonly string[] ClanPagesFree = { "list", "apply", "mine", "create", "control" };
+        static readonly string[] ClanPagesFree = { "list", "apply", "mine", "create" };
 
         string _clanNews;   // последний ответ сервера по клану
 
-        static readonly string[] MissionPages = { "all", "active", "done" };
-        static readonly string[] BoardKinds = { Market.All, Market.Quest, Market.Operation };
+        static readonly string[] MissionPages = { "board", "daily" };
+        static readonly string[] BoardKinds = { "level", "creatures", "pvp", "clans", "war" };
 
         string _skinShip;
         string _skinDesign;
@@ -492,7 +492,7 @@ namespace Norrerel.Client.UI
 
             switch (_clanPage)
             {
-                case "mine": RenderClanMine(_clan.Mine); break;
+                case "mine" when _clan.Mine != null: RenderClanMine(_clan.Mine); break;
                 case "apply": RenderClanApply(); break;
                 case "create": RenderClanCreate(); break;
                 default: RenderClanList(); break;

@@ -640,8 +640,8 @@ namespace Norrerel.Client.Core.Combat
             var rows = link.AbilityState;
             var cd = rows != null && slot < rows.Count ? rows[slot] : null;
             // A cast still winding up cannot be recast.
-            if (cd != null && cd.Ct > 0) return;
-            if (cd != null && cd.Cd > 0) { Say(Events.AbilityCooling(name, cd.Cd), false); return; }
+            if (cd != null && cd.CastLeft > 0) return;
+            if (cd != null && cd.CooldownLeft > 0) { Say(Events.AbilityCooling(name, cd.CooldownLeft), false); return; }
             if (HasEffect("stun")) { Say(Events.AbilityStunned, false); return; }
             var own = world.OwnState;
             CastAim aim = null;
@@ -821,7 +821,7 @@ namespace Norrerel.Client.Core.Combat
                 return;
             }
             PortalTarget target = default;
-            var stood = field.UpdateRules(x, z, playerLevel, sheltered, ref target,
+            var stood = field.UpdateRules(x, z, playerLevel, sheltered, out target,
                 race, (int)Rules.GroupSize(group), serverGateLock);
             hasStanding = alive && stood; standing = target;
             StepOwnGate(field, x, z, alive, hasStanding, target.Distance);
@@ -974,7 +974,7 @@ namespace Norrerel.Client.Core.Combat
         /// selected as ally. Returns false when the click touched nothing.
         public bool HandlePointer(float x, float z, CoursePhase phase)
         {
-            if (phase != CoursePhase.Idle) return swallowGesture;
+            if (phase != CoursePhase.Start) return swallowGesture;
             swallowGesture = false;
             if (!inWorld) return false;
             var hull = AtHeight(x, z, 4.95f);
@@ -1152,7 +1152,7 @@ namespace Norrerel.Client.Core.Combat
         private bool BonusNear(float x, float z, float radius, out int id)
         {
             id = -1;
-            return Parts.Loot != null && Parts.Loot.BonusNear(x, z, radius, ref id);
+            return Parts.Loot != null && Parts.Loot.BonusNear(x, z, radius, out id);
         }
 
         private bool BonusById(int id, out float x, out float z)
@@ -1255,16 +1255,16 @@ namespace Norrerel.Client.Core.Combat
             {
                 var struck = Projectiles.RetireAt(
                     hx, hz, toHostile ? 0 : 1);
-                if (struck == ShotLanded.Miss && !toHostile)
+                if (struck == ShotLanded.None && !toHostile)
                     struck = Projectiles.RetireAt(hx, hz, 0);
-                if (struck == ShotLanded.Kill)
+                if (struck == ShotLanded.Rocket)
                 {
                     Explosions.Burst(hx, hz, 4f);
-                    Flares.Spawn(HitFlares.Kind.Rocket, hx, hz,
+                    Flares.Spawn(HitFlares.Kind.RocketHit, hx, hz,
                         HitFlares.RocketFire, 0f);
                     Play(SoundName.EnemyExplosion, 0.12f, 1.1f);
                 }
-                if (by == me && toHostile && struck != ShotLanded.Kill)
+                if (by == me && toHostile && struck != ShotLanded.Rocket)
                     NoteOwnLanding(id, 0, false);
                 if (by == me)
                 {
@@ -1275,23 +1275,23 @@ namespace Norrerel.Client.Core.Combat
                 }
                 if (!toHostile && id == me)
                     Numbers.SpawnMiss(hx, hz, Hud.Miss, true,
-                        DamageAnchor.Ship, 0);
+                        DamageAnchor.Own, 0);
                 return;
             }
 
             bool blocked = hit.Bn == true;
             Color shotTint = default;
-            var struckBolt = blocked ? ShotLanded.Miss
-                : Projectiles.RetireAt(hx, hz, toHostile ? 0 : 1, ref shotTint);
-            if (!blocked && struckBolt == ShotLanded.Miss && !toHostile)
-                struckBolt = Projectiles.RetireAt(hx, hz, 0, ref shotTint);
-            bool rocketBurst = struckBolt == ShotLanded.Kill;
+            var struckBolt = blocked ? ShotLanded.None
+                : Projectiles.RetireAt(hx, hz, toHostile ? 0 : 1, out shotTint);
+            if (!blocked && struckBolt == ShotLanded.None && !toHostile)
+                struckBolt = Projectiles.RetireAt(hx, hz, 0, out shotTint);
+            bool rocketBurst = struckBolt == ShotLanded.Rocket;
 
-            if (struckBolt != ShotLanded.Miss && hit.Dr != true)
+            if (struckBolt != ShotLanded.None && hit.Dr != true)
             {
                 bool mine = !toHostile && id == me;
                 Flares.Spawn(
-                    rocketBurst ? HitFlares.Kind.Rocket : HitFlares.Kind.Enemy,
+                    rocketBurst ? HitFlares.Kind.RocketHit : HitFlares.Kind.LaserHit,
                     hx, hz,
                     mine ? HitFlares.Hurt
                         : rocketBurst ? HitFlares.RocketFire
@@ -1299,13 +1299,13 @@ namespace Norrerel.Client.Core.Combat
                     0f);
             }
 
-            DamageKind kind = blocked ? DamageKind.Blocked
+            DamageKind kind = blocked ? DamageKind.Burn
                 : hit.Dr == true ? DamageKind.Drain
-                : struckBolt == ShotLanded.Miss ? DamageKind.Graze
+                : struckBolt == ShotLanded.None ? DamageKind.Ability
                 : rocketBurst ? DamageKind.Rocket
-                : hit.Cr == true ? DamageKind.Critical
-                : hit.D >= 1500 ? DamageKind.Sealed
-                : DamageKind.Normal;
+                : hit.Cr == true ? DamageKind.Crit
+                : hit.D >= 1500 ? DamageKind.Heavy
+                : DamageKind.Bolt;
             if (kind == DamageKind.Drain)
             {
                 // Our own drain was already drawn ahead of the hit when a
@@ -1328,16 +1328,16 @@ namespace Norrerel.Client.Core.Combat
             if (toHostile)
             {
                 bool live = world.TryHostile(id, out var struck);
-                if (live && kind != DamageKind.Drain && kind != DamageKind.Blocked) world.FlashHostile(id);
-                if (kind == DamageKind.Graze && by == me)
+                if (live && kind != DamageKind.Drain && kind != DamageKind.Burn) world.FlashHostile(id);
+                if (kind == DamageKind.Ability && by == me)
                     Explosions.Burst(hx, hz, 3.5f,
                         BurstTint.Ability);
                 if (by == me)
                 {
-                    if (kind == DamageKind.Normal || kind == DamageKind.Sealed
+                    if (kind == DamageKind.Bolt || kind == DamageKind.Heavy
                         || kind == DamageKind.Drain)
                         NoteOwnLanding(id, hit.D, true);
-                    else if (kind == DamageKind.Critical)
+                    else if (kind == DamageKind.Crit)
                         NoteOwnLanding(id, hit.D, false);
                     Numbers.Spawn(hx, hz, (float)hit.D, kind, false, DamageAnchor.Hostile, id);
                     StolenBack(hit.D, kind);
@@ -1355,7 +1355,7 @@ namespace Norrerel.Client.Core.Combat
                 if (wreck > 0f)
                 {
                     Explosions.Burst(hx, hz, wreck * 1.6f);
-                    Flares.Spawn(HitFlares.Kind.Rocket, hx, hz,
+                    Flares.Spawn(HitFlares.Kind.RocketHit, hx, hz,
                         HitFlares.RocketFire, 0f);
                     Play(SoundName.EnemyExplosion, 0.5f, 0.9f, hx - shipX);
                 }
@@ -1380,8 +1380,8 @@ namespace Norrerel.Client.Core.Combat
             if (id != me) return;
 
             Play(SoundName.WeaponEnemy, 0.3f, null, hx - shipX);
-            Numbers.Spawn(hx, hz, (float)hit.D, kind == DamageKind.Sealed || kind == DamageKind.Graze
-                ? DamageKind.Normal : kind, true, DamageAnchor.Ship, 0);
+            Numbers.Spawn(hx, hz, (float)hit.D, kind == DamageKind.Heavy || kind == DamageKind.Ability
+                ? DamageKind.Bolt : kind, true, DamageAnchor.Own, 0);
         }
 
         /// Leech effects return part of the damage dealt as repair. Rocket,
@@ -1389,7 +1389,7 @@ namespace Norrerel.Client.Core.Combat
         private void StolenBack(double damage, DamageKind kind)
         {
             if (damage <= 0 || IsDead) return;
-            if (kind == DamageKind.Rocket || kind == DamageKind.Drain || kind == DamageKind.Blocked) return;
+            if (kind == DamageKind.Rocket || kind == DamageKind.Drain || kind == DamageKind.Burn) return;
             int leechKind = Rules.EffectKinds.IndexOf("leech");
             double efficiency = 0;
             foreach (var fx in effectRows)
@@ -1401,7 +1401,7 @@ namespace Norrerel.Client.Core.Combat
             if (efficiency <= 0) return;
             var drawn = world.OwnState;
             Numbers.Spawn(drawn != null ? (float)drawn.X : 0f, drawn != null ? (float)drawn.Z : 0f,
-                (float)(damage * efficiency), DamageKind.Repair, false, DamageAnchor.Ship, 0);
+                (float)(damage * efficiency), DamageKind.Heal, false, DamageAnchor.Own, 0);
         }
 
         // A kill's reward: louder and shakier the nearer the kill, and the
@@ -1635,7 +1635,7 @@ namespace Norrerel.Client.Core.Combat
             if (id == sectorId && sector != null) return;
             SectorConfig next;
             try { next = Rules.SectorById(id); } catch (Exception) { return; }
-            if (cause == SectorCause.Arrival && inWorld && !Rules.IsStarPortal(next))
+            if (cause == SectorCause.Jump && inWorld && !Rules.IsStarPortal(next))
                 Say(Events.JumpingTo(next.Label), remember: true);
             string from = sectorId;
             sectorId = id; sector = next; inWorld = true;
@@ -1647,7 +1647,7 @@ namespace Norrerel.Client.Core.Combat
             wasDead = Array.Empty<bool>(); seenAlive = Array.Empty<bool>();
             swallow = 0f; hasStanding = false;
             // Arriving through a gate starts sheltered.
-            if (cause == SectorCause.Arrival && !string.IsNullOrEmpty(from))
+            if (cause == SectorCause.Jump && !string.IsNullOrEmpty(from))
             {
                 var (ax, az) = Rules.ArrivalPoint(from, id);
                 foreach (var gate in next.Portals)
@@ -1845,7 +1845,7 @@ namespace Norrerel.Client.Core.Combat
         private void LayPortalField(bool force)
         {
             if (!InStarPortal) return;
-            double round = portalRun?.Round ?? -1;
+            double round = portalRun?.FieldWave ?? -1;
             if (!force && round == fieldRound) return;
             fieldRound = round;
             if (attackHostile >= 0) SetEngaging(false);
@@ -1970,7 +1970,7 @@ namespace Norrerel.Client.Core.Combat
         {
             standingOwn = false;
             gates.SetOwnGates(OwnGatesHere());
-            if (!gates.OwnGate(x, z, ref ownDistance, ref nearestOwn)) return;
+            if (!gates.OwnGate(x, z, out ownDistance, out nearestOwn)) return;
             gates.SetOwnLocked(playerLevel < 15);
             standingOwn = alive && ownDistance <= OwnGateHint
                 && (!nearOther || ownDistance < otherDistance);
@@ -2416,7 +2416,7 @@ namespace Norrerel.Client.Core.Combat
             { SelectTarget(-1); return; }
             float distance = Mathf.Sqrt((h.X - x) * (h.X - x) + (h.Z - z) * (h.Z - z));
             bool inRange = distance <= WeaponRange;
-            var claim = h.Owner < 0 ? Fx.Claim.NoTarget : OursOrWing(h.Owner) ? Fx.Claim.Ours : Fx.Claim.Rival;
+            var claim = h.Owner < 0 ? Fx.Claim.None : OursOrWing(h.Owner) ? Fx.Claim.Mine : Fx.Claim.Theirs;
             Reticle.Update(h.X, h.Z, (float)h.Config.HitRadius, elapsed, inRange, claim,
                 rig != null ? rig.Zoom : 0);
             if (hud == null) return;
@@ -2448,7 +2448,7 @@ namespace Norrerel.Client.Core.Combat
             // Only a drawn, living pilot carries a reticle.
             if (target.Drawn && target.Health > 0)
                 Reticle.Update(target.X, target.Z, PilotRingRadius(target), elapsed,
-                    distance <= WeaponRange, Fx.Claim.NoTarget, rig != null ? rig.Zoom : 0);
+                    distance <= WeaponRange, Fx.Claim.None, rig != null ? rig.Zoom : 0);
             else Reticle.Clear();
             if (hud == null) return;
             targetReadout.Label = target.Name;
@@ -2471,7 +2471,7 @@ namespace Norrerel.Client.Core.Combat
             { AllyReticle.Clear(); return; }
             float distance = Mathf.Sqrt((p.X - x) * (p.X - x) + (p.Z - z) * (p.Z - z));
             AllyReticle.Update(p.X, p.Z, PilotRingRadius(p), elapsed,
-                distance <= WeaponRange, Fx.Claim.NoTarget, rig != null ? rig.Zoom : 0);
+                distance <= WeaponRange, Fx.Claim.None, rig != null ? rig.Zoom : 0);
         }
 
         private static float PilotRingRadius(PilotView p)
@@ -2551,11 +2551,11 @@ namespace Norrerel.Client.Core.Combat
                 ModuleFx.Fire(kind, x, z, (float)(active.Radius ?? 0));
                 switch (kind)
                 {
-                    case ModuleFxKind.ScubaSave: Play(SoundName.UiTab, 0.6f, 0.55f); break;
-                    case ModuleFxKind.EmergencyHardline: Play(SoundName.EnterCombat, 0.55f, 1.3f); break;
-                    case ModuleFxKind.OrbitalDrone: Play(SoundName.LootCollect, 0.5f, 0.8f); break;
-                    case ModuleFxKind.KineticBursting: Play(SoundName.PortalJump, 0.35f, 1.5f); break;
-                    case ModuleFxKind.ReinforcedEpium: Play(SoundName.EnemyExplosion, 0.9f, 0.55f); break;
+                    case ModuleFxKind.Shock: Play(SoundName.UiTab, 0.6f, 0.55f); break;
+                    case ModuleFxKind.Barrier: Play(SoundName.EnterCombat, 0.55f, 1.3f); break;
+                    case ModuleFxKind.Repair: Play(SoundName.LootCollect, 0.5f, 0.8f); break;
+                    case ModuleFxKind.Veil: Play(SoundName.PortalJump, 0.35f, 1.5f); break;
+                    case ModuleFxKind.Nuke: Play(SoundName.EnemyExplosion, 0.9f, 0.55f); break;
                 }
             }
             ModuleFx.Update(dt, x, z, alive && CarriesEffect(effectRows, "scramble"),
@@ -2573,7 +2573,7 @@ namespace Norrerel.Client.Core.Combat
             while (abilityWaits.Count < count) abilityWaits.Add(0);
             for (int slot = 0; slot < count; slot++)
             {
-                double cd = rows != null && slot < rows.Count ? rows[slot].Cd : 0;
+                double cd = rows != null && slot < rows.Count ? rows[slot].CooldownLeft : 0;
                 double lastCd = abilityWaits[slot];
                 abilityWaits[slot] = cd;
                 var def = Rules.AbilityById(abilities[slot]);

@@ -65,7 +65,7 @@ public sealed class EnemyFleet
             var art = models.Spawn(cfg.Model, null);
             var label = nameOf != null ? nameOf(cfg) : cfg.Label;
             c.Look = Norrerel.Client.Fx.CreatureLook.Build(
-                c.Root, art, cfg, models.Clips(cfg.Model), label, detailed: true);
+                c.Root, art, cfg, models.Clips(cfg.Model), label, groundShadow: true);
             if (models.Clips(cfg.Model).Count > 0) withClips++;
             c.Root.SetActive(false);   // hidden until the first state names a live mode
             creatures.Add(c);
@@ -138,7 +138,7 @@ public sealed class EnemyFleet
             float shield = c.Shield.HasValue && maxS > 0 ? (float)(c.Shield.Value / maxS) : 1f;
             var m = serverDead ? Norrerel.Client.Fx.CreatureMode.Dead
                 : modeName == "attack" ? Norrerel.Client.Fx.CreatureMode.Attack
-                : p.Vel > 1 ? Norrerel.Client.Fx.CreatureMode.Roam
+                : p.Vel > 1 ? Norrerel.Client.Fx.CreatureMode.Move
                 : Norrerel.Client.Fx.CreatureMode.Idle;
             c.Look.SetState(m, (float)p.Vel, health, shield);
             if (!serverDead) visible++;

@@ -70,7 +70,7 @@ namespace Norrerel.Client.World
         }
 
         /// <summary>How this game ties a remote pilot to the one we control, as decided by TieOf.</summary>
-        PilotTie Tie(int id) => TieOf != null && roster.TryGetValue(id, out var info) ? TieOf(id, info.Race) : PilotTie.Other;
+        PilotTie Tie(int id) => TieOf != null && roster.TryGetValue(id, out var info) ? TieOf(id, info.Race) : PilotTie.Own;
 
         /// <summary>A pilot's display name, clan-labelled: "[Clan] Name".</summary>
         public static string Labelled(string name, string clan) =>
@@ -81,8 +81,8 @@ namespace Norrerel.Client.World
             string label = Labelled(info.Name, info.Clan), colour;
             switch (Tie(info.Id))
             {
-                case PilotTie.Group: colour = "#ffe14a"; hull.SetLabel(label, colour, 6f); return;
-                case PilotTie.Rival: colour = "#ff4a4a"; hull.SetLabel(label, colour, 5.4f); return;
+                case PilotTie.Wing: colour = "#ffe14a"; hull.SetLabel(label, colour, 6f); return;
+                case PilotTie.Foe: colour = "#ff4a4a"; hull.SetLabel(label, colour, 5.4f); return;
             }
             bool mate = !string.IsNullOrEmpty(OwnClan) && info.Clan == OwnClan;
             hull.SetLabel(label, mate ? "#7dff9a" : "#8fd8ff", mate ? 6f : 5.4f);
@@ -228,7 +228,7 @@ namespace Norrerel.Client.World
         {
             x = z = 0f;
             if (!hulls.TryGetValue(id, out var hull) || !hull.Root.activeSelf) return false;
-            if (hull.Look != null && hull.Look.FlashMuzzle(ref x, ref z)) return true;
+            if (hull.Look != null && hull.Look.FlashMuzzle(out x, out z)) return true;
             var at = WorldSpace.FromUnity(hull.Root.transform.position);
             x = at.x;
             z = at.y;
@@ -240,9 +240,9 @@ namespace Norrerel.Client.World
             timeline.Ingest(tick, ships);
             foreach (var ship in ships)
             {
-                health[ship.Id] = (float)(ship.H / 100d);
-                shield[ship.Id] = (float)(ship.S / 100d);
-                effects[ship.Id] = (int)ship.E;
+                health[ship.Id] = (float)(ship.Hull / 100d);
+                shield[ship.Id] = (float)(ship.Shield / 100d);
+                effects[ship.Id] = (int)ship.Energy;
             }
         }
 
@@ -253,7 +253,7 @@ namespace Norrerel.Client.World
         {
             foreach (var kv in hulls)
                 if (kv.Value.Root.activeSelf)
-                    into.Add((WorldSpace.FromUnity(kv.Value.Root.transform.position), Tie(kv.Key) == PilotTie.Rival));
+                    into.Add((WorldSpace.FromUnity(kv.Value.Root.transform.position), Tie(kv.Key) == PilotTie.Foe));
         }
 
         public void Update(float dt)

@@ -175,7 +175,7 @@ namespace Norrerel.Client.Fx
 			}
 			if (shot.Drain)
 				return;
-			Flares?.Spawn(shot.Rocket ? HitFlares.Kind.Rocket : HitFlares.Kind.Shot, x, z, shot.Rocket ? HitFlares.RocketFire : shot.Colour, yaw);
+			Flares?.Spawn(shot.Rocket ? HitFlares.Kind.RocketMuzzle : HitFlares.Kind.LaserMuzzle, x, z, shot.Rocket ? HitFlares.RocketFire : shot.Colour, yaw);
 
 			if (!shot.Rocket)
 				return;

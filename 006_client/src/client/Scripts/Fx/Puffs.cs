@@ -50,7 +50,7 @@ namespace Norrerel.Client.Fx
 			smoke = FxColor.Linear(tuning.Smoke);
 			puffs = new PuffSlot[tuning.Pool];
 
-			var material = FxMaterials.Sprite(FxTextures.Glow, FxBlend.Additive, queue: 5, zWrite: false);
+			var material = FxMaterials.Sprite(FxTextures.Glow, FxBlend.Additive, renderOrder: 5);
 			Batch = new QuadBatch("Fx Puffs", parent, material, tuning.Pool);
 			for (var i = 0; i < tuning.Pool; i++)
 				Batch.Hide(i);

@@ -13,7 +13,7 @@ namespace Norrerel.Client.Fx
 
 		public static TextSprite Create(string text, string colourHex, float worldHeight, Transform parent = null)
 		{
-			var label = new TextSprite("Label " + text, parent, maskInteraction: false);
+			var label = new TextSprite("Label " + text, parent, false, 10);
 			Set(label, text, colourHex, worldHeight);
 			return label;
 		}

@@ -30,7 +30,7 @@ namespace Norrerel.Client.Fx
 		{
 			Root = new GameObject("Fx Life Rings");
 			Root.transform.SetParent(parent, false);
-			material = FxMaterials.Sprite(null, FxBlend.Additive, 0, flash: false, soft: true, fog: true, skew: false, 0.9f);
+			material = FxMaterials.Sprite(null, FxBlend.Additive, 0, billboard: false, depthTest: true, untonemapped: true, pixels: false, 0.9f);
 		}
 
 		public void Update(IReadOnlyList<RingSnapshot> rows, float time)
@@ -64,8 +64,8 @@ namespace Norrerel.Client.Fx
 		{
 			var group = new GameObject("Life Ring");
 			group.transform.SetParent(Root.transform, false);
-			var fill = new FxSprite("Fill", group.transform, material, FxMeshes.Disc(0.97f, 96), transparent: true);
-			var edge = new FxSprite("Edge", group.transform, material, FxMeshes.Ring(0.97f, 1.0f, 96, 0f, Mathf.PI * 2f), transparent: true);
+			var fill = new FxSprite("Fill", group.transform, material, FxMeshes.Disc(0.97f, 96), useBlock: true);
+			var edge = new FxSprite("Edge", group.transform, material, FxMeshes.Ring(0.97f, 1.0f, 96, 0f, Mathf.PI * 2f), useBlock: true);
 			group.SetActive(false);
 			return new Drawn { Group = group, Edge = edge, Fill = fill };
 		}

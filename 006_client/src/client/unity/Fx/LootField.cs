@@ -54,8 +54,8 @@ namespace Norrerel.Client.Fx
 		{
 			Root = new GameObject("Fx Loot");
 			Root.transform.SetParent(parent, false);
-			haloWarm = FxMaterials.Sprite(FxTextures.Glow, FxBlend.Additive, 0, flash: true, soft: true, fog: false, skew: false, 0.9f);
-			haloCool = FxMaterials.Sprite(FxTextures.Glow, FxBlend.Additive, 0, flash: true, soft: true, fog: false, skew: false, 0.9f);
+			haloWarm = FxMaterials.Sprite(FxTextures.Glow, FxBlend.Additive, 0, billboard: true, depthTest: true, untonemapped: false, pixels: false, 0.9f);
+			haloCool = FxMaterials.Sprite(FxTextures.Glow, FxBlend.Additive, 0, billboard: true, depthTest: true, untonemapped: false, pixels: false, 0.9f);
 
 			var kinds = Rules.LootKinds;
 			for (int k = 0; k < kinds.Count; k++)

@@ -26,8 +26,8 @@ namespace Norrerel.Client.Fx
 		{
 			Root = new GameObject("Fx Modules");
 			Root.transform.SetParent(parent, false);
-			glowMaterial = FxMaterials.Sprite(FxTextures.Glow, FxBlend.Additive, 8, flash: true, soft: true, fog: false, skew: false, 0.9f);
-			flatMaterial = FxMaterials.Sprite(null, FxBlend.Additive, 7, flash: false, soft: true, fog: false, skew: false, 0.9f);
+			glowMaterial = FxMaterials.Sprite(FxTextures.Glow, FxBlend.Additive, 8, billboard: true, depthTest: true, untonemapped: false, pixels: false, 0.9f);
+			flatMaterial = FxMaterials.Sprite(null, FxBlend.Additive, 7, billboard: false, depthTest: true, untonemapped: false, pixels: false, 0.9f);
 
 			var fullRing = FxMeshes.Ring(0.9f, 1f, 64, 0f, Mathf.PI * 2f);
 			var bandRing = FxMeshes.Ring(0.8f, 1f, 64, 0f, Mathf.PI * 2f);

@@ -71,7 +71,7 @@ namespace Norrerel.Client.UI
             parent.Add(overlay);
             return overlay;
         }
-        public static T Need<T>(VisualElement root, string name) where T : VisualElement
+        public static T Need<T>(this VisualElement root, string name) where T : VisualElement
         {
             var found = root.Q<T>(name);
             if (found == null) throw new InvalidOperationException("Missing UI element #" + name);

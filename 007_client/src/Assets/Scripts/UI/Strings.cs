@@ -13,7 +13,7 @@ namespace Norrerel.Client.UI
     public static partial class Strings
     {
         /// <summary>Fixed decimals, rounded half away from zero, in invariant format.</summary>
-        public static string Fixed(double value, int digits) =>
+        public static string Fixed(this double value, int digits) =>
             Math.Round(value, digits, MidpointRounding.AwayFromZero).ToString("F" + digits, Inv);
 
         /// <summary>Integer with a grouping point between thousands (1.234 in Turkish).</summary>
@@ -24,7 +24,7 @@ namespace Norrerel.Client.UI
         }
 
         /// <summary>Whole-number display for HP, cargo and counters (never negative).</summary>
-        public static string Count(double value) => Thousands(Math.Max(0, Math.Round(value)));
+        public static string Count(this double value) => Thousands(Math.Max(0, Math.Round(value)));
         static string Ceil(double seconds) => ((long)Math.Ceiling(seconds)).ToString(Inv);
 
         static string Pick(IReadOnlyDictionary<string, string> table, string key, string fallback) =>

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Norrerel.Client.Core;
 
 namespace Norrerel.Client.World;
 

@@ -29,7 +29,7 @@ namespace Norrerel.Client.UI
         private bool _open;
         private bool _inArena;
         private DrillSpec _drill;
-        private DrillTally _tally;
+        private Norrerel.Shared.DrillTally _tally;
         private readonly Dictionary<string, int> _wanted = new Dictionary<string, int>();
         private readonly Dictionary<string, int> _levels = new Dictionary<string, int>();
         private readonly Dictionary<string, Label> _counters = new Dictionary<string, Label>();
@@ -97,7 +97,7 @@ namespace Norrerel.Client.UI
             Render();
         }
 
-        public void SetTally(DrillTally tally)
+        public void SetTally(Norrerel.Shared.DrillTally tally)
         {
             _tally = tally;
             if (_open) DrawBoard();

@@ -17,7 +17,7 @@ namespace Norrerel.Client.UI
     public sealed class MainStripController
     {
         static readonly HashSet<string> OffStrip = new HashSet<string> { "mm-laser", "mm-rocket" };
-        static readonly MainView Blank = new MainView { O = 0, Cd = 0, L = 1 };
+        static readonly MainView Blank = new MainView { Open = 0, Cooldown = 0, Level = 1 };
         readonly VisualElement _root;
         readonly ChipTip _tip = new ChipTip();
         readonly List<StripBox> _boxes = new List<StripBox>();
@@ -82,8 +82,8 @@ namespace Norrerel.Client.UI
                 var box = _boxes[i];
                 var (m, r) = cells[i];
                 var always = m?.Trigger == "always";
-                var open = !always && r.O > 0;
-                var cold = !always && !open && r.Cd > 0;
+                var open = !always && r.Open > 0;
+                var cold = !always && !open && r.Cooldown > 0;
                 var ready = !always && !open && !cold;
                 var counting = m != null && (m.Shots.HasValue || m.Seconds <= 0);
                 Toggle(box.Root, "is-open", always || open);
@@ -98,15 +98,15 @@ namespace Norrerel.Client.UI
                 }
                 else if (open)
                 {
-                    var span = m != null ? Rules.MainSeconds(m, r.L) : r.O;
-                    share = counting || span <= 0 ? 1f : Mathf.Clamp01((float)(r.O / span));
-                    time = counting ? "" : MainModuleText.ClockText(r.O);
+                    var span = m != null ? Rules.MainSeconds(m, r.Level) : r.Open;
+                    share = counting || span <= 0 ? 1f : Mathf.Clamp01((float)(r.Open / span));
+                    time = counting ? "" : MainModuleText.ClockText(r.Open);
                 }
                 else if (cold)
                 {
-                    var span = m != null ? m.Cooldown : (double)r.Cd;
-                    share = span > 0 ? 1f - Mathf.Clamp01((float)(r.Cd / span)) : 0f;
-                    time = MainModuleText.ClockText(r.Cd);
+                    var span = m != null ? m.Cooldown : (double)r.Cooldown;
+                    share = span > 0 ? 1f - Mathf.Clamp01((float)(r.Cooldown / span)) : 0f;
+                    time = MainModuleText.ClockText(r.Cooldown);
                 }
                 else
                 {
@@ -115,7 +115,7 @@ namespace Norrerel.Client.UI
                 }
                 box.SetFill(share);
                 box.SetTime(time);
-                box.SetCount(r.S.HasValue ? Js(r.S.Value) : r.C.HasValue ? Js(r.C.Value) : "");
+                box.SetCount(r.Shots.HasValue ? Js(r.Shots.Value) : r.Charges.HasValue ? Js(r.Charges.Value) : "");
                 if (m != null) box.Tip = MainModuleText.Tip(m, r, false);
             }
 

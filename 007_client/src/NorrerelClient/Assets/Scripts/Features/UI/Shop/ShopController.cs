@@ -145,7 +145,7 @@ namespace Norrerel.Client.UI
                 var card = UiBuild.Div("mk-card", "mk-card--gear", "merge-card", MainModuleText.Tone(module));
                 if (full) card.AddToClassList("is-owned");
                 card.Add(ModuleCardHead(module, Strings.Depot.Pieces.Owned(owned, 3)));
-                card.Add(UiBuild.Text(MainModuleText.Headline(module, level), "mk-gear__blurb"));
+                card.Add(UiBuild.Text(MainModuleText.Headline(module, level, false), "mk-gear__blurb"));
                 var pick = UiBuild.Div("level-pick");
                 var down = UiBuild.Btn("−", () => { _shopLevel[module.Id] = Math.Max(1, level - 1); Render(); },
                     "level-pick__step");
