@@ -27,14 +27,14 @@ namespace UnityEngine.UIElements
         public static bool ClickByName(string name)
         {
             var e = Find(name);
-            if (e == null) return false;
+            if (e == null || !e.enabledInHierarchy) return false;
             var panel = e.elementPanel;
             panel.Layout();
             Vector2 at = e.worldBound.center;
             PointerInput.Hover(e, at);
             PointerInput.Down(e, at);
             PointerInput.Up(e, at);
-            return e.enabledInHierarchy;
+            return true;
         }
 
         /// <summary>Focuses the shown TextField of that name and replaces its text, as typing would
