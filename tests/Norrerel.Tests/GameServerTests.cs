@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using Norrerel.Client.Net;
 using Norrerel.Shared;
 using Xunit;
@@ -9,27 +7,10 @@ namespace Norrerel.Tests;
 /// <summary>The game server stand-in, started in process on a free loopback port, talked to by the client's Session.</summary>
 public class GameServerTests
 {
-    static readonly Lazy<int> Port = new(() =>
-    {
-        var probe = new TcpListener(IPAddress.Loopback, 0);
-        probe.Start();
-        int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-        probe.Stop();
-        new Thread(() => Norrerel.GameServer.Program.Main(new[] { "--port", port.ToString() })) { IsBackground = true }.Start();
-        using var http = new HttpClient();
-        for (int i = 0; i < 200; i++)
-        {
-            try { if (http.GetStringAsync($"http://127.0.0.1:{port}/health").Result.Contains("\"protocol\":40")) return port; }
-            catch (AggregateException) { }
-            Thread.Sleep(50);
-        }
-        throw new TimeoutException("the server stand-in did not start");
-    });
-
     static Session Open(out Func<Func<bool>, bool> pumpUntil)
     {
         var pilot = new PilotChoice { Race = Rules.Races[0], ShipClass = Rules.ShipClasses[0] };
-        var session = new Session($"ws://127.0.0.1:{Port.Value}/play", Rules.HullFor(pilot.Race, pilot.ShipClass),
+        var session = new Session(TestServer.Url, Rules.HullFor(pilot.Race, pilot.ShipClass),
             new MemorySessionStore(), () => new NativeWebSocketTransport());
         session.Start();
         pumpUntil = done =>

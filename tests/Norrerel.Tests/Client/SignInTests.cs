@@ -1,0 +1,44 @@
+using Xunit;
+
+namespace Norrerel.Tests.Client;
+
+public class SignInTests
+{
+    [Fact]
+    public void RegisteredPilotChoosesACharacterThenSignsInAgainByPassword()
+    {
+        string pilot = PlayerRun.NewPilot();
+        var first = PlayerRun.Play(PlayerRun.Register(pilot) + "screen\n");
+        Assert.Contains("[game] signed in", first.Out);
+        Assert.Contains($"Label#stat-pilot \"{pilot}\"", first.LastScreen);
+        Assert.Contains("Label#sector-name \"A-1\"", first.LastScreen);
+        Assert.DoesNotContain("Exception", first.Log + first.Out);
+
+        var again = PlayerRun.Play($"""
+            wait 6
+            screen
+            type signin-username {pilot}
+            type signin-password secret-{pilot}
+            click signin-submit
+            wait 5
+            screen
+            """);
+        Assert.Contains("TextField#signin-username", again.Out);
+        Assert.Contains($"Label#stat-pilot \"{pilot}\"", again.LastScreen);
+    }
+
+    [Fact]
+    public void WrongPasswordShowsTheRefusalOnTheSignInView()
+    {
+        var run = PlayerRun.Play("""
+            wait 6
+            type signin-username nobody-here
+            type signin-password wrong
+            click signin-submit
+            wait 3
+            screen
+            """);
+        Assert.Contains("Label#signin-error \"Kullanıcı adı ya da parola yanlış\"", run.LastScreen);
+        Assert.DoesNotContain("[game] signed in", run.Out);
+    }
+}
