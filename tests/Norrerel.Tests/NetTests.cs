@@ -69,6 +69,7 @@ public class NetTests
         string closed = null;
         session.SignedIn += () => signedIn = true;
         session.Events.Closed += reason => closed = reason;
+        session.Look = () => "gold";
         session.Start();
         Assert.True(session.SubmitPassword("ada", "pw", false));
 
@@ -96,6 +97,7 @@ public class NetTests
         Assert.Equal(Rules.ProtocolVersion, hello.Version);
         var auth = Assert.IsType<CredentialsPassword>(hello.Auth);
         Assert.Equal(("ada", "pw"), (auth.Username, auth.Password));
+        Assert.Equal("gold", hello.Look);
 
         await Say($"{{\"t\":\"welcome\",\"you\":7,\"tick\":100,\"token\":\"tok\",\"race\":\"{pilot.Race}\",\"shipClass\":\"{pilot.ShipClass}\",\"sector\":\"{Rules.HomeSector.Id}\",\"players\":[{{\"id\":7,\"name\":\"ada\",\"ship\":\"s\"}}]}}");
         PumpUntil(() => signedIn);

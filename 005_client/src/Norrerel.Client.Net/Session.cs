@@ -62,6 +62,9 @@ namespace Norrerel.Client.Net
         /// <summary>Whether the page is hidden; passed to each Link.</summary>
         public Func<bool> Hidden;
 
+        /// <summary>The look this device asks for in each hello; null or a null answer asks for none.</summary>
+        public Func<string> Look;
+
         /// <summary>Fires when the account screen should be shown. The argument is the refusal
         /// reason, null when there is none.</summary>
         public event Action<string> CredentialsRequired;
@@ -210,6 +213,7 @@ namespace Norrerel.Client.Net
 
         private void Knock(Identity identity)
         {
+            identity.Look = Look?.Invoke();
             attempt = identity;
             settled = false;
             this.State = SessionState.Connecting;

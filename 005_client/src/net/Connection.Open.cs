@@ -16,6 +16,7 @@ namespace Norrerel.Client.Net
                 Auth = identity.Auth,
                 Name = identity.Name,
                 Pilot = identity.Pilot,
+                Look = identity.Look,
             });
         }
     }

@@ -13,6 +13,7 @@ namespace Norrerel.Client.Net
         public Credentials Auth;
         public string Name;
         public PilotChoice Pilot;
+        public string Look;
 
         public static Identity WithCredentials(Credentials auth, PilotChoice pilot = null)
             => new Identity { Auth = auth, Pilot = pilot };
@@ -21,7 +22,7 @@ namespace Norrerel.Client.Net
             => new Identity { Name = name, Pilot = pilot };
 
         public Identity WithPilot(PilotChoice pilot)
-            => new Identity { Auth = Auth, Name = Name, Pilot = pilot };
+            => new Identity { Auth = Auth, Name = Name, Pilot = pilot, Look = Look };
     }
 
     /// One battle-server connection managed over the [ISocketTransport].

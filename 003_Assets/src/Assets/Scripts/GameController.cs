@@ -1176,6 +1176,7 @@ namespace Norrerel.Client.Core
                 return;
             }
             Debug.Log("[game] server " + session.Url);
+            session.Look = () => LookPrefs.Wire;
             session.CredentialsRequired += OnCredentialsRequired;
             session.CharacterRequired += OnCharacterRequired;
             session.Connecting += () => signIn?.Connecting();
