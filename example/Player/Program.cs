@@ -105,7 +105,7 @@ static class Player
         return library;
     }
 
-    // One script line: wait SECONDS | click NAME | type NAME TEXT | key KEYNAME | point X Y | screen | # comment
+    // One script line: wait SECONDS | click NAME (or shown TEXT) | type NAME TEXT | key KEYNAME | point X Y | screen | # comment
     static void Do(string line)
     {
         if (line.Length == 0 || line[0] == '#') return;
@@ -117,7 +117,7 @@ static class Player
                 int rate = Application.targetFrameRate > 0 ? Application.targetFrameRate : 60;
                 EngineHost.Run(Math.Max(1, (int)(Number(w[1]) * rate)));
                 return;
-            case "click": done = UiHost.ClickByName(w[1]); break;
+            case "click": done = UiHost.ClickByName(line.Substring(6).Trim()); break;
             case "type": done = UiHost.Type(w[1], w.Length > 2 ? w[2] : ""); break;
             case "key":
                 var key = Enum.Parse<KeyCode>(w[1], true);

@@ -152,6 +152,9 @@ namespace Norrerel.GameServer
             Rules.StepShip(pilot.Ship, flying, Dt, Rules.PlayerBoundsOf(field.Bounds));
             Rules.FaceShip(pilot.Ship, flying, Dt, pilot.FaceYaw);
             Rules.StepVitals(pilot.Vitals, pilot.VitalsConfig, Dt);
+            // Crates within reach of the hull (and its loot magnet) are picked up as it flies over them.
+            foreach (var crate in field.Crates.Where(c => JsNumbers.Hypot(c.X - pilot.Ship.X, c.Z - pilot.Ship.Z) <= CrateReach + pilot.Hull.LootMagnet).ToList())
+                Pick(pilot, crate.Id);
 
             pilot.FireCooldown -= Dt;
             if ((pilot.Firing || pilot.Burst > 0) && pilot.FireCooldown <= 0 && !mods.Stunned) Fire(field, pilot);

@@ -31,7 +31,7 @@ namespace Norrerel.GameServer
         readonly List<Clan> clans = new List<Clan>();
         readonly List<MarketListing> listings = new List<MarketListing>();
         MarketDesk desk;
-        int nextListing = 1;
+        int nextListing = 1, nextClan = 1;
 
         MarketDesk Desk() => desk ??= new MarketDesk
         {
@@ -109,6 +109,7 @@ namespace Norrerel.GameServer
                     else if (other.Account.Race != pilot.Account.Race) refused = "other-race";
                     else if (other.Party != null) refused = "already-grouped";
                     else if (pilot.Party != null && pilot.Party.Leader != pilot) refused = "not-leader";
+                    else if (pilot.Party != null && pilot.Party.Members.Count >= 5) refused = "full";
                     else
                     {
                         other.Invite = pilot;
@@ -191,9 +192,9 @@ namespace Norrerel.GameServer
         string ReserveClan(Pilot pilot, string name, string tag)
         {
             if (pilot.Account.Clan != null) return "clan-member";
-            if (clans.Any(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase) || string.Equals(c.Tag, tag, StringComparison.OrdinalIgnoreCase)))
-                return "clan-taken";
-            var clan = new Clan { Id = "c" + (clans.Count + 1), Name = name, Tag = tag, Race = pilot.Account.Race };
+            if (clans.Any(c => Rules.ClanKey(c.Name) == Rules.ClanKey(name))) return "clan-name-taken";
+            if (clans.Any(c => Rules.ClanKey(c.Tag) == Rules.ClanKey(tag))) return "clan-tag-taken";
+            var clan = new Clan { Id = "c" + nextClan++, Name = name, Tag = tag, Race = pilot.Account.Race };
             clan.Roles[pilot.Account] = "leader";
             clans.Add(clan);
             pilot.Account.Clan = clan;
@@ -263,7 +264,7 @@ namespace Norrerel.GameServer
             switch (act.Do)
             {
                 case "list":
-                    list = clans.Where(c => act.Query == null || c.Name.Contains(act.Query, StringComparison.OrdinalIgnoreCase) || c.Tag.Contains(act.Query, StringComparison.OrdinalIgnoreCase))
+                    list = clans.Where(c => act.Query == null || Rules.ClanKey(c.Name).Contains(Rules.ClanKey(act.Query)) || Rules.ClanKey(c.Tag).Contains(Rules.ClanKey(act.Query)))
                         .Select(Card).ToList();
                     break;
                 case "apply":
@@ -276,11 +277,11 @@ namespace Norrerel.GameServer
                     break;
                 case "accept":
                 case "reject":
-                    if (!officer) refused = "not-officer";
+                    if (!officer) refused = "clan-not-allowed";
                     else if (other == null || !mine.Applications.Remove(other)) refused = "no-application";
                     else if (act.Do == "accept")
                     {
-                        if (other.Clan != null) refused = "clan-member";
+                        if (other.Clan != null) refused = "clan-other";
                         else if (mine.Roles.Count >= Rules.ClanCapacity(Rules.ClanLevelForXp(mine.Xp))) refused = "clan-full";
                         else
                         {
@@ -292,7 +293,7 @@ namespace Norrerel.GameServer
                     break;
                 case "leave":
                     if (mine == null) refused = "clan-none";
-                    else if (mine.Roles[account] == "leader" && mine.Roles.Count > 1) refused = "leader-stays";
+                    else if (mine.Roles[account] == "leader" && mine.Roles.Count > 1) refused = "clan-leader-leaves";
                     else
                     {
                         mine.Roles.Remove(account);
@@ -304,19 +305,19 @@ namespace Norrerel.GameServer
                 case "promote":
                 case "demote":
                 case "lead":
-                    if (!officer) refused = "not-officer";
+                    if (!officer) refused = "clan-not-allowed";
                     else if (other == null || other.Clan != mine || other == account) refused = "not-member";
                     else if (act.Do == "kick") { mine.Roles.Remove(other); SetClan(other, null); }
-                    else if (mine.Roles[account] != "leader") refused = "not-leader";
+                    else if (mine.Roles[account] != "leader") refused = "clan-not-allowed";
                     else if (act.Do == "lead") { mine.Roles[account] = "officer"; mine.Roles[other] = "leader"; }
                     else mine.Roles[other] = act.Do == "promote" ? "officer" : "member";
                     break;
                 case "describe":
-                    if (!officer) refused = "not-officer";
+                    if (!officer) refused = "clan-not-allowed";
                     else mine.Description = act.Text ?? "";
                     break;
                 case "disband":
-                    if (mine == null || mine.Roles[account] != "leader") refused = "not-leader";
+                    if (mine == null || mine.Roles[account] != "leader") refused = "clan-not-allowed";
                     else
                     {
                         clans.Remove(mine);
@@ -333,11 +334,22 @@ namespace Norrerel.GameServer
                 Mine = Mine(account),
                 List = list,
                 Detail = detail,
-                Done = refused == null ? act.Do : null,
+                Done = refused == null ? Said(act.Do) : null,
                 Refused = refused,
                 Applied = clans.Where(c => c.Applications.ContainsKey(account)).Select(c => c.Id).ToList(),
             };
         }
+
+        // What was done, in the server's Turkish (the client shows it as server text); a list or a card says nothing.
+        static string Said(string done) => done switch
+        {
+            "apply" => "Başvurun gönderildi.", "withdraw" => "Başvurun geri çekildi.",
+            "accept" => "Başvuru kabul edildi.", "reject" => "Başvuru reddedildi.",
+            "leave" => "Birlikten ayrıldın.", "kick" => "Pilot birlikten çıkarıldı.",
+            "promote" => "Pilot subay yapıldı.", "demote" => "Pilot üyeliğe indirildi.",
+            "lead" => "Liderlik devredildi.", "describe" => "Açıklama kaydedildi.", "disband" => "Birlik dağıtıldı.",
+            _ => null,
+        };
 
         #endregion
     }

@@ -73,8 +73,10 @@ namespace Norrerel.GameServer
         const string NeedChoice = "new pilot: choose a race and class first";
         static readonly double Dt = Rules.TickMs / 1000.0;
 
-        // The rules name no hull hit radius and no pilot respawn delay; the stand-in picks these.
+        // The rules name no hull hit radius, crate reach or pilot respawn delay; the stand-in picks these
+        // (the reach is the client's own for asking for a bonus box).
         const double ShipRadius = 14;
+        const double CrateReach = 24;
         const double RespawnSeconds = 5;
 
         readonly object gate = new object();
@@ -513,7 +515,7 @@ namespace Norrerel.GameServer
             pilot.Drill = null;
             pilot.Tally = null;
             fields.Remove(pilot.FieldKey);
-            GoHome(pilot);
+            Place(pilot, pilot.Sector, pilot.Sector, pilot.Ship.X, pilot.Ship.Z, pilot.Ship.Heading);   // the field is emptied; the pilot stays in the arena
             pilot.Peer.Send(new DrillMessage { Spec = null });
         }
 

@@ -50,7 +50,7 @@ namespace UnityEngine.UIElements
         {
             if (root == null)
             {
-                root = new TemplateContainer { name = gameObject.name + "-container" };
+                root = new TemplateContainer { name = gameObject.name + "-container", pickingMode = PickingMode.Ignore };
                 root.style.position = Position.Absolute;
                 root.style.left = root.style.top = root.style.right = root.style.bottom = 0f;
             }

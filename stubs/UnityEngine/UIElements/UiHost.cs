@@ -17,12 +17,14 @@ namespace UnityEngine.UIElements
             .Where(d => d.rootVisualElement?.panel != null)
             .OrderBy(d => d.panelSettings.sortingOrder).ThenBy(d => d.sortingOrder);
 
-        // The shown element with this name, looked for from the topmost document down.
+        // The shown element with this name (else the first button showing this text, or its label), looked for from the topmost document down.
         static VisualElement Find(string name) => Documents.Reverse()
             .SelectMany(d => d.rootVisualElement.Query<VisualElement>(name).ToList())
-            .FirstOrDefault(e => e.displayedInHierarchy);
+            .FirstOrDefault(e => e.displayedInHierarchy) ?? Documents.Reverse()
+            .SelectMany(d => d.rootVisualElement.Query<TextElement>().ToList())
+            .FirstOrDefault(e => e.displayedInHierarchy && e.text == name && (e is Button || e.parent is Button));
 
-        /// <summary>Clicks the shown element of that name at its centre: pointer enter, down, up, then click.
+        /// <summary>Clicks the shown element of that name (or text) at its centre: pointer enter, down, up, then click.
         /// False when no such element is shown or it is disabled (a disabled element ignores the press).</summary>
         public static bool ClickByName(string name)
         {

@@ -174,6 +174,7 @@ namespace Norrerel.Client.UI
             var stored = SignInStore.StoredChoice();
             if (stored != null) { _race = stored.race; _shipClass = stored.shipClass; }
             _choosing = true;
+            _registering = false;               // the account is made: a later ask is a sign-in
             ShowOnly(_characterPanel);
             UiText.Show(_root, true);
             RenderCharacter();

@@ -24,7 +24,7 @@ namespace Norrerel.Client.UI
         }
 
         /// <summary>Whole-number display for HP, cargo and counters (never negative).</summary>
-        public static string Count(this double value) => Thousands(Math.Max(0, Math.Round(value)));
+        public static string Count(this double value) => Thousands(Math.Max(0, Math.Round(value, MidpointRounding.AwayFromZero)));
         static string Ceil(double seconds) => ((long)Math.Ceiling(seconds)).ToString(Inv);
 
         static string Pick(IReadOnlyDictionary<string, string> table, string key, string fallback) =>

@@ -1,0 +1,39 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Norrerel.Tests.Client;
+
+public class CombatTests
+{
+    [Fact]
+    public void AutoPilotDestroysACreatureAndPicksUpTheCrateItDrops()
+    {
+        // The mender's hull carries a loot magnet; circling its target, it is in reach of the crate the kill drops.
+        string pilot = PlayerRun.NewPilot();
+        string script = string.Concat(Enumerable.Repeat("wait 2\nscreen\n", 45));
+        var run = PlayerRun.Play(script, $"-vsuser {pilot} -vspass secret-{pilot} -vsregister -vsclass mender -vsfight -vsorbit 40", seconds: 150);
+        string seen = string.Join(" | ", run.Out.Split('\n').Where(l => l.Contains("target-meta") || l.Contains("stat-xp") || l.Contains("Label \"")).Distinct());
+        Assert.Contains("[auto] locked creature", run.Out);
+        Assert.True(Regex.IsMatch(run.Out, "Label \"[\\w ]+ yok edildi  \\+\\d+ ★\""), "no kill in the killfeed: " + seen);
+        Assert.True(Regex.IsMatch(run.Out, "Label \"(Bonus kutusundan \\+\\d+ ★|[\\w ]+ toplandı)\""), "no haul: " + seen);
+        Assert.DoesNotMatch("Label#stat-xp \"0\"", run.LastScreen);
+        Assert.DoesNotMatch("Label#stat-credits \"0\"", run.LastScreen);
+    }
+
+    [Fact]
+    public void NewPilotsAbilitiesAndSideModulesAnswerLocked()
+    {
+        // Abilities open at levels 5/10/15 and side modules are bought at the market: a new pilot is told so.
+        var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + """
+            key Tab
+            key Q
+            key Alpha6
+            wait 0.5
+            screen
+            """);
+        Assert.Contains("Label \"sv5\"", run.LastScreen);
+        Assert.Contains("Label \"Pür Dikkat — 5. seviyede açılır\"", run.LastScreen);
+        Assert.Contains("Label \"EBR sende yok — Market'ten alınır\"", run.LastScreen);
+        Assert.Contains("Label#stat-level \"1\"", run.LastScreen);
+    }
+}
