@@ -41,7 +41,7 @@ namespace UnityEngine.UIElements
             int longest = 0;
             foreach (var line in lines) longest = Math.Max(longest, line.Length);
             float size = resolvedStyle.fontSize;
-            float spacing = inline.letterSpacing.keyword == StyleKeyword.Undefined ? inline.letterSpacing.value.value : 0f;
+            float spacing = computed.letterSpacing.keyword == StyleKeyword.Undefined ? computed.letterSpacing.value.value : 0f;
             return new Vector2(longest * (size * 0.6f + spacing), lines.Length * Mathf.Ceil(size * 1.2f));
         }
 

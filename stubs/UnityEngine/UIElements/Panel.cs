@@ -206,7 +206,7 @@ namespace UnityEngine.UIElements
         internal void Update()
         {
             var resolved = new List<VisualElement>();
-            Walk(visualTree, e => { if (e.styleDirty) { e.styleDirty = false; if (e.inline.custom != null) resolved.Add(e); } });
+            Walk(visualTree, e => { if (e.ruled != null) e.Merge(); if (e.styleDirty) { e.styleDirty = false; if (e.computed.custom != null) resolved.Add(e); } });
             foreach (var e in resolved)
                 using (var evt = new CustomStyleResolvedEvent { customStyle = e.customStyle }) e.SendEvent(evt);
             Layout();
@@ -262,7 +262,7 @@ namespace UnityEngine.UIElements
                 if (row) kids = new Vector2(kids.x + k.x, Mathf.Max(kids.y, k.y));
                 else kids = new Vector2(Mathf.Max(kids.x, k.x), kids.y + k.y);
             }
-            float w = Px(e.inline.width), h = Px(e.inline.height);
+            float w = Px(e.computed.width), h = Px(e.computed.height);
             var size = new Vector2(float.IsNaN(w) ? Mathf.Max(content.x, kids.x) + Edge(e, true) : w,
                                    float.IsNaN(h) ? Mathf.Max(content.y, kids.y) + Edge(e, false) : h);
             return measured[e] = size;
@@ -287,7 +287,7 @@ namespace UnityEngine.UIElements
             float used = 0f, grow = 0f;
             foreach (var kid in flow)
             {
-                var s = kid.inline;
+                var s = kid.computed;
                 Vector2 m = measured[kid], margin = Margins(kid);
                 float w = Set(s.width) ? s.width.value.Of(inner.x) : row ? m.x : Stretches(e, kid) ? inner.x - margin.x : m.x;
                 float h = Set(s.height) ? s.height.value.Of(inner.y) : !row ? m.y : Stretches(e, kid) ? inner.y - margin.y : m.y;
@@ -297,7 +297,7 @@ namespace UnityEngine.UIElements
             }
             float free = (row ? inner.x : inner.y) - used, lead = 0f, gap = 0f;
             if (grow <= 0f && free > 0f)
-                switch (e.inline.justifyContent.keyword == StyleKeyword.Undefined ? e.inline.justifyContent.value : Justify.FlexStart)
+                switch (e.computed.justifyContent.keyword == StyleKeyword.Undefined ? e.computed.justifyContent.value : Justify.FlexStart)
                 {
                     case Justify.Center: lead = free / 2f; break;
                     case Justify.FlexEnd: lead = free; break;
@@ -319,7 +319,7 @@ namespace UnityEngine.UIElements
                 float crossFree = row ? inner.y - size.y - kr.marginTop - kr.marginBottom : inner.x - size.x - kr.marginLeft - kr.marginRight;
                 float cross = AlignOf(e, kid) switch { Align.Center => crossFree / 2f, Align.FlexEnd => crossFree, _ => 0f };
                 Vector2 pos = row ? new Vector2(at + kr.marginLeft, cross + kr.marginTop) : new Vector2(cross + kr.marginLeft, at + kr.marginTop);
-                pos += origin + new Vector2(Set(kid.inline.left) ? kid.inline.left.value.Of(inner.x) : 0f, Set(kid.inline.top) ? kid.inline.top.value.Of(inner.y) : 0f);
+                pos += origin + new Vector2(Set(kid.computed.left) ? kid.computed.left.value.Of(inner.x) : 0f, Set(kid.computed.top) ? kid.computed.top.value.Of(inner.y) : 0f);
                 at += (row ? size.x + kr.marginLeft + kr.marginRight : size.y + kr.marginTop + kr.marginBottom) + gap;
                 Place(kid, new Rect(pos, size));
             }
@@ -330,7 +330,7 @@ namespace UnityEngine.UIElements
             {
                 if (kid.resolvedStyle.display == DisplayStyle.None) { if (!Same(kid.localLayout, default)) { moved.Add((kid, kid.localLayout)); kid.localLayout = default; } continue; }
                 if (InFlow(kid)) continue;
-                var s = kid.inline;
+                var s = kid.computed;
                 Vector2 m = measured[kid];
                 float Axis(StyleLength size, StyleLength start, StyleLength end, float whole, float natural)
                     => Set(size) ? size.value.Of(whole) : Set(start) && Set(end) ? whole - start.value.Of(whole) - end.value.Of(whole) : natural;
@@ -342,8 +342,8 @@ namespace UnityEngine.UIElements
         }
 
         static Align AlignOf(VisualElement parent, VisualElement kid) =>
-            kid.inline.alignSelf.keyword == StyleKeyword.Undefined && kid.inline.alignSelf.value != Align.Auto ? kid.inline.alignSelf.value
-            : parent.inline.alignItems.keyword == StyleKeyword.Undefined ? parent.inline.alignItems.value : Align.Stretch;
+            kid.computed.alignSelf.keyword == StyleKeyword.Undefined && kid.computed.alignSelf.value != Align.Auto ? kid.computed.alignSelf.value
+            : parent.computed.alignItems.keyword == StyleKeyword.Undefined ? parent.computed.alignItems.value : Align.Stretch;
 
         static bool Stretches(VisualElement parent, VisualElement kid) => AlignOf(parent, kid) == Align.Stretch;
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UI Toolkit (UnityEngine.UIElements): inline style values, the inline style and
-// the resolved style (read from the inline style and the last layout pass; there are no style sheets).
+// the resolved style (read from the style in effect - inline values over style sheet rules - and the last layout pass).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -348,6 +348,17 @@ namespace UnityEngine.UIElements
             }
         }
 
+        // Copies the values set in another style over this one (an element's inline values over its rules').
+        internal void Overlay(InlineStyle top)
+        {
+            foreach (var property in typeof(InlineStyle).GetProperties())
+            {
+                object value = property.GetValue(top);
+                if (!Equals(value.GetType().GetField("keyword").GetValue(value), StyleKeyword.Null)) property.SetValue(this, value);
+            }
+            if (top.custom != null) foreach (var pair in top.custom) (custom ??= new Dictionary<string, string>())[pair.Key] = pair.Value;
+        }
+
         void Set(string cssName, string value)
         {
             var property = typeof(InlineStyle).GetProperty(Camel(cssName));
@@ -453,7 +464,7 @@ namespace UnityEngine.UIElements
     {
         readonly VisualElement e;
         public ResolvedStyle(VisualElement element) { e = element; }
-        InlineStyle s => e.inline;
+        InlineStyle s => e.computed;
         float ParentWidth => e.hierarchyParent?.layout.width ?? 0f;
         float L(StyleLength v, float whole = 0f) => v.keyword == StyleKeyword.Undefined ? v.value.Of(whole) : 0f;
         static float F(StyleFloat v, float fallback = 0f) => v.keyword == StyleKeyword.Undefined ? v.value : fallback;
@@ -467,7 +478,7 @@ namespace UnityEngine.UIElements
             get
             {
                 for (var x = e; x != null; x = x.hierarchyParent)
-                    if (x.inline.visibility.keyword == StyleKeyword.Undefined) return x.inline.visibility.value;
+                    if (x.computed.visibility.keyword == StyleKeyword.Undefined) return x.computed.visibility.value;
                 return Visibility.Visible;
             }
         }
@@ -494,7 +505,7 @@ namespace UnityEngine.UIElements
             get
             {
                 for (var x = e; x != null; x = x.hierarchyParent)
-                    if (x.inline.fontSize.keyword == StyleKeyword.Undefined) return x.inline.fontSize.value.value;
+                    if (x.computed.fontSize.keyword == StyleKeyword.Undefined) return x.computed.fontSize.value.value;
                 return 12f;
             }
         }
@@ -503,7 +514,7 @@ namespace UnityEngine.UIElements
             get
             {
                 for (var x = e; x != null; x = x.hierarchyParent)
-                    if (x.inline.color.keyword == StyleKeyword.Undefined) return x.inline.color.value;
+                    if (x.computed.color.keyword == StyleKeyword.Undefined) return x.computed.color.value;
                 return Color.black;
             }
         }

@@ -75,7 +75,7 @@ namespace UnityEngine.UIElements
 
         static void Write(StringBuilder text, VisualElement e, int depth)
         {
-            if (e.resolvedStyle.display == DisplayStyle.None || e.inline.visibility.keyword == StyleKeyword.Undefined && e.inline.visibility.value == Visibility.Hidden) return;
+            if (e.resolvedStyle.display == DisplayStyle.None || e.computed.visibility.keyword == StyleKeyword.Undefined && e.computed.visibility.value == Visibility.Hidden) return;
             string shown = e switch
             {
                 TextField f => f.value.Length == 0 ? "" : f.isPasswordField ? new string(f.maskChar, f.value.Length) : f.value,

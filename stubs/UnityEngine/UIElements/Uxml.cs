@@ -1,13 +1,14 @@
 // Stand-in for Unity's UI Toolkit (UnityEngine.UIElements): VisualTreeAsset read from a UXML file, and the
 // [UxmlElement]/[UxmlAttribute] attributes. Elements are made by type name (the standard controls and any
 // [UxmlElement] class of a loaded assembly); attributes set the property of the same name; `style` is inline CSS.
-// Style sheets (<Style src>) are not read.
+// A <Style src> attaches a StyleSheet (USS rules, see below) to the element it stands in.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 
 namespace UnityEngine.UIElements
@@ -59,7 +60,8 @@ namespace UnityEngine.UIElements
             {
                 if (x.Name.LocalName == "Template")
                     templates[(string)x.Attribute("name")] = FromFile(Path.Combine(folder, ((string)x.Attribute("src")).Split('?')[0]));
-                else if (x.Name.LocalName != "Style")
+                else if (x.Name.LocalName == "Style") AddSheet(target, x);
+                else
                 {
                     var e = Build(x, templates);
                     if (e != null) target.Add(e);
@@ -82,11 +84,19 @@ namespace UnityEngine.UIElements
                 if (!a.IsNamespaceDeclaration && a.Name.LocalName != "template") Apply(e, a.Name.LocalName, a.Value);
             foreach (var child in x.Elements())
             {
+                if (child.Name.LocalName == "Style") AddSheet(e, child);
                 if (child.Name.LocalName == "Style" || child.Name.LocalName == "AttributeOverrides") continue;
                 var kid = Build(child, templates);
                 if (kid != null) e.Add(kid);
             }
             return e;
+        }
+
+        // <Style src="X.uss" />: the sheet (path relative to this UXML file) applies to the element and all below it.
+        void AddSheet(VisualElement e, XElement style)
+        {
+            (e.styleSheetList ??= new List<StyleSheet>()).Add(StyleSheet.FromFile(Path.Combine(folder, ((string)style.Attribute("src")).Split('?')[0])));
+            e.RestyleTree();
         }
 
         static void Apply(VisualElement e, string attribute, string value)
@@ -149,5 +159,33 @@ namespace UnityEngine.UIElements
             }
             return found;
         }
+    }
+
+    /// <summary>A USS file: rules "selector { name: value; ... }" (declarations as in an inline style), in order,
+    /// the selector a compound of a type name, #name and .class parts (no combinators); /* comments */ are skipped.</summary>
+    public class StyleSheet : ScriptableObject
+    {
+        readonly List<(string type, string name, string[] classes, string declarations)> rules = new List<(string, string, string[], string)>();
+
+        public static StyleSheet FromFile(string path)
+        {
+            var sheet = CreateInstance<StyleSheet>();
+            sheet.name = Path.GetFileNameWithoutExtension(path);
+            string text = Regex.Replace(File.ReadAllText(path), @"/\*.*?\*/", "", RegexOptions.Singleline);
+            foreach (Match rule in Regex.Matches(text, @"([^{}]*)\{([^}]*)\}"))
+            {
+                var selector = Regex.Match(rule.Groups[1].Value.Trim(), @"^([\w-]*)((?:[.#][\w-]+)*)$");
+                if (!selector.Success) { Debug.LogWarning("USS " + sheet.name + ": selector not supported: " + rule.Groups[1].Value.Trim()); continue; }
+                var parts = Regex.Matches(selector.Groups[2].Value, @"([.#])([\w-]+)");
+                sheet.rules.Add((selector.Groups[1].Value, parts.FirstOrDefault(p => p.Groups[1].Value == "#")?.Groups[2].Value,
+                    parts.Where(p => p.Groups[1].Value == ".").Select(p => p.Groups[2].Value).ToArray(), rule.Groups[2].Value));
+            }
+            return sheet;
+        }
+
+        // The declarations of the rules that match the element, in order.
+        internal IEnumerable<string> Match(VisualElement e) =>
+            rules.Where(r => (r.type.Length == 0 || r.type == e.GetType().Name) && (r.name == null || r.name == e.name) && r.classes.All(e.ClassListContains))
+                .Select(r => r.declarations);
     }
 }

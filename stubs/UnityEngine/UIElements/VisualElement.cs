@@ -1,4 +1,4 @@
-// Stand-in for Unity's UI Toolkit (UnityEngine.UIElements): the VisualElement tree, its classes, inline style,
+// Stand-in for Unity's UI Toolkit (UnityEngine.UIElements): the VisualElement tree, its classes, inline style and style sheets,
 // layout rectangles (from the stand-in's layout pass), callbacks, focus, pointer capture and scheduling.
 using System;
 using System.Collections.Generic;
@@ -117,6 +117,7 @@ namespace UnityEngine.UIElements
             child.hierarchyParent = into;
             child.logicalParent = this;
             child.SetPanel(into.elementPanel);
+            child.RestyleTree();
         }
 
         public void Remove(VisualElement element)
@@ -182,17 +183,47 @@ namespace UnityEngine.UIElements
         }
 
         // --- classes ---
-        public void AddToClassList(string className) { if (!classes.Contains(className)) classes.Add(className); }
-        public void RemoveFromClassList(string className) => classes.Remove(className);
+        public void AddToClassList(string className) { if (!classes.Contains(className)) { classes.Add(className); Restyle(); } }
+        public void RemoveFromClassList(string className) { if (classes.Remove(className)) Restyle(); }
         public void ToggleInClassList(string className) => EnableInClassList(className, !ClassListContains(className));
         public void EnableInClassList(string className, bool enable) { if (enable) AddToClassList(className); else RemoveFromClassList(className); }
         public bool ClassListContains(string cls) => classes.Contains(cls);
         public IEnumerable<string> GetClasses() => classes.ToArray();
 
+        // --- style sheets: the ones attached here (UXML <Style>) and above apply; inline values win over their rules ---
+        internal List<StyleSheet> styleSheetList;
+        internal List<string> ruled;   // declarations of the matching rules, outermost sheet first (null: none match)
+        InlineStyle merged;
+        internal InlineStyle computed => merged ?? inline;
+
+        internal void Restyle()
+        {
+            var above = new Stack<VisualElement>();
+            for (var e = this; e != null; e = e.hierarchyParent) if (e.styleSheetList != null) above.Push(e);
+            var found = new List<string>();
+            foreach (var e in above) foreach (var sheet in e.styleSheetList) found.AddRange(sheet.Match(this));
+            bool had = ruled != null;
+            ruled = found.Count > 0 ? found : null;
+            Merge();
+            if (had || ruled != null) styleDirty = repaintDirty = true;
+        }
+
+        internal void RestyleTree() { Restyle(); foreach (var kid in kids) kid.RestyleTree(); }
+
+        // The style in effect: the rules' values, then the inline ones over them (redone each panel update).
+        internal void Merge()
+        {
+            if (ruled == null) { merged = null; return; }
+            var style = new InlineStyle();
+            foreach (var declarations in ruled) style.Apply(declarations);
+            style.Overlay(inline);
+            merged = style;
+        }
+
         // --- style and state ---
         public IStyle style => inline;
         public IResolvedStyle resolvedStyle => resolved ??= new ResolvedStyle(this);
-        internal ICustomStyle customStyle => new CustomStyle(inline.custom);
+        internal ICustomStyle customStyle => new CustomStyle(computed.custom);
         public IPanel panel => elementPanel;
         public bool enabledSelf => enabled;
         public bool enabledInHierarchy
@@ -236,11 +267,12 @@ namespace UnityEngine.UIElements
         Vector2 ToParent(Vector2 p)
         {
             Vector2 at = localLayout.position, size = localLayout.size, origin = size * 0.5f;
-            if (inline.transformOrigin.keyword == StyleKeyword.Undefined)
-                origin = new Vector2(inline.transformOrigin.value.x.Of(size.x), inline.transformOrigin.value.y.Of(size.y));
-            if (inline.translate.keyword == StyleKeyword.Undefined)
-                at += new Vector2(inline.translate.value.x.Of(size.x), inline.translate.value.y.Of(size.y));
-            Vector2 scale = inline.scale.keyword == StyleKeyword.Undefined ? (Vector2)inline.scale.value.value : Vector2.one;
+            var s = computed;
+            if (s.transformOrigin.keyword == StyleKeyword.Undefined)
+                origin = new Vector2(s.transformOrigin.value.x.Of(size.x), s.transformOrigin.value.y.Of(size.y));
+            if (s.translate.keyword == StyleKeyword.Undefined)
+                at += new Vector2(s.translate.value.x.Of(size.x), s.translate.value.y.Of(size.y));
+            Vector2 scale = s.scale.keyword == StyleKeyword.Undefined ? (Vector2)s.scale.value.value : Vector2.one;
             return at + origin + Vector2.Scale(p - origin, scale);
         }
 
