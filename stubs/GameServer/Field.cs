@@ -333,6 +333,7 @@ namespace Norrerel.GameServer
                     pilot.Account.Kills += 1;
                     JsonBump(pilot.Account.Ledger.Creatures, hostile.Config.Id);
                     if (pilot.Tally != null) { pilot.Tally.Kills += 1; pilot.Tally.Alive = Math.Max(0, pilot.Tally.Alive - 1); }
+                    Gather(pilot, field, hostile);
                 }
                 DropCrate(field, state.Ship.X, state.Ship.Z);
             }
@@ -362,6 +363,22 @@ namespace Norrerel.GameServer
             var deaths = pilot.Account.Ledger.Deaths;
             if (by != null) JsonBump(deaths.Creatures, by.Config.Id); else deaths.Other += 1;
             if (pilot.Tally != null) pilot.Tally.Deaths += 1;
+        }
+
+        /// <summary>The materials a kill yields (the sector's and the creature's drop rules), into the hold while it has room.</summary>
+        void Gather(Pilot pilot, Field field, Hostile hostile)
+        {
+            var hold = pilot.Account.Inventory.Hold;
+            double gained = 0;
+            foreach (var drop in Rules.MaterialDropsFor(field.Sector.Id, hostile.Config.Species, hostile.Config.Variant))
+            {
+                if (random.NextDouble() >= drop.Chance) continue;
+                double count = Math.Min(Math.Floor(drop.Min + random.NextDouble() * (drop.Max - drop.Min + 1)), Rules.HoldCapacity - Rules.MaterialTotal(hold));
+                if (count <= 0) continue;
+                hold[drop.Id] = (hold.TryGetValue(drop.Id, out var had) ? had : 0) + count;
+                gained += count;
+            }
+            if (gained > 0) SendOutfit(pilot, null);
         }
 
         /// <summary>A crate where a hostile fell, its kind drawn by the loot table's weights.</summary>

@@ -18,6 +18,7 @@ public class CombatTests
         Assert.True(Regex.IsMatch(run.Out, "Label \"(Bonus kutusundan \\+\\d+ ★|[\\w ]+ toplandı)\""), "no haul: " + seen);
         Assert.DoesNotMatch("Label#stat-xp \"0\"", run.LastScreen);
         Assert.DoesNotMatch("Label#stat-credits \"0\"", run.LastScreen);
+        Assert.DoesNotContain("Label#hold-count \"0 / 3.000\"", run.LastScreen);
     }
 
     [Fact]
