@@ -1,5 +1,5 @@
 // Stand-in for the Norrerel game server (the real one is not in this repository): one socket's
-// outbound queue - JSON text frames in the form the client's Rules.Decode reads, binary snapshots.
+// outbound queue - JSON text frames written by the shared Rules.Encode (as the client's Rules.Decode reads them), binary snapshots.
 using System;
 using System.Net.WebSockets;
 using System.Text;
@@ -19,16 +19,9 @@ namespace Norrerel.GameServer
 
         public Peer(WebSocket socket) { this.socket = socket; }
 
-        /// <summary>A server message as text: the type tag under `t` first, then the fields in camelCase.</summary>
-        public static string Text(ServerMessage message)
-        {
-            string json = Json.Stringify(message);
-            return json.StartsWith("{\"tag\":", StringComparison.Ordinal) ? "{\"t\":" + json.Substring(7) : json;
-        }
-
         public void Send(ServerMessage message)
         {
-            if (!Closed) queue.Writer.TryWrite((Encoding.UTF8.GetBytes(Text(message)), false, null));
+            if (!Closed) queue.Writer.TryWrite((Encoding.UTF8.GetBytes(Rules.Encode(message)), false, null));
         }
 
         public void SendBinary(byte[] data)

@@ -36,8 +36,8 @@ public static partial class Rules
         }
     }
 
-    /// <summary>A client message as the text frame that carries it.</summary>
-    public static string Encode(ClientMessage message)
+    /// <summary>A protocol message as the text frame that carries it.</summary>
+    public static string Encode(WireMessage message)
     {
         return JsonSerializer.Serialize(message, message.GetType(), WireOptions);
     }
