@@ -19,14 +19,15 @@ namespace Norrerel.GameServer
         public static void Main(string[] args)
         {
             int port = 8080;
-            string admin = null;
+            string admin = null, grant = null;
             for (int i = 0; i + 1 < args.Length; i++)
             {
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
                 else if (args[i] == "--admin") admin = args[i + 1];
+                else if (args[i] == "--grant") grant = args[i + 1];
             }
 
-            var world = new World(admin);
+            var world = new World(admin, grant);
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.SetMinimumLevel(LogLevel.Warning);
             builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port));

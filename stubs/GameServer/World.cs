@@ -81,13 +81,24 @@ namespace Norrerel.GameServer
 
         readonly object gate = new object();
         readonly string admin;
+        readonly Dictionary<string, double> grant = new Dictionary<string, double>();
         readonly Dictionary<string, Account> accounts = new Dictionary<string, Account>();
         readonly List<Pilot> pilots = new List<Pilot>();
         readonly Random random = new Random();
         int nextId = 1;
         double tick;
 
-        public World(string admin) { this.admin = admin; }
+        /// <param name="grant">What every new account begins with: "xp=N,stars=N,crystal=N,MATERIAL=N,..."
+        /// (materials go to the depot).</param>
+        public World(string admin, string grant = null)
+        {
+            this.admin = admin;
+            foreach (var part in (grant ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries))
+            {
+                var kv = part.Split('=');
+                this.grant[kv[0].Trim()] = double.Parse(kv[1], System.Globalization.CultureInfo.InvariantCulture);
+            }
+        }
 
         public async Task Serve(WebSocket socket)
         {
@@ -223,6 +234,13 @@ namespace Norrerel.GameServer
             var saved = JsonDocument.Parse("{\"ships\":[\"" + hull + "\"],\"shipId\":\"" + hull + "\"}").RootElement;
             account.Inventory = Rules.CreateInventory(saved);
             account.Loadout = Rules.CreateLoadout(saved);
+            foreach (var (what, amount) in grant)
+            {
+                if (what == "xp") account.Xp += amount;
+                else if (what == "stars") account.Wallet.Stars += amount;
+                else if (what == "crystal") account.Wallet.Crystal += amount;
+                else account.Inventory.Depot[what] = amount;
+            }
             accounts[name] = account;
             return account;
         }
