@@ -20,12 +20,12 @@ public sealed class PlayerRun
     }
 
     /// <summary>Runs the script (one command a line, as example/Player reads it) with the extra arguments;
-    /// each run keeps its own PlayerPrefs in a fresh data folder unless one is given.</summary>
-    public static PlayerRun Play(string script, string args = "", string data = null, int seconds = 120)
+    /// each run keeps its own PlayerPrefs in a fresh data folder unless one is given; against the plain server unless a url is given.</summary>
+    public static PlayerRun Play(string script, string args = "", string data = null, int seconds = 120, string url = null)
     {
         string file = Path.GetTempFileName();
         File.WriteAllText(file, script);
-        var start = new ProcessStartInfo("dotnet", $"\"{PlayerDll()}\" -net {TestServer.Url} --input \"{file}\" {args}")
+        var start = new ProcessStartInfo("dotnet", $"\"{PlayerDll()}\" -net {url ?? TestServer.Url} --input \"{file}\" {args}")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
