@@ -105,11 +105,12 @@ static class Player
         return library;
     }
 
-    // One script line: wait SECONDS | click NAME (or shown TEXT) | type NAME TEXT | key KEYNAME | point X Y | screen | # comment
+    // One script line: wait SECONDS | click NAME (or shown TEXT) | type NAME (or "PLACEHOLDER") TEXT | slide NAME (or VALUE) VALUE
+    // | key KEYNAME (or a chord, LeftShift+K) | point X Y [right] | drag X1 Y1 X2 Y2 | screen | # comment
     static void Do(string line)
     {
         if (line.Length == 0 || line[0] == '#') return;
-        string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        string[] w = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries), a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         bool done = true;
         switch (w[0])
         {
@@ -118,17 +119,34 @@ static class Player
                 EngineHost.Run(Math.Max(1, (int)(Number(w[1]) * rate)));
                 return;
             case "click": done = UiHost.ClickByName(line.Substring(6).Trim()); break;
-            case "type": done = UiHost.Type(w[1], w.Length > 2 ? w[2] : ""); break;
+            case "type":
+                // A name or placeholder of several words is written in quotes: type "Örn. 250" 900
+                var t = w[1][0] == '"' ? line.Substring(line.IndexOf('"') + 1).Split('"', 2) : new[] { w[1], w.Length > 2 ? w[2] : "" };
+                done = UiHost.Type(t[0], t[1].Trim());
+                break;
+            case "slide": done = UiHost.Slide(w[1], Number(w[2])); break;
             case "key":
-                var key = Enum.Parse<KeyCode>(w[1], true);
-                EngineHost.SetKey(key, true);
+                // The keys before the last are held while it is pressed.
+                var keys = Array.ConvertAll(w[1].Split('+'), k => Enum.Parse<KeyCode>(k, true));
+                var key = keys[^1];
+                foreach (var k in keys) EngineHost.SetKey(k, true);
                 UiHost.Key(key);
                 EngineHost.Run(1);
-                EngineHost.SetKey(key, false);
+                foreach (var k in keys) EngineHost.SetKey(k, false);
                 break;
             case "point":
-                EngineHost.SetMousePosition(new Vector2(Number(w[1]), Number(w[2])));
+                int button = a.Length > 3 && a[3] == "right" ? 1 : 0;
+                EngineHost.SetMousePosition(new Vector2(Number(a[1]), Number(a[2])));
+                EngineHost.SetMouseButton(button, true);
+                EngineHost.Run(1);
+                EngineHost.SetMouseButton(button, false);
+                break;
+            case "drag":
+                // Pressed at the first point, moved to the second over 10 frames, released there.
+                Vector2 from = new Vector2(Number(a[1]), Number(a[2])), to = new Vector2(Number(a[3]), Number(a[4]));
+                EngineHost.SetMousePosition(from);
                 EngineHost.SetMouseButton(0, true);
+                for (int i = 1; i <= 10; i++) { EngineHost.Run(1); EngineHost.SetMousePosition(Vector2.Lerp(from, to, i / 10f)); }
                 EngineHost.Run(1);
                 EngineHost.SetMouseButton(0, false);
                 break;

@@ -29,12 +29,12 @@ namespace UnityEngine
         /// <summary>The player's data folder: "Data" beside the host's binaries (not created).</summary>
         public static string dataPath => Path.Combine(AppContext.BaseDirectory, "Data");
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
-        /// <summary>A folder under the user's local application data (or temp), created on first use.</summary>
+        /// <summary>A folder under the user's local application data (or temp when the user has no home), created with it on first use.</summary>
         public static string persistentDataPath
         {
             get
             {
-                var root = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                var root = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify);
                 if (string.IsNullOrEmpty(root)) root = Path.GetTempPath();
                 var dir = Path.Combine(root, companyName, productName);
                 Directory.CreateDirectory(dir);

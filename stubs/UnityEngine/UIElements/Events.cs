@@ -64,6 +64,7 @@ namespace UnityEngine.UIElements
     {
         public KeyCode keyCode { get; internal set; }
         public char character { get; internal set; }
+        public EventModifiers modifiers { get; internal set; }
         internal override bool skipDisabled => true;
     }
 
@@ -138,10 +139,12 @@ namespace UnityEngine.UIElements
         static VisualElement hovered, pressed;
         static Vector2 last = new Vector2(float.NaN, float.NaN);
         static bool wasDown;
+        static int button;
 
-        static void Send<T>(VisualElement target, Vector2 at) where T : PointerEventBase<T>, new()
+        // The button whose press or release it is (-1 for moves, enters and leaves), as Unity's pointer events carry it.
+        static void Send<T>(VisualElement target, Vector2 at, int button = -1) where T : PointerEventBase<T>, new()
         {
-            using (var evt = PointerEventBase<T>.Make(0, at, 0)) target.SendEvent(evt);
+            using (var evt = PointerEventBase<T>.Make(0, at, button)) target.SendEvent(evt);
         }
 
         static VisualElement Captured()
@@ -158,21 +161,21 @@ namespace UnityEngine.UIElements
             if (e != null) Send<PointerEnterEvent>(e, at);
         }
 
-        internal static void Down(VisualElement e, Vector2 at)
+        internal static void Down(VisualElement e, Vector2 at, int button = 0)
         {
             var focus = e != null && e.enabledInHierarchy ? e : null;
             while (focus != null && !focus.focusable) focus = focus.hierarchyParent;
             if (focus != null) focus.Focus();
             else foreach (var p in Panel.all) (p.focusController.focusedElement as VisualElement)?.Blur();
             pressed = e;
-            if (e != null) Send<PointerDownEvent>(e, at);
+            if (e != null) Send<PointerDownEvent>(e, at, button);
         }
 
-        internal static void Up(VisualElement e, Vector2 at)
+        internal static void Up(VisualElement e, Vector2 at, int button = 0)
         {
             var target = Captured() ?? e;
-            if (target != null) Send<PointerUpEvent>(target, at);
-            if (e != null && e == pressed && e.elementPanel != null) Send<ClickEvent>(e, at);
+            if (target != null) Send<PointerUpEvent>(target, at, button);
+            if (e != null && e == pressed && e.elementPanel != null) Send<ClickEvent>(e, at, button);
             pressed = null;
         }
 
@@ -180,7 +183,8 @@ namespace UnityEngine.UIElements
         internal static void Read()
         {
             Vector2 screen = Input.mousePosition;
-            bool down = Input.GetMouseButton(0);
+            if (!wasDown) button = Input.GetMouseButton(1) ? 1 : Input.GetMouseButton(2) ? 2 : 0;
+            bool down = Input.GetMouseButton(button);
             if (screen == last && down == wasDown) return;
             VisualElement hit = null;
             Vector2 at = default;
@@ -197,8 +201,8 @@ namespace UnityEngine.UIElements
                 if (target != null) Send<PointerMoveEvent>(target, at);
                 Hover(hit, at);
             }
-            if (down && !wasDown) Down(hit, at);
-            else if (!down && wasDown) Up(hit, at);
+            if (down && !wasDown) Down(hit, at, button);
+            else if (!down && wasDown) Up(hit, at, button);
             last = screen;
             wasDown = down;
         }

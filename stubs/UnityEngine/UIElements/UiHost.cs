@@ -17,12 +17,18 @@ namespace UnityEngine.UIElements
             .Where(d => d.rootVisualElement?.panel != null)
             .OrderBy(d => d.panelSettings.sortingOrder).ThenBy(d => d.sortingOrder);
 
-        // The shown element with this name (else the first button showing this text, or its label), looked for from the topmost document down.
+        // The shown element with this name (else the first element showing this text at any depth, an enabled one before
+        // a disabled one), looked for from the topmost document down.
         static VisualElement Find(string name) => Documents.Reverse()
             .SelectMany(d => d.rootVisualElement.Query<VisualElement>(name).ToList())
             .FirstOrDefault(e => e.displayedInHierarchy) ?? Documents.Reverse()
             .SelectMany(d => d.rootVisualElement.Query<TextElement>().ToList())
-            .FirstOrDefault(e => e.displayedInHierarchy && e.text == name && (e is Button || e.parent is Button));
+            .Where(e => e.displayedInHierarchy && (e.enableRichText ? RichTag.Replace(e.text, "") : e.text) == name)
+            .OrderBy(e => !e.enabledInHierarchy).FirstOrDefault();
+
+        // The first shown element of that type that matches, from the topmost document down.
+        static T Shown<T>(System.Func<T, bool> match) where T : VisualElement => Documents.Reverse()
+            .SelectMany(d => d.rootVisualElement.Query<T>().ToList()).FirstOrDefault(e => e.displayedInHierarchy && match(e));
 
         /// <summary>Clicks the shown element of that name (or text) at its centre: pointer enter, down, up, then click.
         /// False when no such element is shown or it is disabled (a disabled element ignores the press).</summary>
@@ -39,24 +45,46 @@ namespace UnityEngine.UIElements
             return true;
         }
 
-        /// <summary>Focuses the shown TextField of that name and replaces its text, as typing would
+        /// <summary>Focuses the shown TextField of that name (else the one showing that placeholder) and replaces its text, as typing would
         /// (cut to maxLength; listeners get a ChangeEvent). False when there is no such enabled field.</summary>
         public static bool Type(string name, string text)
         {
-            if (!(Find(name) is TextField field) || !field.enabledInHierarchy) return false;
+            var field = Find(name) as TextField ?? Shown<TextField>(f => f.textEdition.placeholder == name);
+            if (field == null || !field.enabledInHierarchy) return false;
             field.Focus();
             field.value = field.maxLength >= 0 && text.Length > field.maxLength ? text.Substring(0, field.maxLength) : text;
             return true;
         }
 
-        /// <summary>Sends a KeyDownEvent to the focused element, or to the topmost panel's root when none has focus.
-        /// (Input.GetKeyDown is fed separately, through the engine host.)</summary>
+        /// <summary>Sets the shown Slider of that name (else the one showing that value) as dragging it would
+        /// (listeners get a ChangeEvent). False when there is no such enabled slider.</summary>
+        public static bool Slide(string name, float value)
+        {
+            var slider = Find(name) as Slider ?? Shown<Slider>(s => s.value.ToString(System.Globalization.CultureInfo.InvariantCulture) == name);
+            if (slider == null || !slider.enabledInHierarchy) return false;
+            slider.Focus();
+            slider.value = value;
+            return true;
+        }
+
+        /// <summary>Sends a KeyDownEvent to the focused element, or to the topmost panel's root when none has focus, with the
+        /// modifier keys the host holds. (Input.GetKeyDown is fed separately, through the engine host.)</summary>
         public static void Key(KeyCode key)
         {
             var panels = Panel.all.AsEnumerable().Reverse().ToList();
             if (panels.Count == 0) return;
             var target = panels.Select(p => p.focusController.focusedElement as VisualElement).FirstOrDefault(f => f != null) ?? panels[0].visualTree;
-            using (var evt = new KeyDownEvent { keyCode = key, character = (int)key < 128 ? (char)key : '\0' }) target.SendEvent(evt);
+            var modifiers = EventModifiers.None;
+            foreach (var k in Input.heldNext)
+                modifiers |= k switch
+                {
+                    KeyCode.LeftShift or KeyCode.RightShift => EventModifiers.Shift,
+                    KeyCode.LeftControl or KeyCode.RightControl => EventModifiers.Control,
+                    KeyCode.LeftAlt or KeyCode.RightAlt => EventModifiers.Alt,
+                    KeyCode.LeftCommand or KeyCode.RightCommand => EventModifiers.Command,
+                    _ => EventModifiers.None,
+                };
+            using (var evt = new KeyDownEvent { keyCode = key, character = (int)key < 128 ? (char)key : '\0', modifiers = modifiers }) target.SendEvent(evt);
         }
 
         /// <summary>What the active documents show, one line per shown element that has a name or text (rich-text tags left out):
