@@ -112,7 +112,7 @@ namespace UnityEngine.UIElements
                 TextElement t => t.enableRichText ? RichTag.Replace(t.text, "") : t.text,
                 _ => "",
             };
-            if (!string.IsNullOrEmpty(e.name) || shown.Length > 0)
+            if (!string.IsNullOrEmpty(e.name) || shown.Length > 0 || e is TextField h && !string.IsNullOrEmpty(h.textEdition.placeholder))
             {
                 text.Append(' ', depth * 2).Append(e.GetType().Name);
                 if (!string.IsNullOrEmpty(e.name)) text.Append('#').Append(e.name);
