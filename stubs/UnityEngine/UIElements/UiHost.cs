@@ -18,13 +18,13 @@ namespace UnityEngine.UIElements
             .OrderBy(d => d.panelSettings.sortingOrder).ThenBy(d => d.sortingOrder);
 
         // The shown element with this name (else the first element showing this text at any depth, an enabled one before
-        // a disabled one), looked for from the topmost document down.
+        // a disabled one, then a button or its label before other text), looked for from the topmost document down.
         static VisualElement Find(string name) => Documents.Reverse()
             .SelectMany(d => d.rootVisualElement.Query<VisualElement>(name).ToList())
             .FirstOrDefault(e => e.displayedInHierarchy) ?? Documents.Reverse()
             .SelectMany(d => d.rootVisualElement.Query<TextElement>().ToList())
             .Where(e => e.displayedInHierarchy && (e.enableRichText ? RichTag.Replace(e.text, "") : e.text) == name)
-            .OrderBy(e => !e.enabledInHierarchy).FirstOrDefault();
+            .OrderBy(e => !e.enabledInHierarchy).ThenBy(e => !(e is Button || e.parent is Button)).FirstOrDefault();
 
         // The first shown element of that type that matches, from the topmost document down.
         static T Shown<T>(System.Func<T, bool> match) where T : VisualElement => Documents.Reverse()
