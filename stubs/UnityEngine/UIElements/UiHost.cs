@@ -87,7 +87,7 @@ namespace UnityEngine.UIElements
             using (var evt = new KeyDownEvent { keyCode = key, character = (int)key < 128 ? (char)key : '\0', modifiers = modifiers }) target.SendEvent(evt);
         }
 
-        /// <summary>What the active documents show, one line per shown element that has a name or text (rich-text tags left out):
+        /// <summary>What the active documents show, one line per shown element that has a name, text or placeholder (rich-text tags left out):
         /// type#name "text or value" in tree order, indented by depth; display:none and hidden elements
         /// and all under them are left out.</summary>
         public static string Dump()
