@@ -38,6 +38,7 @@ namespace Norrerel.GameServer
             List = listing =>
             {
                 listing.Id = "m" + nextListing++;
+                listing.Expires = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + 48 * 3600;   // seconds, as the client's Left compares; open 48 hours, as the bazaar's note says
                 listings.Add(listing);
                 return null;
             },
@@ -47,7 +48,7 @@ namespace Norrerel.GameServer
                 var listing = listings.FirstOrDefault(l => l.Id == id);
                 if (listing == null) return null;
                 listings.Remove(listing);
-                if (accounts.TryGetValue(listing.SellerId, out var seller)) seller.Wallet.Crystal += listing.Price;
+                if (accounts.TryGetValue(listing.SellerId, out var seller)) seller.Wallet.Crystal += Rules.MarketProceeds(listing.Price);
                 return listing;
             },
             Withdraw = (id, seller) =>
@@ -66,9 +67,18 @@ namespace Norrerel.GameServer
 
         BoardMessage Board(Pilot pilot, string kind)
         {
-            Func<Account, double> value = kind == "kills" ? a => a.Kills : kind == "stars" ? a => a.Wallet.Stars : a => a.Level;
+            if (kind is "clans" or "war")
+            {
+                // Clans, not pilots: the clan's level, or for the war its members' pilot kills (the stand-in keeps no weeks).
+                Func<Clan, double> score = kind == "clans" ? c => Rules.ClanLevelForXp(c.Xp) : c => c.Roles.Keys.Sum(a => Rules.LedgerTotals(a.Ledger).PilotKills);
+                var ranked = clans.OrderByDescending(score).ThenByDescending(c => c.Xp)
+                    .Select((c, i) => new BoardRow { Place = i + 1, Name = c.Name, Race = c.Race, Clan = c.Tag, Value = score(c), Extra = c.Roles.Count })
+                    .ToList();
+                return new BoardMessage { Kind = kind, Rows = ranked, Mine = ranked.FirstOrDefault(r => r.Clan == pilot.Account.Clan?.Tag) };
+            }
+            Func<Account, double> value = kind is "kills" or "creatures" ? a => a.Kills : kind == "pvp" ? a => Rules.LedgerTotals(a.Ledger).PilotKills : kind == "stars" ? a => a.Wallet.Stars : a => a.Level;
             var rows = accounts.Values.OrderByDescending(value).ThenByDescending(a => a.Xp)
-                .Select((a, i) => new BoardRow { Place = i + 1, Name = a.Name, Race = a.Race, Clan = a.Clan?.Tag, Value = value(a), Extra = a.Xp })
+                .Select((a, i) => new BoardRow { Place = i + 1, Name = a.Name, Race = a.Race, Clan = a.Clan?.Tag, Value = value(a), Extra = a.Level })
                 .ToList();
             return new BoardMessage { Kind = kind, Rows = rows, Mine = rows.FirstOrDefault(r => r.Name == pilot.Account.Name) };
         }
@@ -160,7 +170,7 @@ namespace Norrerel.GameServer
                         member.Peer.Send(new GroupPingMessage { X = ping.X, Z = ping.Z, From = pilot.Id, SectorId = pilot.Sector, FromName = pilot.Account.Name });
                     break;
             }
-            if (refused != null)
+            if (refused != null || action is GroupActionDecline)
                 pilot.Peer.Send(new GroupMessage { Group = pilot.Party == null ? null : View(pilot.Party), Refused = refused });
         }
 
@@ -208,7 +218,7 @@ namespace Norrerel.GameServer
             if (clan == null) return "clan-none";
             clan.Stars += stars;
             clan.Crystal += crystal;
-            clan.Xp += stars + crystal;
+            clan.Xp += stars / 1000 + crystal;   // 1000 stars make one point, as the clan page says
             return null;
         }
 
@@ -332,7 +342,7 @@ namespace Norrerel.GameServer
             {
                 Member = account.Clan != null,
                 Mine = Mine(account),
-                List = list,
+                List = list ?? (detail == null ? clans.Select(Card).ToList() : null),   // after each action, the list as it now stands
                 Detail = detail,
                 Done = refused == null ? Said(act.Do) : null,
                 Refused = refused,

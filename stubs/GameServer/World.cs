@@ -27,7 +27,7 @@ namespace Norrerel.GameServer
         public Wallet Wallet = new Wallet();
         public CombatLedger Ledger = new CombatLedger();
         public Dictionary<string, double> MainXp = new Dictionary<string, double>();
-        public double Xp, Kills;
+        public double Xp, Kills, Flight;
         public Clan Clan;
         public string Sector;
         public double Level => Rules.ProgressFor(Xp).Level;
@@ -124,6 +124,10 @@ namespace Norrerel.GameServer
                     {
                         using var doc = JsonDocument.Parse(frame.ToArray());
                         message = MessageReader.ReadClientMessage(doc.RootElement);
+                        // A hello it cannot read (an unknown race or class) is refused, or the client waits at "registering".
+                        if (message == null && pilot == null && doc.RootElement.ValueKind == JsonValueKind.Object
+                            && doc.RootElement.TryGetProperty("t", out var t) && t.ValueKind == JsonValueKind.String && t.GetString() == "hello")
+                            Refuse(peer, "unreadable hello: unknown race or ship class");
                     }
                     catch (JsonException) { continue; }
                     if (message == null || peer.Closed) continue;
@@ -200,7 +204,17 @@ namespace Norrerel.GameServer
             Place(pilot, sector, sector, spawn.X, spawn.Z, spawn.Heading);
             pilots.Add(pilot);
 
-            peer.Send(new WelcomeMessage
+            peer.Send(Welcome(pilot));
+            SendOutfit(pilot, null);
+            foreach (var other in pilots)
+                if (other != pilot) other.Peer.Send(new JoinMessage { Player = Info(pilot), Ship = ShipOf(pilot) });
+            return pilot;
+        }
+
+        WelcomeMessage Welcome(Pilot pilot)
+        {
+            var account = pilot.Account;
+            return new WelcomeMessage
             {
                 Version = Rules.ProtocolVersion,
                 Token = account.Token,
@@ -215,11 +229,7 @@ namespace Norrerel.GameServer
                 Players = pilots.Select(Info).ToList(),
                 Looks = Rules.Looks.ToList(),
                 Ships = ShipsIn(pilot.FieldKey),
-            });
-            SendOutfit(pilot, null);
-            foreach (var other in pilots)
-                if (other != pilot) other.Peer.Send(new JoinMessage { Player = Info(pilot), Ship = ShipOf(pilot) });
-            return pilot;
+            };
         }
 
         Account Open(string name, string password, PilotChoice choice)
@@ -511,7 +521,15 @@ namespace Norrerel.GameServer
             var result = Rules.ApplyDepot(context, action);
             if (account.Loadout.ShipId != pilot.Hull.Id) account.ShipClass = (Rules.FindShip(account.Loadout.ShipId) ?? pilot.Hull).ShipClass;
             Refit(pilot);
+            if (context.Race != account.Race)
+            {
+                // A defection: the account takes the new race, its pilot goes to that race's home, and the client reads the race from a welcome.
+                account.Race = context.Race;
+                GoHome(pilot);
+                pilot.Peer.Send(Welcome(pilot));
+            }
             SendOutfit(pilot, result);
+            if (action is DepotActionClanFound or DepotActionClanDonate) pilot.Peer.Send(ClanAct(pilot, new ClanAction { Do = "list" }));
         }
 
         void DrillAct(Pilot pilot, DrillAction action)
@@ -561,6 +579,7 @@ namespace Norrerel.GameServer
                 var field = FieldOf(pilot);
                 pilot.Peer.SendBinary(pilot.Encoder.Encode(Snapshot(pilot, field), pilot.Id));
                 pilot.Haul = null;
+                pilot.Account.Flight += Dt;
                 if (pilot.Party != null && tick % 20 == 0) pilot.Peer.Send(new GroupMessage { Group = View(pilot.Party) });
             }
             foreach (var field in fields.Values)
@@ -574,6 +593,7 @@ namespace Norrerel.GameServer
         {
             var account = pilot.Account;
             var progress = Rules.ProgressFor(account.Xp);
+            var totals = Rules.LedgerTotals(account.Ledger);
             return new SnapshotMessage
             {
                 Tick = tick,
@@ -597,6 +617,11 @@ namespace Norrerel.GameServer
                     Xp = account.Xp,
                     Level = progress.Level,
                     Kills = account.Kills,
+                    // As the depot's pages say they are earned: rank points from the level (500 each), creatures (1) and
+                    // enemy pilots (25); tier points from creatures alone (the tier climb itself is closed, so the tier stays 0).
+                    Rank = progress.Level * Rules.RankPointsLevel + totals.CreatureKills + totals.PilotKills * 25,
+                    Points = totals.CreatureKills,
+                    Flight = account.Flight,
                 },
                 Loot = field.Crates.Select(c => new LootSnapshot { Id = c.Id, X = c.X, Z = c.Z, K = Rules.LootKinds.IndexOf(c.Kind) }).ToList(),
                 Haul = pilot.Haul,
