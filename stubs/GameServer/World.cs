@@ -621,7 +621,7 @@ namespace Norrerel.GameServer
                     // enemy pilots (25); tier points from creatures alone (the tier climb itself is closed, so the tier stays 0).
                     Rank = progress.Level * Rules.RankPointsLevel + totals.CreatureKills + totals.PilotKills * 25,
                     Points = totals.CreatureKills,
-                    Flight = account.Flight,
+                    Flight = Math.Floor(account.Flight / 60) * 60,   // whole minutes, as the pages show it (a finer figure redraws an open profile page every tick)
                 },
                 Loot = field.Crates.Select(c => new LootSnapshot { Id = c.Id, X = c.X, Z = c.Z, K = Rules.LootKinds.IndexOf(c.Kind) }).ToList(),
                 Haul = pilot.Haul,
