@@ -226,6 +226,7 @@ namespace Norrerel.Client.Core
 
         void UpdateCombatKeys()
         {
+            if (!inWorld && Input.GetKeyDown(KeyCode.Escape)) signIn?.Back();
             if (combatInput == null) { UpdateMenuKeys(); return; }
             combatInput.Enabled = inWorld && haveFix;
             combatInput.Update();
@@ -1182,7 +1183,7 @@ namespace Norrerel.Client.Core
             session.Connecting += () => signIn?.Connecting();
             session.SignedIn += OnSignedIn;
 
-            session.UpdateRequired += v =>
+            Action<string> outdated = v =>
             {
                 Debug.LogWarning("[game] server speaks protocol " + v + "; this build is out of date");
                 boot?.Fail("protocol v" + v);
@@ -1207,6 +1208,8 @@ namespace Norrerel.Client.Core
                 if (Net.PageDoor.Active) { Net.PageDoor.Return("updated"); return; }
                 signIn?.Ask("protocol mismatch", true);
             };
+            session.UpdateRequired += outdated;
+            session.Events.UpdateRequired += outdated;   // the link's, on a reconnect while in the world
             session.Events.Restart += seconds =>
             {
                 if (!inWorld) return;
@@ -1248,16 +1251,6 @@ namespace Norrerel.Client.Core
             session.Events.Identity += OnIdentity;
             session.Events.Looks += OnLooks;
             session.Events.Admin += admin => hud?.SetAdmin(admin);
-            session.Events.Outfit += (inv, load, ld, oc) =>
-            {
-                if (load != null && !string.IsNullOrEmpty(load.ShipId))
-                {
-                    ShipConfig hull = Rules.FindShip(load.ShipId);
-                    if (hull != null && inv != null) ownHull.SetSkin(Rules.WornSkinWire(inv, hull.ShipClass));
-                    FlyHull(hull);
-                }
-                OnOutfit(inv, load, ld, oc);
-            };
             session.Events.Sector += OnSector;
             session.Events.World += (tick, ships, hostiles) =>
             {
@@ -1282,6 +1275,17 @@ namespace Norrerel.Client.Core
                     endedBy = reason;
             };
             AttachCombat();
+            // After combat's own: the depot copies combat's gate list, which must be the outfit's.
+            session.Events.Outfit += (inv, load, ld, oc) =>
+            {
+                if (load != null && !string.IsNullOrEmpty(load.ShipId))
+                {
+                    ShipConfig hull = Rules.FindShip(load.ShipId);
+                    if (hull != null && inv != null) ownHull.SetSkin(Rules.WornSkinWire(inv, hull.ShipClass));
+                    FlyHull(hull);
+                }
+                OnOutfit(inv, load, ld, oc);
+            };
             boot?.Progress(0.6f, Net.PageDoor.Active ? Strings.Boot.Entering : Strings.Boot.SigningIn);
             session.Start();
         }
@@ -1529,6 +1533,7 @@ namespace Norrerel.Client.Core
                 if (p.Id == self)
                 {
                     hud?.SetPilot(p.Name);
+                    readout?.SetPilot(p.Name);
                     pilotName = p.Name;
                     ownClan = p.Clan;
                     remotes.OwnClan = p.Clan;
@@ -1634,6 +1639,7 @@ namespace Norrerel.Client.Core
             float fraction = progress.Span > 0 ? (float)(progress.Into / progress.Span) : 1f;
             hud.SetRank((int)Rules.PilotRank(purse.Rank));
             ownHull?.SetRank((int)Rules.PilotRank(purse.Rank));
+            readout?.SetRank((int)Rules.PilotRank(purse.Rank));
             hud.SetWallet((long)purse.Stars, (long)purse.Crystal, (long)purse.Xp, (int)purse.Level, fraction);
             OnPurseForDepot(purse);
         }

@@ -66,7 +66,7 @@ namespace Norrerel.Client.UI
         readonly VisualElement _groupList;
         readonly VisualElement _groupInvite, _groupHead;
         readonly Label _groupTitle, _groupInviteText;
-        readonly Button _groupLeave;
+        readonly Button _groupLeave, _groupDisband;
         readonly VisualElement _questPanel, _questList;
         readonly Label _questTitle, _questReward;
         readonly VisualElement _drillPanel;
@@ -175,6 +175,7 @@ namespace Norrerel.Client.UI
             _groupInvite = Need<VisualElement>("group-invite");
             _groupInviteText = Need<Label>("group-invite-text");
             _groupLeave = Need<Button>("group-leave");
+            _groupDisband = Need<Button>("group-disband");
             _groupHead = Need<VisualElement>("group-head");
             FoldBlock(Need<Button>("group-toggle"), Need<VisualElement>("group-block"), "group", startOpen: true);
             _hazard = Need<Label>("hazard");
@@ -233,6 +234,7 @@ namespace Norrerel.Client.UI
             Need<Button>("group-accept").clicked += () => Raise(GroupActionKind.Accept);
             Need<Button>("group-decline").clicked += () => Raise(GroupActionKind.Decline);
             _groupLeave.clicked += () => Raise(GroupActionKind.Leave);
+            _groupDisband.clicked += () => Raise(GroupActionKind.Disband);
 
             _tooltip.Attach(_sectorName, () => _sectorTip);
             _tooltip.Attach(_depotLaunch, () => Strings.Hud.Menu);
@@ -941,6 +943,7 @@ namespace Norrerel.Client.UI
             if (invite is not null) UiText.Set(_groupInviteText, Strings.Hud.Group.Invited(invite.FromName));
             UiText.Show(_groupHead, group is not null);
             UiText.Show(_groupLeave, group is not null);
+            UiText.Show(_groupDisband, group is not null && group.Leader == self);
 
             _groupList.Clear();
             if (group is null) return;

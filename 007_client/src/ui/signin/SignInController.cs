@@ -165,7 +165,11 @@ namespace Norrerel.Client.UI
             UiText.Show(_root, true);
         }
 
-        public void Hide() => UiText.Show(_root, false);
+        public void Hide()
+        {
+            _registering = false;               // the account is made: a later ask is a sign-in
+            UiText.Show(_root, false);
+        }
 
         // Asked after the account has been accepted: a stored race and class
         // are already filled in for a returning pilot.
@@ -174,7 +178,6 @@ namespace Norrerel.Client.UI
             var stored = SignInStore.StoredChoice();
             if (stored != null) { _race = stored.race; _shipClass = stored.shipClass; }
             _choosing = true;
-            _registering = false;               // the account is made: a later ask is a sign-in
             ShowOnly(_characterPanel);
             UiText.Show(_root, true);
             RenderCharacter();

@@ -1756,6 +1756,7 @@ namespace Norrerel.Client.Core.Combat
                 case GroupActionKind.Decline: DeclineGroup(); break;
                 case GroupActionKind.Leave: LeaveGroup(); break;
                 case GroupActionKind.Kick: KickFromGroup(request.Id); break;
+                case GroupActionKind.Disband: DisbandGroup(); break;
             }
         }
 

@@ -27,5 +27,6 @@ namespace Norrerel.Client.UI
         Decline,
         Leave,
         Kick,
+        Disband,
     }
 }

@@ -226,6 +226,7 @@ namespace Norrerel.Client.UI
             VisualElement grid = UiBuild.Div("mk-grid", "sp-grid");
             foreach (Norrerel.Shared.StarPortalDef def in Norrerel.Shared.Rules.StarPortalDefs)
                 grid.Add(PortalCard(def, inv, run));
+            grid.Add(HelperCard(inv, v.Wallet.Crystal));
             _body.Add(grid);
 
             Section(Strings.StarPortal.TipsTitle);
