@@ -41,4 +41,23 @@ public class SignInTests
         Assert.Contains("Label#signin-error \"Kullanıcı adı ya da parola yanlış\"", run.LastScreen);
         Assert.DoesNotContain("[game] signed in", run.Out);
     }
+
+    [Fact]
+    public void TakenPilotNameIsRefusedOnTheRegistrationPageAndEscapeStepsBack()
+    {
+        string taken = PlayerRun.NewPilot();
+        SocialTests.Wingman(taken, out var pump);
+        pump(3000);
+        var run = PlayerRun.Play(PlayerRun.Register(taken) + """
+            screen
+            key Escape
+            wait 1
+            screen
+            """);
+        var screens = run.Out.Split("[HUD]\n");
+        Assert.Contains("Label#register-error \"Bu pilot adı alınmış — başka bir ad seç\"", screens[^2]);
+        Assert.Contains($"TextField#register-pilot-name \"{taken}\"", screens[^2]);
+        Assert.Contains("TextField#register-first-name \"Test\"", screens[^1]);
+        Assert.DoesNotContain("[game] signed in", run.Out);
+    }
 }

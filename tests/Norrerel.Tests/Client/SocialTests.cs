@@ -9,7 +9,7 @@ namespace Norrerel.Tests.Client;
 public class SocialTests
 {
     /// <summary>A second pilot of the first race and class, registered through the client's Session and pumped here.</summary>
-    static Session Wingman(string name, out Action<int> pump)
+    internal static Session Wingman(string name, out Action<int> pump)
     {
         var choice = new PilotChoice { Race = Rules.Races[0], ShipClass = Rules.ShipClasses[0] };
         var session = new Session(TestServer.Url, Rules.HullFor(choice.Race, choice.ShipClass),
@@ -67,7 +67,7 @@ public class SocialTests
     }
 
     [Fact]
-    public async Task PilotPickedInTheWorldIsInvitedFromTheAllyPanel()
+    public async Task PilotPickedInTheWorldIsInvitedFromTheAllyPanelAndTheLeaderDisbands()
     {
         string pilot = PlayerRun.NewPilot(), wing = PlayerRun.NewPilot();
         // The camera keeps the own ship at the screen's centre: the wingman parks on it, and the pilot clicks there.
@@ -79,8 +79,9 @@ public class SocialTests
             click ally-group
             wait 3
             screen
-            click group-leave
+            click group-disband
             wait 3
+            screen
             """));
 
         var session = Wingman(wing, out var pump);
@@ -102,16 +103,17 @@ public class SocialTests
         var ship = Rules.CreateShipState(theirs.X, theirs.Z, 0);
         Rules.SetMoveTarget(ship, theirs.X, theirs.Z, session.Link.PlayerBounds);
         session.Link.SyncIntent(ship, null, false, null, null, false);
-        for (int i = 0; i < 400 && (most < 2 || group != null) && !run.IsCompleted; i++) pump(50);
+        for (int i = 0; i < 600 && (most < 2 || group != null) && !run.IsCompleted; i++) pump(50);
         Assert.Equal(2, most);
         Assert.Null(group);
 
         var result = await run;
         var screens = result.Out.Split("[HUD]\n");
-        Assert.Contains($"Label#ally-name \"{wing}\"", screens[^2]);
-        Assert.Contains("Button#ally-group \"Grup oluştur\"", screens[^2]);
-        Assert.Contains("Label#group-title \"Grup · ★ lider sensin\"", screens[^1]);
-        Assert.Contains($"Label \"{wing}\"\n          Button \"×\"", GroupList(screens[^1]));
+        Assert.Contains($"Label#ally-name \"{wing}\"", screens[^3]);
+        Assert.Contains("Button#ally-group \"Grup oluştur\"", screens[^3]);
+        Assert.Contains("Label#group-title \"Grup · ★ lider sensin\"", screens[^2]);
+        Assert.Contains($"Label \"{wing}\"\n          Button \"×\"", GroupList(screens[^2]));
+        Assert.DoesNotContain("#group-list", screens[^1]);
     }
 
     [Fact]

@@ -11,7 +11,7 @@ public class WorldTests
         // A click on the minimap at the Proving Ground gate (-1770, 0) routes the ship there; J jumps.
         // In the drill view, the click at (800, 650) is the first rival's count +.
         var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + """
-            point 1288 739
+            point 1288 779
             wait 60
             key J
             wait 5
@@ -72,6 +72,29 @@ public class WorldTests
         Assert.Contains("Label#sector-name \"E-2\"", run.LastScreen);
         Assert.Contains("Label \"Çevirmek için en az 15. seviye\"", run.LastScreen);
         Assert.Contains("Kristal\" [disabled]", run.LastScreen);
+    }
+
+    [Fact]
+    public void PortalGateOpenedFromTheDepotShowsItsPromptWithTheDepotOpenAndJTakesThePilotIn()
+    {
+        // (800, 420) is the portal page's ×100 spin; eight of them bag the Aster pieces. The gate opens beside the
+        // Aitarion base, at (1004, 564); the click at (1510, 734) on the minimap routes the ship there.
+        string spin = string.Concat(Enumerable.Repeat("point 800 420\nwait 1\n", 8));
+        var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + "key B\nclick Yıldız Portalı\nwait 1\n" + spin + """
+            click AÇ
+            wait 2
+            click shop-close
+            point 1510 734
+            wait 20
+            key B
+            wait 1
+            screen
+            key J
+            wait 4
+            """, url: TestServer.GrantedUrl);
+        Assert.Contains("Label#shop-heading \"Yıldız Portalı\"", run.LastScreen);
+        Assert.Contains("Label#portal-text \"Aster Kapısı için tıkla ya da J'ye bas\"", run.LastScreen);
+        Assert.Contains("[game] sector starportal (Yıldız Portalı) — Jump", run.Out);
     }
 
     [Fact]
