@@ -38,6 +38,7 @@ namespace Norrerel.GameServer
         public SectorBounds Bounds;
         public RoamRules Roam;
         public bool Respawn = true;
+        public BonusBoxRule Bonus;
         public readonly List<Hostile> Hostiles = new List<Hostile>();
         public readonly List<Bolt> Bolts = new List<Bolt>();
         public readonly List<Crate> Crates = new List<Crate>();
@@ -73,9 +74,16 @@ namespace Norrerel.GameServer
                 field.Respawn = pilot.Drill.Respawn;
             }
             else if (Rules.MapIdOf(pilot.Sector) == Rules.StarPortalSector)
-                plan = Rules.PlanPortalWave(pilot.FieldKey.Split('#')[1], 1, Rules.StarPortalWing(pilot.Account.Race));
+            {
+                plan = Rules.PortalField(pilot.Run);
+                field.Respawn = false;   // a wave stays down; the run lays the next
+            }
             else
+            {
                 plan = Rules.PlanSpawns(sector);
+                field.Bonus = new BonusBoxRule { Count = BonusBoxes, Grade = sector.Tier };
+                for (int i = 0; i < field.Bonus.Count; i++) LayBonus(field);
+            }
             for (int i = 0; i < plan.Count; i++)
             {
                 var entry = plan[i];
@@ -121,6 +129,8 @@ namespace Norrerel.GameServer
             foreach (var pilot in here) StepPilot(field, pilot);
             foreach (var hostile in field.Hostiles) StepHostile(field, hostile, here);
             StepBolts(field, here);
+            foreach (var pilot in here)
+                if (pilot.Run?.Phase == "fight" && field.Hostiles.All(h => h.Dead)) NextWave(pilot);
         }
 
         Field FieldOfKey(Pilot pilot) => fields.TryGetValue(pilot.FieldKey, out var field) ? field : null;
@@ -395,6 +405,10 @@ namespace Norrerel.GameServer
             field.Crates.Add(new Crate { Id = nextCrate++, X = x, Z = z, Kind = kind });
         }
 
+        /// <summary>A bonus box at a random spot of the field.</summary>
+        void LayBonus(Field field) =>
+            field.Crates.Add(new Crate { Id = nextCrate++, X = (random.NextDouble() * 2 - 1) * field.Bounds.HalfX, Z = (random.NextDouble() * 2 - 1) * field.Bounds.HalfZ, Kind = "bonus" });
+
         void Pick(Pilot pilot, double id)
         {
             var field = FieldOf(pilot);
@@ -405,8 +419,27 @@ namespace Norrerel.GameServer
             pilot.Account.Wallet.Stars += loot.Credits;
             pilot.Vitals.Hull = Math.Min(pilot.VitalsConfig.MaxHull, pilot.Vitals.Hull + loot.Repair);
             pilot.Vitals.Shield = Math.Min(pilot.VitalsConfig.MaxShield, pilot.Vitals.Shield + loot.Charge);
-            pilot.Haul = new HaulEvent { Stars = loot.Credits, Repair = loot.Repair, Charge = loot.Charge };
+            pilot.Haul = new HaulEvent { Repair = loot.Repair, Charge = loot.Charge };   // a crate's credits show in the purse
             pilot.Haul.Kinds.Add(Rules.LootKinds.IndexOf(crate.Kind));
+            if (crate.Kind == "bonus") PayBonus(pilot, field);
+        }
+
+        /// <summary>A bonus box's contents by the field's rule, into the wallet, the ammo and the haul; another box takes its place.</summary>
+        void PayBonus(Pilot pilot, Field field)
+        {
+            var account = pilot.Account;
+            var bonus = Rules.RollBonusBox(field.Bonus.Grade, random.NextDouble, field.Bonus.CrystalChance, field.Bonus.CrystalMax);
+            account.Wallet.Stars += bonus.Stars;
+            account.Wallet.Crystal += bonus.Crystal;
+            pilot.Haul.Stars = bonus.Stars;
+            pilot.Haul.Crystal = bonus.Crystal;
+            foreach (var item in bonus.Items)
+            {
+                Rules.GrantLaserRounds(account.Inventory, Rules.LootItemLaserTier(item.Id), item.Count);
+                pilot.Haul.Items.Add(new HaulItem { K = Rules.LootItemIds.IndexOf(item.Id), N = item.Count });
+            }
+            if (bonus.Items.Count > 0) SendOutfit(pilot, null);
+            LayBonus(field);
         }
 
         /// <summary>An ability slot of the hull's class: its effects on the aimed hostile, ally, area or self.</summary>
@@ -482,13 +515,12 @@ namespace Norrerel.GameServer
             pilot.Cooldowns[slot] = def.Cooldown;
         }
 
-        /// <summary>A fitted side module: its own effect on the pilot, then its cooldown.</summary>
+        /// <summary>An owned side module by its catalogue slot: its own effect on the pilot, then its cooldown.</summary>
         void UseModule(Pilot pilot, int slot)
         {
-            var fitted = pilot.Account.Inventory.SideModules;
-            if (slot < 0 || slot >= fitted.Count || slot >= pilot.ModuleCooldowns.Length || pilot.ModuleCooldowns[slot] > 0 || !pilot.Alive) return;
-            var module = Rules.SideModules.FirstOrDefault(m => m.Id == fitted[slot]);
-            if (module == null) return;
+            if (slot < 0 || slot >= Rules.SideModules.Count || pilot.ModuleCooldowns[slot] > 0 || !pilot.Alive) return;
+            var module = Rules.SideModules[slot];
+            if (!pilot.Account.Inventory.SideModules.Contains(module.Id)) return;
             if (module.Active.NeedsCalm is double calm && pilot.Vitals.SinceHit < calm) return;
             if (module.Active.SelfEffect != null && Rules.EffectById(module.Active.SelfEffect) is EffectDef effect)
                 Rules.ApplyEffect(pilot.Effects, effect, new ApplyOptions { Source = pilot.Id });

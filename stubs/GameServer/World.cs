@@ -64,6 +64,7 @@ namespace Norrerel.GameServer
         public DrillTally Tally;
         public Party Party;
         public Pilot Invite;
+        public PortalRunView Run;
         public bool Alive => Vitals.Hull > 0;
         public string ShipClass => Hull.ShipClass;
     }
@@ -78,6 +79,7 @@ namespace Norrerel.GameServer
         const double ShipRadius = 14;
         const double CrateReach = 24;
         const double RespawnSeconds = 5;
+        const double BonusBoxes = 4;   // nor the bonus boxes a sector holds
 
         readonly object gate = new object();
         readonly string admin;
@@ -89,7 +91,7 @@ namespace Norrerel.GameServer
         double tick;
 
         /// <param name="grant">What every new account begins with: "xp=N,stars=N,crystal=N,MATERIAL=N,..."
-        /// (materials go to the depot).</param>
+        /// (materials go to the depot, a star portal's name to its pieces).</param>
         public World(string admin, string grant = null)
         {
             this.admin = admin;
@@ -239,6 +241,7 @@ namespace Norrerel.GameServer
                 if (what == "xp") account.Xp += amount;
                 else if (what == "stars") account.Wallet.Stars += amount;
                 else if (what == "crystal") account.Wallet.Crystal += amount;
+                else if (Rules.StarPortalById(what) != null) account.Inventory.PortalPieces[what] = amount;
                 else account.Inventory.Depot[what] = amount;
             }
             accounts[name] = account;
@@ -283,8 +286,8 @@ namespace Norrerel.GameServer
             }
             var abilities = Rules.AbilitiesForClass(pilot.Hull.ShipClass);
             if (pilot.Cooldowns.Length != abilities.Count) pilot.Cooldowns = new double[abilities.Count];
-            if (pilot.ModuleCooldowns.Length != account.Inventory.SideModules.Count)
-                pilot.ModuleCooldowns = new double[account.Inventory.SideModules.Count];
+            if (pilot.ModuleCooldowns.Length != Rules.SideModules.Count)
+                pilot.ModuleCooldowns = new double[Rules.SideModules.Count];
         }
 
         void SendOutfit(Pilot pilot, DepotResult result)
@@ -454,21 +457,53 @@ namespace Norrerel.GameServer
             if (what == "enter")
             {
                 string refused = Rules.PortalEnterRefusal(inventory, pilot.Account.Level, Rules.MapIdOf(pilot.Sector), pilot.Ship.X, pilot.Ship.Z, pilot.Alive);
+                string said = null;
                 if (refused == null)
                 {
                     var door = Rules.NearestPortalGate(inventory, Rules.MapIdOf(pilot.Sector), pilot.Ship.X, pilot.Ship.Z);
+                    var def = Rules.StarPortalById(door.Kind);
+                    said = door.Wave > 0 ? "resumed" : "entered";
+                    // The gate keeps the run's wave and lives (three at the start, as the depot page says).
+                    Rules.GateProgress(door, def, Math.Max(1, door.Wave), door.Wave > 0 ? door.Lives : 3);
+                    pilot.Run = new PortalRunView { Kind = door.Kind, Wing = Rules.StarPortalWing(pilot.Account.Race), Wave = door.Wave, FieldWave = door.Wave, Waves = def.Waves, Lives = door.Lives, Phase = "fight" };
                     var arrival = Rules.StarPortalArrival();
                     Place(pilot, Rules.StarPortalSector, Rules.StarPortalSector + "#" + door.Kind + "#" + pilot.Id, arrival.X, arrival.Z, arrival.Heading);
                 }
-                pilot.Peer.Send(new PortalMessage { Event = refused == null ? "enter" : null, Refused = refused, Gates = inventory.PortalGates });
+                pilot.Peer.Send(new PortalMessage { Event = said, Refused = refused, Run = pilot.Run, Gates = inventory.PortalGates });
                 return;
             }
             if (Rules.MapIdOf(pilot.Sector) != Rules.StarPortalSector) return;
-            if (what == "break")
-                inventory.PortalGates.RemoveAll(door => pilot.FieldKey.Contains("#" + door.Kind + "#"));
+            // A break keeps the gate as it stands; leaving costs a life, and the last one the gate; a won run just goes home.
+            var gate = Rules.PortalGateFor(inventory, pilot.Run?.Kind);
+            if (what != "break") what = gate == null ? "home" : --gate.Lives > 0 ? "left" : "forfeit";
+            if (what == "forfeit") inventory.PortalGates.Remove(gate);
+            pilot.Run = null;
             fields.Remove(pilot.FieldKey);
             GoHome(pilot);
             pilot.Peer.Send(new PortalMessage { Event = what, Gates = inventory.PortalGates });
+        }
+
+        /// <summary>A star portal wave fallen: the next one laid, or after the last the run won and its reward paid.</summary>
+        void NextWave(Pilot pilot)
+        {
+            var run = pilot.Run;
+            var inventory = pilot.Account.Inventory;
+            var def = Rules.StarPortalById(run.Kind);
+            if (run.Wave >= run.Waves)
+            {
+                run.Phase = "done";
+                inventory.PortalGates.RemoveAll(gate => gate.Kind == run.Kind);
+                Rules.GrantLaserRounds(inventory, 4, def.RewardL4);
+                Rules.GrantLaserRounds(inventory, 5, def.RewardL5);
+                SendOutfit(pilot, null);
+            }
+            else
+            {
+                run.Wave = run.FieldWave = Rules.PortalGateFor(inventory, run.Kind).Wave = run.Wave + 1;
+                fields.Remove(pilot.FieldKey);
+                FieldOf(pilot);
+            }
+            pilot.Peer.Send(new PortalMessage { Event = run.Phase == "done" ? "complete" : "wave", Run = run, Gates = inventory.PortalGates });
         }
 
         void GoHome(Pilot pilot)
