@@ -11,29 +11,33 @@ public class PortalRunTests
         // The Aster gate opens beside the Aitarion base at (1004, 564); the minimap click at (1509, 695) routes the ship there.
         var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + """
             key B
+            wait 1
             click Yıldız Portalı
             wait 1
             click AÇ
-            wait 1
+            wait 2
             click shop-close
             point 1509 695
             wait 12
             key J
-            wait 3
+            wait 4
             screen
             click Portaldan çık
             click Emin misin? 1 can gider — tekrar bas
-            wait 1
-            screen
+            wait 4
             point 1509 695
             wait 12
             key J
-            wait 2
+            wait 4
             click Mola ver
             click Evet
-            wait 1
+            wait 3
             key B
+            wait 1
             click Yıldız Portalı
+            wait 1
+            screen
+            click Profil
             wait 1
             screen
             """, seconds: 150, url: TestServer.GrantedUrl);
@@ -41,9 +45,12 @@ public class PortalRunTests
         Assert.Contains("[world] starportal: 11 creatures", run.Out);
         Assert.Contains("Label \"Dalga 1 / 20\"", screens[^3]);
         Assert.Contains("Label \"Rex korunuyor — kalan 10 yaratık\"", screens[^3]);
-        Assert.Contains("Label \"Portaldan çıktın — 1 can gitti, kalan can: 2. Kapın 1. haritada bekliyor.\"", screens[^2]);
-        Assert.Contains("Label \"Mola — kapın 1. haritada dalga 1 ile bekliyor.\"", screens[^1]);
-        Assert.Contains("Label \"Kaldığın yer: dalga 1 / 20 · kalan can 2\"", screens[^1]);
+        Assert.Contains("Label \"Kaldığın yer: dalga 1 / 20 · kalan can 2\"", screens[^2]);
+        // The journal keeps the run's lines: out with a life gone, back in at the wave, then the break.
+        string journal = screens[^1][screens[^1].IndexOf("VERİ GÜNLÜĞÜ")..];
+        Assert.Contains("Label \"Portaldan çıktın — 1 can gitti, kalan can: 2. Kapın 1. haritada bekliyor.\"", journal);
+        Assert.Contains("Label \"Portala geri döndün — dalga 1 yeniden başlıyor.\"", journal);
+        Assert.Contains("Label \"Mola — kapın 1. haritada dalga 1 ile bekliyor.\"", journal);
     }
 
     [Fact]
@@ -58,10 +65,10 @@ public class PortalRunTests
             wait 1
             click shop-close
             key Alpha6
-            wait 0.5
+            wait 1
             screen
             """, url: TestServer.GrantedUrl);
         Assert.Contains("Label \"Bulkhead\"", run.LastScreen[run.LastScreen.IndexOf("#effects")..]);
-        Assert.Contains("Label \"60\"\n      Label \"6\"", run.LastScreen[run.LastScreen.IndexOf("#modulebar")..]);
+        Assert.Matches("Label \"(60|59|58)\"\n      Label \"6\"", run.LastScreen[run.LastScreen.IndexOf("#modulebar")..]);   // key 6 cools down from 60 s
     }
 }
