@@ -544,7 +544,7 @@ namespace Norrerel.GameServer
                 Heading = pilot.Ship.Heading,
                 PortalRunning = Rules.MapIdOf(pilot.Sector) == Rules.StarPortalSector ? pilot.FieldKey.Split('#')[1] : null,
                 UnderAttack = pilot.Vitals.SinceHit < pilot.VitalsConfig.ShieldDelay,
-                Now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds(),
+                Now = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
                 ClanReserve = (name, tag) => ReserveClan(pilot, name, tag),
                 ClanDonate = (stars, crystal) => DonateClan(pilot, stars, crystal),
                 Ledger = account.Ledger,

@@ -15,7 +15,9 @@ public class CombatTests
         string seen = string.Join(" | ", run.Out.Split('\n').Where(l => l.Contains("target-meta") || l.Contains("stat-xp") || l.Contains("Label \"")).Distinct());
         Assert.Contains("[auto] locked creature", run.Out);
         Assert.True(Regex.IsMatch(run.Out, "Label \"[\\w ]+ yok edildi  \\+\\d+ ★\""), "no kill in the killfeed: " + seen);
-        Assert.True(Regex.IsMatch(run.Out, "Label \"(Bonus kutusundan \\+\\d+ ★|[\\w ]+ toplandı)\""), "no haul: " + seen);
+        // A crate's credits reach the purse unannounced: they show as stars beyond the kills' pay (two thirds of their xp).
+        double Shown(string name) => double.Parse(Regex.Match(run.LastScreen, $"Label#{name} \"([\\d.]+)\"").Groups[1].Value.Replace(".", ""));
+        Assert.True(Regex.IsMatch(run.Out, "Label \"[\\w ]+ toplandı\"") || Shown("stat-credits") > Math.Round(Shown("stat-xp") * 2 / 3), "no haul: " + seen);
         Assert.DoesNotMatch("Label#stat-xp \"0\"", run.LastScreen);
         Assert.DoesNotMatch("Label#stat-credits \"0\"", run.LastScreen);
         Assert.DoesNotContain("Label#hold-count \"0 / 3.000\"", run.LastScreen);

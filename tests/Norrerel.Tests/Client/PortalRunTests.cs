@@ -8,7 +8,7 @@ public class PortalRunTests
     [Fact]
     public void StarPortalRunEntersItsWaveLeavesAndBreaksKeepingTheGate()
     {
-        // The Aster gate opens beside the Aitarion base at (1004, 564); the minimap click at (1509, 695) routes the ship there.
+        // The Aster gate opens beside the Aitarion base at (1004, 564); the minimap click at (1510, 734) routes the ship there.
         var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + """
             key B
             wait 1
@@ -17,7 +17,7 @@ public class PortalRunTests
             click AÇ
             wait 2
             click shop-close
-            point 1509 695
+            point 1510 734
             wait 12
             key J
             wait 4
@@ -25,7 +25,7 @@ public class PortalRunTests
             click Portaldan çık
             click Emin misin? 1 can gider — tekrar bas
             wait 4
-            point 1509 695
+            point 1510 734
             wait 12
             key J
             wait 4
