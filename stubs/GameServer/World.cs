@@ -554,8 +554,6 @@ namespace Norrerel.GameServer
                 Alive = pilot.Alive,
             };
             var result = Rules.ApplyDepot(context, action);
-            // The client takes its gates from the portal message, so an opened gate is told there too.
-            if (action is DepotActionPortalOpen && result.Ok) pilot.Peer.Send(new PortalMessage { Run = pilot.Run, Gates = account.Inventory.PortalGates });
             if (account.Loadout.ShipId != pilot.Hull.Id) account.ShipClass = (Rules.FindShip(account.Loadout.ShipId) ?? pilot.Hull).ShipClass;
             Refit(pilot);
             if (context.Race != account.Race)
