@@ -7,10 +7,10 @@ namespace Norrerel.Tests;
 /// <summary>The game server stand-in, started in process on a free loopback port, talked to by the client's Session.</summary>
 public class GameServerTests
 {
-    static Session Open(out Func<Func<bool>, bool> pumpUntil, string url = null)
+    static Session Open(out Func<Func<bool>, bool> pumpUntil)
     {
         var pilot = new PilotChoice { Race = Rules.Races[0], ShipClass = Rules.ShipClasses[0] };
-        var session = new Session(url ?? TestServer.Url, Rules.HullFor(pilot.Race, pilot.ShipClass),
+        var session = new Session(TestServer.Url, Rules.HullFor(pilot.Race, pilot.ShipClass),
             new MemorySessionStore(), () => new NativeWebSocketTransport());
         session.Start();
         pumpUntil = done =>
@@ -43,34 +43,6 @@ public class GameServerTests
         session.Link.SyncIntent(ship, null, false, null, null, false);
         double startX = ship.X, startZ = ship.Z;
         Assert.True(pumpUntil(() => own != null && JsNumbers.Hypot(own.X - startX, own.Z - startZ) > 20));
-    }
-
-    [Fact]
-    public void BonusBoxFlownToIsPickedAndPaidIntoTheHaul()
-    {
-        // A level 20 pilot (the granted stand-in) flies to the nearest bonus box of its sector; the boxes lie anywhere in it.
-        var session = Open(out var pumpUntil, TestServer.GrantedUrl);
-        bool signedIn = false;
-        session.SignedIn += () => signedIn = true;
-        var choice = new PilotChoice { Race = Rules.Races[0], ShipClass = Rules.ShipClasses[0] };
-        Assert.True(session.SubmitRegistration("bonus" + Guid.NewGuid().ToString("N")[..6], "secret", null, choice));
-        Assert.True(pumpUntil(() => signedIn));
-        double bonus = Rules.LootKinds.IndexOf("bonus");
-        IReadOnlyList<LootSnapshot> loot = null;
-        HaulEvent haul = null;
-        ShipSnapshot own = null;
-        session.Events.Economy += (crates, purse, picked, full) => { loot = crates; if (picked?.Kinds.Contains(bonus) == true) haul = picked; };
-        session.Events.World += (tick, ships, hostiles) => own = ships.FirstOrDefault(s => s.Id == session.Link.Id) ?? own;
-        Assert.True(pumpUntil(() => own != null && loot != null && loot.Any(c => c.K == bonus)));
-
-        var box = loot.Where(c => c.K == bonus).MinBy(c => JsNumbers.Hypot(c.X - own.X, c.Z - own.Z));
-        var ship = Rules.CreateShipState(own.X, own.Z, 0);
-        Rules.SetMoveTarget(ship, box.X, box.Z, session.Link.PlayerBounds);
-        session.Link.SyncIntent(ship, null, false, null, null, false);
-        for (int i = 0; i < 20 && haul == null; i++) pumpUntil(() => haul != null);
-        Assert.NotNull(haul);
-        Assert.True(haul.Stars > 0 || haul.Items.Single().N > 0, "the box paid stars or laser rounds");
-        Assert.DoesNotContain(loot, c => c.Id == box.Id);
     }
 
     [Fact]

@@ -1,35 +1,30 @@
-using Norrerel.Client.Net;
-using Norrerel.Shared;
 using Xunit;
 
 namespace Norrerel.Tests.Client;
 
-/// <summary>Clans through the client's own Session in this process: the founding form's fields cannot be typed into
-/// from example/Player, so the founding goes to the server as the form sends it.</summary>
+/// <summary>A granted pilot (level 20, 600.000 crystal) founds a clan from the depot's clan page, as a user would.</summary>
 public class ClanTests
 {
     [Fact]
-    public void FoundingSendsTheNewClanState()
+    public void FoundingChargesTheCrystalAndShowsTheNewClanOnItsPage()
     {
-        string name = PlayerRun.NewPilot(), tag = name[1..5].ToUpperInvariant();
-        var choice = new PilotChoice { Race = Rules.Races[0], ShipClass = Rules.ShipClasses[0] };
-        var session = new Session(TestServer.GrantedUrl, Rules.HullFor(choice.Race, choice.ShipClass),
-            new MemorySessionStore(), () => new NativeWebSocketTransport());
-        ClanInfoMessage info = null;
-        bool synced = false;
-        session.Events.ClanInfo += i => info = i;
-        session.Events.World += (tick, ships, hostiles) => synced = true;
-        session.Start();
-        Assert.True(session.SubmitRegistration(name, "secret-" + name, null, choice));
-        void Pump(Func<bool> until) { for (int i = 0; i < 400 && !until(); i++) { session.Update(); Thread.Sleep(25); } }
-        Pump(() => synced);
-
-        session.Link.RequestDepot(new DepotActionClanFound { Name = "Clan " + name, Tag = tag });
-        Pump(() => info != null);
-
-        Assert.True(info.Member);
-        Assert.Equal(tag, info.Mine.Tag);
-        Assert.Equal("leader", info.Mine.Role);
-        Assert.Contains(info.List, card => card.Tag == tag);
+        string pilot = PlayerRun.NewPilot(), tag = pilot[1..5].ToUpperInvariant();
+        var run = PlayerRun.Play(PlayerRun.Register(pilot) + $"""
+            click depot-launch
+            wait 1
+            click Birlik
+            wait 2
+            click Yeni Birlik Oluştur
+            wait 1
+            type "3–24 karakter" Clan {pilot}
+            type "2–4 harf ya da rakam" {tag}
+            click BİRLİĞİ KUR · 5.000 KRİSTAL
+            wait 2
+            click Birliğim
+            wait 1
+            screen
+            """, url: TestServer.GrantedUrl);
+        Assert.Contains("Label#stat-crystal \"595.000\"", run.LastScreen);
+        Assert.Contains($"Label \"[{tag}] Clan {pilot}\"\n          Label \"Aitarion · 1 üye, 1 çevrimiçi · Lider\"", run.LastScreen);
     }
 }

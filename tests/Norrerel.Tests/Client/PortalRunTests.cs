@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace Norrerel.Tests.Client;
@@ -19,9 +20,13 @@ public class PortalRunTests
             click shop-close
             point 1510 734
             wait 12
+            key B
+            wait 1
+            screen
             key J
             wait 4
             screen
+            click shop-close
             click Portaldan çık
             click Emin misin? 1 can gider — tekrar bas
             wait 4
@@ -42,12 +47,15 @@ public class PortalRunTests
             screen
             """, seconds: 150, url: TestServer.GrantedUrl);
         var screens = run.Out.Split("[HUD]\n");
+        // At the gate, the depot open: the prompt still shows, and J takes the pilot in.
+        Assert.Contains("Label#shop-heading \"Yıldız Portalı\"", screens[^4]);
+        Assert.Contains("Label#portal-text \"Aster Kapısı için tıkla ya da J'ye bas\"", screens[^4]);
         Assert.Contains("[world] starportal: 11 creatures", run.Out);
         Assert.Contains("Label \"Dalga 1 / 20\"", screens[^3]);
         Assert.Contains("Label \"Rex korunuyor — kalan 10 yaratık\"", screens[^3]);
         Assert.Contains("Label \"Kaldığın yer: dalga 1 / 20 · kalan can 2\"", screens[^2]);
         // The journal keeps the run's lines: out with a life gone, back in at the wave, then the break.
-        string journal = screens[^1][screens[^1].IndexOf("VERİ GÜNLÜĞÜ")..];
+        string journal = Regex.Match(screens[^1], "VERİ GÜNLÜĞÜ[\\s\\S]*").Value;
         Assert.Contains("Label \"Portaldan çıktın — 1 can gitti, kalan can: 2. Kapın 1. haritada bekliyor.\"", journal);
         Assert.Contains("Label \"Portala geri döndün — dalga 1 yeniden başlıyor.\"", journal);
         Assert.Contains("Label \"Mola — kapın 1. haritada dalga 1 ile bekliyor.\"", journal);
@@ -68,7 +76,7 @@ public class PortalRunTests
             wait 1
             screen
             """, url: TestServer.GrantedUrl);
-        Assert.Contains("Label \"Bulkhead\"", run.LastScreen[run.LastScreen.IndexOf("#effects")..]);
-        Assert.Matches("Label \"(60|59|58)\"\n      Label \"6\"", run.LastScreen[run.LastScreen.IndexOf("#modulebar")..]);   // key 6 cools down from 60 s
+        // The server took the press: key 6 cools down from 60 s (its Bulkhead effect lasts only 3 s).
+        Assert.Matches("#modulebar\n[\\s\\S]*Label \"(60|5\\d)\"\n      Label \"6\"", run.LastScreen);
     }
 }

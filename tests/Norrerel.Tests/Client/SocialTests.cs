@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Norrerel.Client.Net;
 using Norrerel.Shared;
 using Xunit;
@@ -21,7 +22,7 @@ public class SocialTests
     }
 
     // The HUD's group list: the other members (the own pilot is the panel's title), up to the leave button.
-    static string GroupList(string screen) => screen[screen.IndexOf("#group-list")..screen.IndexOf("#group-leave")];
+    static string GroupList(string screen) => Regex.Match(screen, "#group-list[\\s\\S]*#group-leave").Value;
 
     [Fact]
     public async Task InviteReachesThePilotAcceptFormsTheGroupLeaveEndsIt()
@@ -40,21 +41,14 @@ public class SocialTests
 
         var session = Wingman(wing, out var pump);
         GroupView group = null;
-        string refused = null;
         int most = 0;
-        session.Events.Group += (g, invite, why) => { group = g; refused = why; most = Math.Max(most, g?.Members.Count ?? 0); };
-        pump(3000);
-        // Until the game's pilot is online, the invite is refused as "not-found".
-        for (int i = 0; i < 30 && most == 0 && !run.IsCompleted; i++)
-        {
-            refused = null;
-            session.Link.RequestGroup(new GroupActionInvite { Name = pilot });
-            pump(1000);
-            if (refused == null) break;
-        }
-        for (int i = 0; i < 400 && most < 2 && !run.IsCompleted; i++) pump(50);
+        session.Events.Group += (g, invite, why) => { group = g; most = Math.Max(most, g?.Members.Count ?? 0); };
+        // Until the game's pilot is online, the invite is refused as "not-found": it is sent each second until the
+        // group forms. The waits end with the game's run, however slowly it goes.
+        for (var next = DateTime.UtcNow; most < 2 && !run.IsCompleted; pump(50))
+            if (DateTime.UtcNow > next) { session.Link.RequestGroup(new GroupActionInvite { Name = pilot }); next = DateTime.UtcNow.AddSeconds(1); }
         Assert.Equal(2, most);
-        for (int i = 0; i < 400 && group != null && !run.IsCompleted; i++) pump(50);
+        while (group != null && !run.IsCompleted) pump(50);
         Assert.Null(group);
 
         var result = await run;
@@ -98,12 +92,12 @@ public class SocialTests
             group = g;
             most = Math.Max(most, g?.Members.Count ?? 0);
         };
-        for (int i = 0; i < 600 && theirs == null && !run.IsCompleted; i++) pump(50);
+        while (theirs == null && !run.IsCompleted) pump(50);
         Assert.NotNull(theirs);
         var ship = Rules.CreateShipState(theirs.X, theirs.Z, 0);
         Rules.SetMoveTarget(ship, theirs.X, theirs.Z, session.Link.PlayerBounds);
         session.Link.SyncIntent(ship, null, false, null, null, false);
-        for (int i = 0; i < 600 && (most < 2 || group != null) && !run.IsCompleted; i++) pump(50);
+        while ((most < 2 || group != null) && !run.IsCompleted) pump(50);
         Assert.Equal(2, most);
         Assert.Null(group);
 

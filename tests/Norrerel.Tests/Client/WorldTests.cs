@@ -75,40 +75,16 @@ public class WorldTests
     }
 
     [Fact]
-    public void PortalGateOpenedFromTheDepotShowsItsPromptWithTheDepotOpenAndJTakesThePilotIn()
-    {
-        // (800, 420) is the portal page's ×100 spin; eight of them bag the Aster pieces. The gate opens beside the
-        // Aitarion base, at (1004, 564); the click at (1510, 734) on the minimap routes the ship there.
-        string spin = string.Concat(Enumerable.Repeat("point 800 420\nwait 1\n", 8));
-        var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + "key B\nclick Yıldız Portalı\nwait 1\n" + spin + """
-            click AÇ
-            wait 2
-            click shop-close
-            point 1510 734
-            wait 20
-            key B
-            wait 1
-            screen
-            key J
-            wait 4
-            """, url: TestServer.GrantedUrl);
-        Assert.Contains("Label#shop-heading \"Yıldız Portalı\"", run.LastScreen);
-        Assert.Contains("Label#portal-text \"Aster Kapısı için tıkla ya da J'ye bas\"", run.LastScreen);
-        Assert.Contains("[game] sector starportal (Yıldız Portalı) — Jump", run.Out);
-    }
-
-    [Fact]
     public void GateAboveThePilotsLevelRefusesTheJump()
     {
         // An Aitarion pilot's nearest gate leads to A-3, which asks for level 2.
         var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + """
             wait 46
             key J
-            wait 1
             screen
             """, "-vsgate");
         Assert.Contains("Label#portal-text \"A-3 — seviye 2 gerekli\"", run.LastScreen);
-        Assert.Contains("Label \"Seviye 2 gerekli\"", run.LastScreen[run.LastScreen.IndexOf("#killfeed")..]);
+        Assert.Matches("#killfeed\n[\\s\\S]*Label \"Seviye 2 gerekli\"", run.LastScreen);   // read in the frame after the key: a feed line lasts 3 s
         Assert.Contains("Label#sector-name \"A-1\"", run.LastScreen);
     }
 }
