@@ -1209,7 +1209,12 @@ namespace Norrerel.Client.Core
                 signIn?.Ask("protocol mismatch", true);
             };
             session.UpdateRequired += outdated;
-            session.Events.UpdateRequired += outdated;   // the link's, on a reconnect while in the world
+            session.Events.UpdateRequired += v =>   // the link's, on a reconnect while in the world
+            {
+                if (!inWorld) return;
+                endedBy = v == "release" ? "server updating" : "protocol mismatch";
+                outdated(v);
+            };
             session.Events.Restart += seconds =>
             {
                 if (!inWorld) return;
@@ -1378,9 +1383,10 @@ namespace Norrerel.Client.Core
                 return;
             }
             Norrerel.Shared.AccountDetails d = request.Details;
-            session.SubmitRegistration(request.Username, request.Password,
+            if (!session.SubmitRegistration(request.Username, request.Password,
                 d == null ? null : new Norrerel.Shared.AccountDetails { FirstName = d.FirstName, LastName = d.LastName, BirthDate = d.BirthDate, Email = d.Email, Phone = d.Phone },
-                null);
+                null))
+                signIn?.Ask(null, false);
         }
 
         void OnCharacterChosen(Norrerel.Client.UI.PilotChoice choice)
