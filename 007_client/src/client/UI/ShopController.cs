@@ -132,7 +132,8 @@ namespace Norrerel.Client.UI
         {
             var sb = new StringBuilder();
             sb.Append(_bazaarPage).Append('|').Append(_bazaarKind).Append('|').Append(_bazaarPick)
-              .Append('|').Append(_bazaarSell).Append('|').Append(_bazaar.Waiting);
+              .Append('|').Append(_bazaarSell).Append('|').Append(_bazaar.Waiting)
+              .Append('|').Append(_bazaarPrice).Append('|').Append(_bazaarCount);
             foreach (MarketListing listing in _bazaar.Listings) sb.Append('/').Append(listing.Id);
             foreach (MarketListing listing in _bazaar.Mine) sb.Append('#').Append(listing.Id);
             return sb.ToString();
@@ -334,11 +335,11 @@ namespace Norrerel.Client.UI
             {
                 detail.Add(UiBuild.Text(pick.Name, new[] { "shop__detail-title" }));
                 detail.Add(UiBuild.Upper(Strings.Bazaar.PriceLabel, new[] { "skin__group" }));
-                detail.Add(Field(_bazaarPrice, Strings.Bazaar.PriceHint, 7, v => _bazaarPrice = v, new[] { "clan__field" }));
+                detail.Add(Field(_bazaarPrice, Strings.Bazaar.PriceHint, 7, v => { _bazaarPrice = v; Refresh(); }, new[] { "clan__field" }));
                 if (pick.Kind == "material")
                 {
                     detail.Add(UiBuild.Upper(Strings.Bazaar.CountLabel(N(pick.Count)), new[] { "skin__group" }));
-                    detail.Add(Field(_bazaarCount, "1", 7, v => _bazaarCount = v, new[] { "clan__field" }));
+                    detail.Add(Field(_bazaarCount, "1", 7, v => { _bazaarCount = v; Refresh(); }, new[] { "clan__field" }));
                 }
 
                 double price = Number(_bazaarPrice);
