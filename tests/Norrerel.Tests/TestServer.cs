@@ -7,7 +7,7 @@ namespace Norrerel.Tests;
 /// new accounts begin with a grant (level 20, stars, crystal, materials) for the level-gated jobs.</summary>
 public static class TestServer
 {
-    public const string Grant = "xp=3000000,stars=100000000,crystal=600000,aster=30";
+    public const string Grant = "xp=3000000,stars=100000000,crystal=600000,aster=30,demir=30";
 
     static readonly Lazy<int> port = new(() => Start());
     static readonly Lazy<int> grantedPort = new(() => Start("--grant", Grant));

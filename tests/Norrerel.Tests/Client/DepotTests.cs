@@ -30,4 +30,32 @@ public class DepotTests
         Assert.Contains("Label \"11k\"", screens[^1]);
         Assert.DoesNotContain("input:", run.Log);
     }
+
+    [Fact]
+    public void GrantedPilotListsIronAtTheBazaarByTypingPriceAndCount()
+    {
+        // The click on the price's heading takes the focus off the count field, as a click beside it would.
+        var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + """
+            key B
+            wait 1
+            click Pazar
+            wait 2
+            click Sat
+            wait 1
+            click Demir
+            wait 1
+            type "Örn. 250" 900
+            type "1" 5
+            click FİYAT (KRİSTAL)
+            wait 1
+            click PAZARA KOY
+            wait 3
+            click İlanlarım
+            wait 2
+            screen
+            """, url: TestServer.GrantedUrl);
+        Assert.Contains("Label \"Demir ×5\"", run.LastScreen);
+        Assert.Contains("Label \"900 Kristal\"", run.LastScreen);
+        Assert.DoesNotContain("input:", run.Log);
+    }
 }

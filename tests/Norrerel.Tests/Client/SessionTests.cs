@@ -1,3 +1,12 @@
+using System.Net;
+using System.Net.WebSockets;
+using System.Text;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Logging;
+using Norrerel.GameServer;
+using Norrerel.Shared;
 using Xunit;
 
 namespace Norrerel.Tests.Client;
@@ -46,5 +55,49 @@ public class SessionTests
         Assert.Contains("TextField#signin-username", run.LastScreen);
         Assert.DoesNotContain("register-first-name", run.LastScreen);
         Assert.DoesNotContain("Exception", run.Log + run.Out);
+    }
+
+    /// <summary>A server stand-in of the test's own: the first link into its world is cut after three seconds, and from
+    /// then on it speaks a newer protocol (health says 41, every hello is refused with the mismatch).</summary>
+    static string Outdating()
+    {
+        var world = new World(null);
+        new Thread(world.Run) { IsBackground = true }.Start();
+        bool newer = false;
+        var builder = WebApplication.CreateSlimBuilder();
+        builder.Logging.SetMinimumLevel(LogLevel.None);
+        builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, 0));
+        var app = builder.Build();
+        app.UseWebSockets();
+        app.MapGet("/health", () => "{\"protocol\":" + (newer ? 41 : 40) + "}");
+        app.Map("/play", async (HttpContext context) =>
+        {
+            using WebSocket socket = await context.WebSockets.AcceptWebSocketAsync();
+            if (newer)
+            {
+                var bye = Encoding.UTF8.GetBytes(Rules.Encode(new ByeMessage { Reason = "protocol mismatch: server speaks v41" }));
+                await socket.SendAsync(bye, WebSocketMessageType.Text, true, CancellationToken.None);
+                await socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None);
+                return;
+            }
+            _ = Task.Delay(3000).ContinueWith(_ => { newer = true; socket.Abort(); });
+            await world.Serve(socket);
+        });
+        app.StartAsync().Wait();
+        return app.Urls.First().Replace("http", "ws") + "/play";
+    }
+
+    [Fact]
+    public void UpdateNoticeInTheWorldLeavesItForTheSignInView()
+    {
+        var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + """
+            wait 12
+            screen
+            """, url: Outdating());
+        Assert.Contains("[game] signed in", run.Out);
+        Assert.Contains("[game] link closed: protocol mismatch: server speaks v41", run.Out);
+        Assert.Contains("Label#signin-error \"protocol mismatch\"", run.LastScreen);
+        Assert.DoesNotContain("Button#sign-out", run.LastScreen);
+        Assert.DoesNotContain("Label#stat-pilot", run.LastScreen);
     }
 }
