@@ -106,7 +106,7 @@ static class Player
     }
 
     // One script line: wait SECONDS | click NAME (or shown TEXT) | type NAME (or "PLACEHOLDER") TEXT | slide NAME (or VALUE) VALUE
-    // | key KEYNAME (or a chord, LeftShift+K) | point X Y [right] | drag X1 Y1 X2 Y2 | screen | # comment
+    // | key KEYNAME (or a chord, LeftShift+K) | point X Y [right] | drag X1 Y1 X2 Y2 | wheel X Y NOTCHES | screen | # comment
     static void Do(string line)
     {
         if (line.Length == 0 || line[0] == '#') return;
@@ -149,6 +149,11 @@ static class Player
                 for (int i = 1; i <= 10; i++) { EngineHost.Run(1); EngineHost.SetMousePosition(Vector2.Lerp(from, to, i / 10f)); }
                 EngineHost.Run(1);
                 EngineHost.SetMouseButton(0, false);
+                break;
+            case "wheel":
+                // Turned with the pointer at that screen point: Input.mouseScrollDelta.y for one frame (negative toward the user).
+                EngineHost.SetMousePosition(new Vector2(Number(a[1]), Number(a[2])));
+                EngineHost.AddScroll(new Vector2(0f, Number(a[3])));
                 break;
             case "screen": Console.Write(UiHost.Dump()); return;
             default: Console.Error.WriteLine("input: unknown command: " + line); return;

@@ -20,8 +20,6 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6,
     }
 
-    [System.Flags] public enum EventModifiers { None = 0, Shift = 1, Control = 2, Alt = 4, Command = 8, Numeric = 16, CapsLock = 32, FunctionKey = 64 }
-
     public enum CursorMode { Auto, ForceSoftware }
     /// <summary>There is no pointer to draw: setting its shape does nothing.</summary>
     public static class Cursor

@@ -1,5 +1,6 @@
 // Stand-in for Unity's UI Toolkit (UnityEngine.UIElements): the controls (text, label, button, toggle, text field,
-// slider, scroll view, image, template container), value-changed notification and the Clickable manipulator.
+// slider, scroll view (moved by the wheel), image, template container), value-changed notification and the
+// Clickable manipulator.
 using System;
 using System.Collections.Generic;
 
@@ -247,6 +248,15 @@ namespace UnityEngine.UIElements
             }
         }
         Vector2 offset;
+
+        // The wheel's share (Unity's default mouseWheelScrollSize): 18 pixels a notch, a notch toward the user (a negative
+        // Input.mouseScrollDelta.y) moving the content up. False when the content cannot move further that way.
+        internal bool Wheel(float notches)
+        {
+            float was = offset.y;
+            scrollOffset = new Vector2(offset.x, offset.y - notches * 18f);
+            return offset.y != was;
+        }
 
         // Scrolls the least distance that shows the child whole.
         public void ScrollTo(VisualElement child)

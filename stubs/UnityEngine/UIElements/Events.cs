@@ -64,7 +64,6 @@ namespace UnityEngine.UIElements
     {
         public KeyCode keyCode { get; internal set; }
         public char character { get; internal set; }
-        public EventModifiers modifiers { get; internal set; }
         internal override bool skipDisabled => true;
     }
 
@@ -133,7 +132,8 @@ namespace UnityEngine.UIElements
     }
 
     // The runtime event system's part: the mouse (Input) as pointer 0 on the topmost panel under it -
-    // enter/leave, move, down (which also moves the focus), up, and a click when up lands where down did.
+    // enter/leave, move, down (which also moves the focus), up, and a click when up lands where down did;
+    // the wheel scrolls the innermost scroll view under the pointer that can still move that way.
     static class PointerInput
     {
         static VisualElement hovered, pressed;
@@ -185,7 +185,8 @@ namespace UnityEngine.UIElements
             Vector2 screen = Input.mousePosition;
             if (!wasDown) button = Input.GetMouseButton(1) ? 1 : Input.GetMouseButton(2) ? 2 : 0;
             bool down = Input.GetMouseButton(button);
-            if (screen == last && down == wasDown) return;
+            float wheel = Input.mouseScrollDelta.y;
+            if (screen == last && down == wasDown && wheel == 0f) return;
             VisualElement hit = null;
             Vector2 at = default;
             for (int i = Panel.all.Count - 1; i >= 0 && hit == null; i--)
@@ -201,6 +202,8 @@ namespace UnityEngine.UIElements
                 if (target != null) Send<PointerMoveEvent>(target, at);
                 Hover(hit, at);
             }
+            for (var e = hit; wheel != 0f && e != null; e = e.hierarchyParent)
+                if (e is ScrollView view && view.Wheel(wheel)) break;
             if (down && !wasDown) Down(hit, at, button);
             else if (!down && wasDown) Up(hit, at, button);
             last = screen;

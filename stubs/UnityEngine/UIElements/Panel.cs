@@ -270,6 +270,10 @@ namespace UnityEngine.UIElements
 
         void Place(VisualElement e, Rect box)
         {
+            // The views here carry no style sheet to bound a scroll view: it ends at its panel's bottom edge at the
+            // latest, and its content scrolls within it.
+            if (e is ScrollView && e.hierarchyParent != null)
+                box.height = Mathf.Min(box.height, Mathf.Max(0f, Size.y - e.hierarchyParent.worldBound.yMin - box.y));
             if (!Same(e.localLayout, box))
             {
                 moved.Add((e, e.localLayout));

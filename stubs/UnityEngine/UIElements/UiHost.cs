@@ -67,24 +67,14 @@ namespace UnityEngine.UIElements
             return true;
         }
 
-        /// <summary>Sends a KeyDownEvent to the focused element, or to the topmost panel's root when none has focus, with the
-        /// modifier keys the host holds. (Input.GetKeyDown is fed separately, through the engine host.)</summary>
+        /// <summary>Sends a KeyDownEvent to the focused element, or to the topmost panel's root when none has focus.
+        /// (Input.GetKeyDown, and the keys held with it, are fed separately, through the engine host.)</summary>
         public static void Key(KeyCode key)
         {
             var panels = Panel.all.AsEnumerable().Reverse().ToList();
             if (panels.Count == 0) return;
             var target = panels.Select(p => p.focusController.focusedElement as VisualElement).FirstOrDefault(f => f != null) ?? panels[0].visualTree;
-            var modifiers = EventModifiers.None;
-            foreach (var k in Input.heldNext)
-                modifiers |= k switch
-                {
-                    KeyCode.LeftShift or KeyCode.RightShift => EventModifiers.Shift,
-                    KeyCode.LeftControl or KeyCode.RightControl => EventModifiers.Control,
-                    KeyCode.LeftAlt or KeyCode.RightAlt => EventModifiers.Alt,
-                    KeyCode.LeftCommand or KeyCode.RightCommand => EventModifiers.Command,
-                    _ => EventModifiers.None,
-                };
-            using (var evt = new KeyDownEvent { keyCode = key, character = (int)key < 128 ? (char)key : '\0', modifiers = modifiers }) target.SendEvent(evt);
+            using (var evt = new KeyDownEvent { keyCode = key, character = (int)key < 128 ? (char)key : '\0' }) target.SendEvent(evt);
         }
 
         /// <summary>What the active documents show, one line per shown element that has a name, text or placeholder (rich-text tags left out):
