@@ -76,7 +76,7 @@ namespace Norrerel.GameServer
                     .ToList();
                 return new BoardMessage { Kind = kind, Rows = ranked, Mine = ranked.FirstOrDefault(r => r.Clan == pilot.Account.Clan?.Tag) };
             }
-            Func<Account, double> value = kind is "kills" or "creatures" ? a => a.Kills : kind == "pvp" ? a => Rules.LedgerTotals(a.Ledger).PilotKills : kind == "stars" ? a => a.Wallet.Stars : a => a.Level;
+            Func<Account, double> value = kind == "creatures" ? a => a.Kills : kind == "pvp" ? a => Rules.LedgerTotals(a.Ledger).PilotKills : a => a.Level;
             var rows = accounts.Values.OrderByDescending(value).ThenByDescending(a => a.Xp)
                 .Select((a, i) => new BoardRow { Place = i + 1, Name = a.Name, Race = a.Race, Clan = a.Clan?.Tag, Value = value(a), Extra = a.Level })
                 .ToList();
@@ -144,7 +144,9 @@ namespace Norrerel.GameServer
                     break;
                 }
                 case GroupActionDecline:
+                    // The inviter is told too: a refusal the client has no text of its own for, so it shows its fallback.
                     if (pilot.Invite == null) refused = "no-invite";
+                    else if (!pilot.Invite.Gone) TellRefused(pilot.Invite, "declined");
                     pilot.Invite = null;
                     break;
                 case GroupActionLeave:
@@ -170,9 +172,12 @@ namespace Norrerel.GameServer
                         member.Peer.Send(new GroupPingMessage { X = ping.X, Z = ping.Z, From = pilot.Id, SectorId = pilot.Sector, FromName = pilot.Account.Name });
                     break;
             }
-            if (refused != null || action is GroupActionDecline)
-                pilot.Peer.Send(new GroupMessage { Group = pilot.Party == null ? null : View(pilot.Party), Refused = refused });
+            if (refused != null || action is GroupActionDecline) TellRefused(pilot, refused);
         }
+
+        /// <summary>The pilot's group as it stands, with what was refused (if anything).</summary>
+        void TellRefused(Pilot pilot, string refused) =>
+            pilot.Peer.Send(new GroupMessage { Group = pilot.Party == null ? null : View(pilot.Party), Refused = refused });
 
         void LeaveParty(Pilot pilot)
         {
