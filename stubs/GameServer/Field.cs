@@ -130,7 +130,7 @@ namespace Norrerel.GameServer
             foreach (var hostile in field.Hostiles) StepHostile(field, hostile, here);
             StepBolts(field, here);
             foreach (var pilot in here)
-                if (pilot.Run?.Phase == "fight" && field.Hostiles.All(h => h.Dead)) NextWave(pilot);
+                if (pilot.Run != null) StepRun(field, pilot);
         }
 
         Field FieldOfKey(Pilot pilot) => fields.TryGetValue(pilot.FieldKey, out var field) ? field : null;
@@ -143,7 +143,7 @@ namespace Norrerel.GameServer
             if (!pilot.Alive)
             {
                 pilot.RespawnIn = Math.Max(0, pilot.RespawnIn - Dt);
-                if (pilot.RespawnIn > 0) return;
+                if (pilot.RespawnIn > 0 || pilot.Run?.Phase == "failed") return;   // a failed run's wreck is rebuilt at home
                 Rules.ResetVitals(pilot.Vitals, pilot.VitalsConfig);
                 Rules.ClearEffects(pilot.Effects);
                 var spot = Rules.SpawnPoint(field.Sector, pilot.Id);
@@ -373,6 +373,7 @@ namespace Norrerel.GameServer
             var deaths = pilot.Account.Ledger.Deaths;
             if (by != null) JsonBump(deaths.Creatures, by.Config.Id); else deaths.Other += 1;
             if (pilot.Tally != null) pilot.Tally.Deaths += 1;
+            if (pilot.Run != null) LoseLife(pilot);
         }
 
         /// <summary>The materials a kill yields (the sector's and the creature's drop rules), into the hold while it has room.</summary>

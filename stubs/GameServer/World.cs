@@ -475,7 +475,8 @@ namespace Norrerel.GameServer
                     said = door.Wave > 0 ? "resumed" : "entered";
                     // The gate keeps the run's wave and lives (three at the start, as the depot page says).
                     Rules.GateProgress(door, def, Math.Max(1, door.Wave), door.Wave > 0 ? door.Lives : 3);
-                    pilot.Run = new PortalRunView { Kind = door.Kind, Wing = Rules.StarPortalWing(pilot.Account.Race), Wave = door.Wave, FieldWave = door.Wave, Waves = def.Waves, Lives = door.Lives, Phase = "fight" };
+                    // The field stays empty through the pause before the wave.
+                    pilot.Run = new PortalRunView { Kind = door.Kind, Wing = Rules.StarPortalWing(pilot.Account.Race), Wave = door.Wave, Waves = def.Waves, Lives = door.Lives, Phase = "pause", Left = Rules.StarPortalPauseBefore(door.Wave) };
                     var arrival = Rules.StarPortalArrival();
                     Place(pilot, Rules.StarPortalSector, Rules.StarPortalSector + "#" + door.Kind + "#" + pilot.Id, arrival.X, arrival.Z, arrival.Heading);
                 }
@@ -487,13 +488,58 @@ namespace Norrerel.GameServer
             var gate = Rules.PortalGateFor(inventory, pilot.Run?.Kind);
             if (what != "break") what = gate == null ? "home" : --gate.Lives > 0 ? "left" : "forfeit";
             if (what == "forfeit") inventory.PortalGates.Remove(gate);
+            EndRun(pilot, what);
+        }
+
+        /// <summary>The run over: the pilot sent home and told why.</summary>
+        void EndRun(Pilot pilot, string what)
+        {
             pilot.Run = null;
             fields.Remove(pilot.FieldKey);
             GoHome(pilot);
-            pilot.Peer.Send(new PortalMessage { Event = what, Gates = inventory.PortalGates });
+            pilot.Peer.Send(new PortalMessage { Event = what, Gates = pilot.Account.Inventory.PortalGates });
         }
 
-        /// <summary>A star portal wave fallen: the next one laid, or after the last the run won and its reward paid.</summary>
+        /// <summary>A star portal run's tick: the pause counted down to its wave, a fallen wave followed by the next,
+        /// and a failed run's wreck sent home when it would have been rebuilt.</summary>
+        void StepRun(Field field, Pilot pilot)
+        {
+            var run = pilot.Run;
+            if (run.Phase == "pause" && (run.Left = Math.Max(0, run.Left - Dt)) <= 0) ReleaseWave(pilot);
+            else if (run.Phase == "fight" && field.Hostiles.All(h => h.Dead)) NextWave(pilot);
+            else if (run.Phase == "failed" && pilot.RespawnIn <= 0) EndRun(pilot, "home");
+        }
+
+        /// <summary>The pause over: the wave laid on the field.</summary>
+        void ReleaseWave(Pilot pilot)
+        {
+            var run = pilot.Run;
+            run.FieldWave = run.Wave;
+            run.Phase = "fight";
+            fields.Remove(pilot.FieldKey);
+            FieldOf(pilot);
+            pilot.Peer.Send(new PortalMessage { Event = "wave", Run = run, Gates = pilot.Account.Inventory.PortalGates });
+        }
+
+        /// <summary>A pilot destroyed inside a star portal costs the gate a life; with the last the run fails, the gate
+        /// (and the pieces it took) is lost, and the wreck goes home instead of being rebuilt inside.</summary>
+        void LoseLife(Pilot pilot)
+        {
+            var run = pilot.Run;
+            var inventory = pilot.Account.Inventory;
+            var gate = Rules.PortalGateFor(inventory, run.Kind);
+            if (gate == null) return;   // a won or failed run has no gate left to lose
+            run.Lives = --gate.Lives;
+            if (run.Lives <= 0)
+            {
+                inventory.PortalGates.Remove(gate);
+                run.Phase = "failed";
+                run.Left = pilot.RespawnIn;
+            }
+            pilot.Peer.Send(new PortalMessage { Event = run.Phase == "failed" ? "failed" : "died", Run = run, Gates = inventory.PortalGates });
+        }
+
+        /// <summary>A star portal wave fallen: the pause before the next one, or after the last the run won and its reward paid.</summary>
         void NextWave(Pilot pilot)
         {
             var run = pilot.Run;
@@ -509,11 +555,12 @@ namespace Norrerel.GameServer
             }
             else
             {
-                run.Wave = run.FieldWave = Rules.PortalGateFor(inventory, run.Kind).Wave = run.Wave + 1;
-                fields.Remove(pilot.FieldKey);
-                FieldOf(pilot);
+                // The fallen wave stays on the field (and its crates with it) through the pause.
+                run.Wave = Rules.PortalGateFor(inventory, run.Kind).Wave = run.Wave + 1;
+                run.Phase = "pause";
+                run.Left = Rules.StarPortalPauseBefore(run.Wave);
             }
-            pilot.Peer.Send(new PortalMessage { Event = run.Phase == "done" ? "complete" : "wave", Run = run, Gates = inventory.PortalGates });
+            pilot.Peer.Send(new PortalMessage { Event = run.Phase == "done" ? "complete" : null, Run = run, Gates = inventory.PortalGates });
         }
 
         void GoHome(Pilot pilot)

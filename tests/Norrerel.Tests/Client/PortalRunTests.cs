@@ -20,7 +20,7 @@ public class PortalRunTests
             point 1510 734
             wait 12
             key J
-            wait 4
+            wait 14
             screen
             click Portaldan çık
             click Emin misin? 1 can gider — tekrar bas
