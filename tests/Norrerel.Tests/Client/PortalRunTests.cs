@@ -24,7 +24,7 @@ public class PortalRunTests
             wait 1
             screen
             key J
-            wait 4
+            wait 14
             screen
             click shop-close
             click Portaldan çık
