@@ -45,9 +45,10 @@ public class SessionTests
     [Fact]
     public void SignOutShowsTheSignInViewAgain()
     {
+        // The sign-out counts down 3 s of calm (Rules.LogoutCalmIn); a busy machine's long frames count only part of theirs.
         var run = PlayerRun.Play(PlayerRun.Register(PlayerRun.NewPilot()) + """
             click sign-out
-            wait 3
+            wait 5
             screen
             """);
         Assert.Contains("[game] signed in", run.Out);
