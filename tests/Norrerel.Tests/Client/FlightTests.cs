@@ -24,7 +24,8 @@ public class FlightTests
             """);
         var at = Positions(run.Out, "Label#stat-pos \"(-?\\d+) : (-?\\d+)\"");
         Assert.Equal(3, at.Count);
-        Assert.True(at[1].X > at[0].X + 10, $"the ship flew toward the click (right of it): {at[0]} -> {at[1]}");
+        // Toward the click, right of the ship and below it; how far it turned by the X depends on when the server took the course.
+        Assert.True(at[1].X > at[0].X && at[1].Z < at[0].Z - 10, $"the ship flew toward the click: {at[0]} -> {at[1]}");
         Assert.Equal(at[1], at[2]);   // halted short of the far point
         Assert.DoesNotContain("Exception", run.Log + run.Out);
     }
