@@ -66,7 +66,7 @@ internal static class DoubleFormat
             part = scaled.Substring(scaled.Length - places).TrimEnd('0');
         }
         return new StringBuilder(whole.Length + 1 + fraction)
-            .Append(whole).Append('.').Append(part).Append('0', fraction - part.Length)
+            .Append(x < 0 ? "-" : "").Append(whole).Append('.').Append(part).Append('0', fraction - part.Length)
             .ToString();
     }
 
