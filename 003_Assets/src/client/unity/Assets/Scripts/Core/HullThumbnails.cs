@@ -218,61 +218,69 @@ namespace Norrerel.Client.Core
                 this.owner = owner;
                 Key = key;
                 Alive = alive;
-                root = new GameObject("Hull Stand");
-                root.transform.position = Stage + new Vector3(500f, 0f, 0f);   // beside, not under, the still one
-                turn = new GameObject("Turn").transform;
-                turn.SetParent(root.transform, false);
-                var hull = owner.models.Spawn(ship.Model, null);
-                hull.transform.SetParent(turn, false);
-                hull.transform.localScale *= (float)ship.ModelScale;
-                yaw = -(float)ship.ModelYaw * Mathf.Rad2Deg + Turn;
-                GltfMaterials.Convert(hull, delegate(string _, Material copy) { owned.Add(copy); });
-                // The chosen skin goes over the converted materials.
-                owner.models.ApplySkin(hull, skin);
+                try
+                {
+                    root = new GameObject("Hull Stand");
+                    root.transform.position = Stage + new Vector3(500f, 0f, 0f);   // beside, not under, the still one
+                    turn = new GameObject("Turn").transform;
+                    turn.SetParent(root.transform, false);
+                    var hull = owner.models.Spawn(ship.Model, null);
+                    hull.transform.SetParent(turn, false);
+                    hull.transform.localScale *= (float)ship.ModelScale;
+                    yaw = -(float)ship.ModelYaw * Mathf.Rad2Deg + Turn;
+                    GltfMaterials.Convert(hull, delegate(string _, Material copy) { owned.Add(copy); });
+                    // The chosen skin goes over the converted materials.
+                    owner.models.ApplySkin(hull, skin);
 
-                // Centre the mesh on the turning stand.
-                Bounds b = HullLook.LocalBounds(turn, hull);
-                hull.transform.localPosition -= new Vector3(b.center.x, b.center.y, b.center.z);
+                    // Centre the mesh on the turning stand.
+                    Bounds b = HullLook.LocalBounds(turn, hull);
+                    hull.transform.localPosition -= new Vector3(b.center.x, b.center.y, b.center.z);
 
-                // Measured about the turning axis: the plan-view diagonal or
-                // the height, whichever is larger, so the camera clears the
-                // hull at every angle.
-                Vector2 plan = new Vector2(b.size.x, b.size.z);
-                float radius = Mathf.Max(plan.magnitude * 0.5f, b.size.y * 0.5f);
+                    // Measured about the turning axis: the plan-view diagonal or
+                    // the height, whichever is larger, so the camera clears the
+                    // hull at every angle.
+                    Vector2 plan = new Vector2(b.size.x, b.size.z);
+                    float radius = Mathf.Max(plan.magnitude * 0.5f, b.size.y * 0.5f);
 
-                foreach (var t in root.GetComponentsInChildren<Transform>(true))
-                    t.gameObject.layer = Layer;
+                    foreach (var t in root.GetComponentsInChildren<Transform>(true))
+                        t.gameObject.layer = Layer;
 
-                const float content = 1.8f;                 // 720x400 panels only
-                float dist = radius / Mathf.Sin(Fov * Mathf.Deg2Rad * 0.5f) * 0.62f;
-                Vector3 centre = root.transform.position;
+                    const float content = 1.8f;                 // 720x400 panels only
+                    float dist = radius / Mathf.Sin(Fov * Mathf.Deg2Rad * 0.5f) * 0.62f;
+                    Vector3 centre = root.transform.position;
 
-                camObject = new GameObject("Hull Stand Camera");
-                var cam = camObject.AddComponent<Camera>();
-                cam.cullingMask = int.MinValue;             // Layer 31 only, same as the still stage
-                cam.clearFlags = CameraClearFlags.SolidColor;
-                cam.backgroundColor = Color.black;
-                cam.fieldOfView = Fov;
-                cam.aspect = content;
-                cam.nearClipPlane = Mathf.Max(0.01f, radius * 0.05f);
-                cam.farClipPlane = radius * 20f;
-                Vector3 rel = WorldSpace.ToUnity(
-                    0f,
-                    Mathf.Sin(Pitch * Mathf.Deg2Rad) * dist,
-                    Mathf.Cos(Pitch * Mathf.Deg2Rad) * dist);
-                cam.transform.position = centre + rel;
-                cam.transform.LookAt(centre);
+                    camObject = new GameObject("Hull Stand Camera");
+                    var cam = camObject.AddComponent<Camera>();
+                    cam.cullingMask = int.MinValue;             // Layer 31 only, same as the still stage
+                    cam.clearFlags = CameraClearFlags.SolidColor;
+                    cam.backgroundColor = Color.black;
+                    cam.fieldOfView = Fov;
+                    cam.aspect = content;
+                    cam.nearClipPlane = Mathf.Max(0.01f, radius * 0.05f);
+                    cam.farClipPlane = radius * 20f;
+                    Vector3 rel = WorldSpace.ToUnity(
+                        0f,
+                        Mathf.Sin(Pitch * Mathf.Deg2Rad) * dist,
+                        Mathf.Cos(Pitch * Mathf.Deg2Rad) * dist);
+                    cam.transform.position = centre + rel;
+                    cam.transform.LookAt(centre);
 
-                var urpCam = camObject.AddComponent<UniversalAdditionalCameraData>();
-                urpCam.antialiasing = AntialiasingMode.None;        // see Draw(): AA smears against the clear colour
-                urpCam.renderPostProcessing = true;                 // the stand glows when the hull does
-                Target = new RenderTexture(SpinW, SpinH, 24, RenderTextureFormat.ARGB32,
-                    RenderTextureReadWrite.sRGB) { antiAliasing = 4 };
-                Target.name = "Hull Stand " + ship.Id;
-                cam.targetTexture = Target;
+                    var urpCam = camObject.AddComponent<UniversalAdditionalCameraData>();
+                    urpCam.antialiasing = AntialiasingMode.None;        // see Draw(): AA smears against the clear colour
+                    urpCam.renderPostProcessing = true;                 // the stand glows when the hull does
+                    Target = new RenderTexture(SpinW, SpinH, 24, RenderTextureFormat.ARGB32,
+                        RenderTextureReadWrite.sRGB) { antiAliasing = 4 };
+                    Target.name = "Hull Stand " + ship.Id;
+                    cam.targetTexture = Target;
 
-                camObject.AddComponent<SpinDriver>().Stage = this;
-                Pose();
+                    camObject.AddComponent<SpinDriver>().Stage = this;
+                    Pose();
+                }
+                catch
+                {
+                    Dispose();
+                    throw;
+                }
             }
 
             public void Tick(float dt)
