@@ -145,15 +145,27 @@ namespace Norrerel.Client.Fx
             // bosses carry a larger name
             float nameHeight = config.Boss == true ? 8.1f : NameHeight;
 
+            nameplate?.Destroy();
             nameplate = Labels.Create(displayName, StrongForm(config) ? Tint.Colour : NameColour, nameHeight, transform);
 
             nameplate.Transform.localPosition = new Vector3(0, (float)config.BarHeight + BarLift + NameLift, 0);
 
             // a glow quad on the body rather than a material swap: the model keeps its own colours
+            if (hitFlash != null)
+            {
+                Destroy(hitFlash.GameObject);
+            }
+
             hitFlash = new FxSprite("Hit Flash", transform, glowMaterial);
             hitFlash.SetColour(Color.white, 0f);
             hitFlash.SetScale((float)config.HitRadius * 2.4f);
             hitFlash.Transform.localPosition = new Vector3(0, (float)config.BarHeight * 0.45f, 0);
+
+            if (shadow != null)
+            {
+                Destroy(shadow.gameObject);
+                shadow = null;
+            }
 
             if (groundShadow)
             {
@@ -175,6 +187,8 @@ namespace Norrerel.Client.Fx
 
             for (int role = 0; role < 4; role++)
             {
+                clips[role] = null;
+
                 foreach (string key in Keywords[role])
                 {
                     if (clips[role] != null)
