@@ -5,7 +5,8 @@ namespace Norrerel.Client.Fx
 {
     public static class FxMeshes
     {
-        private static readonly Dictionary<long, Mesh> rings = new Dictionary<long, Mesh>();
+        private static readonly Dictionary<(int, int, int, int, int), Mesh> rings =
+            new Dictionary<(int, int, int, int, int), Mesh>();
         private static readonly Dictionary<long, Mesh> discs = new Dictionary<long, Mesh>();
         private static Mesh billboardQuad;
         private static Mesh flatQuad;
@@ -78,11 +79,11 @@ namespace Norrerel.Client.Fx
         public static Mesh Ring(float inner, float outer, int segments,
                                 float thetaStart = 0f, float thetaLength = Mathf.PI * 2f)
         {
-            var key = ((long)Mathf.RoundToInt(inner * 1000f) << 40)
-                    ^ ((long)Mathf.RoundToInt(outer * 1000f) << 20)
-                    ^ ((long)segments << 8)
-                    ^ Mathf.RoundToInt(thetaStart * 997f)
-                    ^ ((long)Mathf.RoundToInt(thetaLength * 991f) << 50);
+            var key = (Mathf.RoundToInt(inner * 1000f),
+                       Mathf.RoundToInt(outer * 1000f),
+                       segments,
+                       Mathf.RoundToInt(thetaStart * 997f),
+                       Mathf.RoundToInt(thetaLength * 991f));
             if (rings.TryGetValue(key, out var cached) && cached != null)
             {
                 return cached;
