@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Rendering;
 
@@ -11,7 +12,7 @@ public sealed class RankBadge {
     private static readonly Color[] White = { Color.white, Color.white, Color.white, Color.white };
 
     private static Shader shader;
-    private static Material material;
+    private static readonly Dictionary<int, Material> materials = new Dictionary<int, Material>();
 
     private readonly GameObject gameObject;
     private readonly Mesh mesh;
@@ -81,6 +82,7 @@ public sealed class RankBadge {
 
     private bool Ready() {
         if (Atlas == null) return false;
+        materials.TryGetValue(renderOrder, out Material material);
         if (material == null || material.mainTexture != Atlas) {
             if (shader == null) shader = Resources.Load<Shader>("FxBadge");
             if (shader == null) return false;
@@ -90,6 +92,7 @@ public sealed class RankBadge {
                 mainTexture = Atlas
             };
             material.renderQueue = FxGlobals.Queue(renderOrder);
+            materials[renderOrder] = material;
         }
         if (renderer.sharedMaterial != material) renderer.sharedMaterial = material;
         return true;
