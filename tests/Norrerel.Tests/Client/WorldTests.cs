@@ -51,6 +51,8 @@ public class WorldTests
         Assert.Contains("Label#galaxy-subtitle \"21 sektör keşfedildi\"", screens[^2]);
         Assert.Contains("Label \"● BURADASIN\"", screens[^2]);
         Assert.Contains("Label \"E-3\"", screens[^2]);
+        // A level 1 pilot: links into another race's belt read as shut, not as a level already reached.
+        Assert.DoesNotContain("Label \"Seviye 1\"", screens[^2]);
         Assert.DoesNotContain("#galaxy-panel", screens[^1]);
         Assert.Contains("Label#sector-name \"A-2\"", screens[^1]);
     }

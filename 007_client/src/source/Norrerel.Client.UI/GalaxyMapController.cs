@@ -170,7 +170,7 @@ System.Collections.Generic.List<Placed> Collect()
 /// </summary>
 static float LinkGap(float linkSize)
 {
-    int damming = Strings.Galaxy.Open.Length;
+    int damming = Math.Max(Strings.Galaxy.Open.Length, Strings.Galaxy.Shut.Length);
     foreach (SectorConfig sector in Rules.Sectors) foreach (PortalConfig portal in sector.Portals)
         damming = Math.Max(damming, Strings.Galaxy.NeedsLevel((int)portal.MinLevel).Length);
     return damming * Adv(linkSize) + 10f + 10f;
@@ -638,7 +638,7 @@ void Links(System.Collections.Generic.Dictionary<string, Placed> at, LinkLayer l
             tag.AddToClassList("galaxy__plate");
             tag.AddToClassList("galaxy__plate--link");
             tag.style.backgroundColor = Plate;
-            string requirement = locked ? Strings.Galaxy.NeedsLevel((int)need) : Strings.Galaxy.Open;
+            string requirement = barred ? Strings.Galaxy.Shut : locked ? Strings.Galaxy.NeedsLevel((int)need) : Strings.Galaxy.Open;
             tag.Add(Text(requirement, linkSize, LinkInk(barred, locked), true, "galaxy__link"));
             _linkJobs.Add((a, b, requirement, tag));
         }
