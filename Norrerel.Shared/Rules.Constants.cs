@@ -2,7 +2,7 @@ namespace Norrerel.Shared;
 
 public static partial class Rules
 {
-    #region Constants - the tables above borrow them where they hold the same number
+    #region Constants
 
     // Wire and saves.
     public const double TickMs = 50;

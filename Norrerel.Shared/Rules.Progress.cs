@@ -143,11 +143,11 @@ public static partial class Rules
     /// <summary>The three abilities each class unlocks (at AbilityUnlockLevels).</summary>
     public static Dictionary<string, List<string>> ClassAbilities = new Dictionary<string, List<string>>
     {
-        ["warrior"] = new List<string> { "purfocus", "bravado", DominionEffect },
+        ["warrior"] = new List<string> { "purfocus", "bravado", "dominion" },
         ["assassin"] = new List<string> { "shadowcloak", "shadowstep", "execute" },
         ["tank"] = new List<string> { "provoke", "quake", "bastion" },
         ["mender"] = new List<string> { "hulltransfer", "shieldtransfer", "lifering" },
-        ["mage"] = new List<string> { "multiember", "deathgrip", ElementPowerEffect },
+        ["mage"] = new List<string> { "multiember", "deathgrip", "elementpower" },
     };
 
     public static List<string> AbilitiesForClass(string shipClass)

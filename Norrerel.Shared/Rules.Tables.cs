@@ -24,33 +24,33 @@ namespace Norrerel.Shared;public static partial class Rules
     {
           new() { Id = "brace", Label = "Brace", Target = "self", Cooldown = 18, Cast = 0, Range = 0, Radius = 0, SelfEffect = "bulwark" },
           new() { Id = "tangle", Label = "Tangle", Target = "enemy", Cooldown = 12, Cast = 0, Range = 320, Radius = 0, Effect = "snare" },
-          new() { Id = "lockdown", Label = "Lockdown", Target = "enemy", Cooldown = 24, Cast = 0.6, Range = StarPortalGateSpacing, Radius = 0, Effect = "stasis" },
+          new() { Id = "lockdown", Label = "Lockdown", Target = "enemy", Cooldown = 24, Cast = 0.6, Range = 260, Radius = 0, Effect = "stasis" },
           new() { Id = "scatterfire", Label = "Scatterfire", Target = "enemy", Cooldown = 20, Cast = 0, Range = 300, Radius = 110, Effect = "emberfall", Damage = 900 },
-          new() { Id = "knit", Label = "Knit", Target = "ally", Cooldown = OutOfBoundsGrace, Cast = 1.2, Range = 280, Radius = 0, Effect = "suture" },
+          new() { Id = "knit", Label = "Knit", Target = "ally", Cooldown = 14, Cast = 1.2, Range = 280, Radius = 0, Effect = "suture" },
           new() { Id = "rally", Label = "Rally", Target = "area", Cooldown = 26, Cast = 0, Range = 0, Radius = 200, Effect = "capacitor" },
           new() { Id = "cloak", Label = "Cloak", Target = "self", Cooldown = 26, Cast = 0, Range = 0, Radius = 0, SelfEffect = "veil" },
           new() { Id = "canopy", Label = "Canopy", Target = "area", Cooldown = 42, Cast = 0, Range = 0, Radius = 220, Effect = "canopy" },
-          new() { Id = "triage", Label = "Triage", Target = "ally", Cooldown = 90, Cast = 0.8, Range = StarPortalGateSpacing, Radius = 0, Effect = "triage" },
-          new() { Id = "gravitywell", Label = "Gravity Well", Target = "enemy", Cooldown = 30, Cast = 0.5, Range = 300, Radius = BaseRadius, Effect = "wellgrip" },
-          new() { Id = "tempest", Label = "Tempest", Target = "area", Cooldown = PortalRadius, Cast = 1.1, Range = 0, Radius = 240, Effect = "voidburn" },
+          new() { Id = "triage", Label = "Triage", Target = "ally", Cooldown = 90, Cast = 0.8, Range = 260, Radius = 0, Effect = "triage" },
+          new() { Id = "gravitywell", Label = "Gravity Well", Target = "enemy", Cooldown = 30, Cast = 0.5, Range = 300, Radius = 170, Effect = "wellgrip" },
+          new() { Id = "tempest", Label = "Tempest", Target = "area", Cooldown = 74, Cast = 1.1, Range = 0, Radius = 240, Effect = "voidburn" },
           new() { Id = "dash", Label = "Dash", Target = "self", Cooldown = 20, Cast = 0, Range = 0, Radius = 0, Blink = 280, SelfEffect = "overdrive" },
           new() { Id = "slip", Label = "Slip", Target = "self", Cooldown = 24, Cast = 0, Range = 0, Radius = 0, Blink = 200 },
           new() { Id = "gate", Label = "Gate", Target = "self", Cooldown = 28, Cast = 0.6, Range = 0, Radius = 160, Blink = 260 },
           new() { Id = "purfocus", Label = "Pür Dikkat", Target = "self", Cooldown = 60, Cast = 0, Range = 0, Radius = 0, Effect = "focus", Costs = new List<string> { "focusdrag" } },
           new() { Id = "bravado", Label = "Gövde Gösterisi", Target = "self", Cooldown = 60, Cast = 0, Range = 0, Radius = 0, Effect = "bravado", Costs = new List<string> { "bravadodrag" } },
-          new() { Id = DominionEffect, Label = "Üstünlük Savaşı", Target = "self", Cooldown = CreatureAggroRange, Cast = 0, Range = 0, Radius = 0, Effect = DominionEffect, Costs = new List<string> { "dominiondull" } },
+          new() { Id = "dominion", Label = "Üstünlük Savaşı", Target = "self", Cooldown = 180, Cast = 0, Range = 0, Radius = 0, Effect = DominionEffect, Costs = new List<string> { "dominiondull" } },
           new() { Id = "deepcut", Label = "Derin Kesik", Target = "self", Cooldown = 60, Cast = 0, Range = 0, Radius = 0, Effect = KeenEdgeEffect, Charges = 3 },
           new() { Id = "sneakdark", Label = "Sinsi Karanlık", Target = "enemy", Cooldown = 90, Cast = 0, Range = 120, Radius = 0, Effect = "blindness", SelfEffect = "nightstep" },
-          new() { Id = "hunter", Label = "Avcı", Target = "enemy", Cooldown = CreatureAggroRange, Cast = 0, Range = 120, Radius = 0, Effect = HuntMarkEffect, Costs = new List<string> { "huntexposed" } },
+          new() { Id = "hunter", Label = "Avcı", Target = "enemy", Cooldown = 180, Cast = 0, Range = 120, Radius = 0, Effect = HuntMarkEffect, Costs = new List<string> { "huntexposed" } },
           new() { Id = "shadowcloak", Label = "Gölge Pelerini", Target = "self", Cooldown = 30, Cast = 0, Range = 0, Radius = 0, Effect = "shadowhaste", SelfEffect = "veil" },
           new() { Id = "shadowstep", Label = "Gölge Adımı", Target = "enemy", Pilots = true, Cooldown = 20, Cast = 0, Range = 120, Radius = 0, Special = "shadowstep", SelfEffect = "shadowstride" },
           new() { Id = "execute", Label = "İnfaz", Target = "self", Cooldown = 90, Cast = 0, Range = 0, Radius = 0, Effect = ExecuteEffect },
           new() { Id = "multiember", Label = "Çoklu Hedef", Target = "enemy", Cooldown = 30, Cast = 0, Range = 120, Radius = 120, Special = "spreadember", Pilots = true },
           new() { Id = "deathgrip", Label = "Ölüm Hapsi", Target = "enemy", Cooldown = 90, Cast = 0, Range = 120, Radius = 0, Effect = "deathgrip", Pilots = true },
-          new() { Id = ElementPowerEffect, Label = "Element Gücü", Target = "self", Cooldown = 90, Cast = 0, Range = 0, Radius = 0, Effect = ElementPowerEffect },
+          new() { Id = "elementpower", Label = "Element Gücü", Target = "self", Cooldown = 90, Cast = 0, Range = 0, Radius = 0, Effect = ElementPowerEffect },
           new() { Id = "provoke", Label = "Kışkırtıcı", Target = "area", Cooldown = 90, Cast = 0, Range = 0, Radius = 120, Effect = "provoke", SelfEffect = "provokeguard", Costs = new List<string> { "provokeroot" } },
           new() { Id = "quake", Label = "Sarsıntı Dalgası", Target = "area", Cooldown = 90, Cast = 0, Range = 0, Radius = 120, Effect = "quake", Costs = new List<string> { "quakestrain" } },
-          new() { Id = "bastion", Label = "Aşılmaz Kalkan", Target = "area", Cooldown = CreatureAggroRange, Cast = 0, Range = 0, Radius = 120, SelfEffect = "bastionhaste", Special = "bastion" },
+          new() { Id = "bastion", Label = "Aşılmaz Kalkan", Target = "area", Cooldown = 180, Cast = 0, Range = 0, Radius = 120, SelfEffect = "bastionhaste", Special = "bastion" },
           new() { Id = "hulltransfer", Label = "Can Nakli", Target = "ally", Cooldown = 60, Cast = 0, Range = 120, Radius = 0, OthersOnly = true, Special = "givehull", Costs = new List<string> { "transferdrag" } },
           new() { Id = "shieldtransfer", Label = "Kalkan Nakli", Target = "ally", Cooldown = 60, Cast = 0, Range = 120, Radius = 0, OthersOnly = true, Special = "giveshield", Costs = new List<string> { "transferdrag" } },
           new() { Id = "lifering", Label = "Can Çemberi", Target = "area", Cooldown = 90, Cast = 0, Range = 0, Radius = 120, SelfEffect = RingGuardEffect, Special = "lifering" }
@@ -100,8 +100,8 @@ namespace Norrerel.Shared;public static partial class Rules
               new() { X = 0.175, Y = 0.05, Z = -0.47, Scale = 1.2 }
           }, Muzzles = new List<HullPoint>
           {
-              new() { X = -0.215, Y = DeathLossShare, Z = -0.11 },
-              new() { X = 0.215, Y = DeathLossShare, Z = -0.11 }
+              new() { X = -0.215, Y = 0.25, Z = -0.11 },
+              new() { X = 0.215, Y = 0.25, Z = -0.11 }
           }, Designs = new List<SkinDesign> { new() { Id = SkinBaseDesign, Label = "Standart", Ready = true, Palettes = new List<SkinPalette>
               {
                   Colour("p1", "İmparatorluk", "#1f4fa8"),
@@ -119,7 +119,7 @@ namespace Norrerel.Shared;public static partial class Rules
           new() { Id = "assassin-2", ShipClass = "assassin", Label = "Suikastçı II", Ready = true, Model = "ships/Warmonger", ModelScale = 2.7, Engines = new List<EnginePort>
           {
               new() { X = -0.125, Y = -0.15, Z = -0.26, Scale = 1 },
-              new() { X = GroupXpBonusPerPilot, Y = -0.15, Z = -0.26, Scale = 1 }
+              new() { X = 0.125, Y = -0.15, Z = -0.26, Scale = 1 }
           }, Muzzles = new List<HullPoint>
           {
               new() { X = -0.06, Y = 0, Z = 0.37 },
@@ -145,7 +145,7 @@ namespace Norrerel.Shared;public static partial class Rules
           }, Muzzles = new List<HullPoint>
           {
               new() { X = -0.15, Y = -0.33, Z = 0.17 },
-              new() { X = MinIncoming, Y = -0.33, Z = 0.17 }
+              new() { X = 0.15, Y = -0.33, Z = 0.17 }
           }, Designs = new List<SkinDesign> { new() { Id = SkinBaseDesign, Label = "Standart", Ready = true, Palettes = FirstColourOnly("Gri", "#8f969e") } } },
           Own("mender", "Şifacı I", FirstColourOnly("Beyaz", "#d8e3ec")),
           Coming("mender", "Şifacı II"),
@@ -281,17 +281,17 @@ namespace Norrerel.Shared;public static partial class Rules
 
     public static List<EffectDef> Effects = new List<EffectDef>
     {
-		EffectCatalog.Def("snare", "Snare", "slow", time: 4, intensity: EliteGlow),
+		EffectCatalog.Def("snare", "Snare", "slow", time: 4, intensity: 0.4),
 		EffectCatalog.Def("stasis", "Stasis", "stun", time: 1.4, intensity: 1),
 		EffectCatalog.Def("emberfall", "Emberfall", "burn", 6, 700, "stack", cap: 4, perHit: 1),
 		EffectCatalog.Def("bulwark", "Bulwark", "guard", time: 6, intensity: 0.3),
 		EffectCatalog.Def("suture", "Suture", "mend", time: 5, intensity: 520),
-		EffectCatalog.Def("capacitor", "Capacitor", "charge", time: 5, intensity: BossRespawn),
+		EffectCatalog.Def("capacitor", "Capacitor", "charge", time: 5, intensity: 1000),
 		EffectCatalog.Def("canopy", "Canopy", "mend", time: 12, intensity: 240),
-		EffectCatalog.Def("triage", "Triage", "mend", time: 1.5, intensity: SkinCostumePrice),
+		EffectCatalog.Def("triage", "Triage", "mend", time: 1.5, intensity: 6000),
 		EffectCatalog.Def("wellgrip", "Wellgrip", "slow", time: 7, intensity: 0.55),
-		EffectCatalog.Def("veil", "Veil", "cloak", time: 6, intensity: BossDamage),
-		EffectCatalog.Def("voidburn", "Voidburn", "burn", 8, BossRespawn, "stack", cap: 3, perHit: 1),
+		EffectCatalog.Def("veil", "Veil", "cloak", time: 6, intensity: 2.5),
+		EffectCatalog.Def("voidburn", "Voidburn", "burn", 8, 1000, "stack", cap: 3, perHit: 1),
 		EffectCatalog.Def("overdrive", "Overdrive", "haste", time: 4, intensity: 0.5),
 		EffectCatalog.Def(EmberEffect, "Ember", "burn", time: 5, intensity: 100, perHit: 1, casterImmune: true),
 		EffectCatalog.Def(EmberWoundEffect, "Open Wound", "expose", time: 5, intensity: 0.05),
@@ -317,12 +317,12 @@ namespace Norrerel.Shared;public static partial class Rules
 		EffectCatalog.Def("dominiondull", "Dominion Dull", "dull", time: 10, intensity: 0.1),
 		EffectCatalog.Def(DominionGripEffect, "Dominion Grip", "slow", time: 2, intensity: 0.1),
 		EffectCatalog.Def(KeenEdgeEffect, "Keen Edge", "stance", 10, 0.2, "stack", cap: 3),
-		EffectCatalog.Def("blindness", "Blindness", "blind", time: BossDamage, intensity: 1),
+		EffectCatalog.Def("blindness", "Blindness", "blind", time: 2.5, intensity: 1),
 		EffectCatalog.Def("nightstep", "Night Step", "haste", time: 3, intensity: 0.2),
 		EffectCatalog.Def(HuntMarkEffect, "Heavy Wound", "hex", time: 10, intensity: 0.2),
 		EffectCatalog.Def("huntexposed", "Hunter Exposed", "expose", time: 10, intensity: 0.2),
 		EffectCatalog.Def("shadowhaste", "Shadow Haste", "haste", time: 6, intensity: 0.1),
-		EffectCatalog.Def("shadowstride", "Shadow Stride", "haste", time: 3, intensity: DeathLossShare),
+		EffectCatalog.Def("shadowstride", "Shadow Stride", "haste", time: 3, intensity: 0.25),
 		EffectCatalog.Def(ExecuteEffect, "Execution", "stance", time: 8, intensity: 1),
 		EffectCatalog.Def("deathgrip", "Death Grip", "stun", time: 1.5, intensity: 1),
 		EffectCatalog.Def(ElementPowerEffect, "Element Power", "stance", time: 10, intensity: 0.2),
@@ -397,7 +397,7 @@ namespace Norrerel.Shared;public static partial class Rules
 				NeedsCalm = 6,
 				CooldownAfterEffect = true
 			},
-			MinLevel = OutOfBoundsGrace,
+			MinLevel = 14,
 			Price = 7500000
 		}, new SideModule
 		{
@@ -427,7 +427,7 @@ namespace Norrerel.Shared;public static partial class Rules
 			Label = "L1",
 			Tier = 1,
 			Multiplier = 0.6,
-			Price = MarketMaxListings,
+			Price = 10,
 			Colour = "#ffb057"
 		}, new LaserAmmo
 		{
@@ -444,7 +444,7 @@ namespace Norrerel.Shared;public static partial class Rules
 			Tier = 3,
 			Multiplier = 0.6,
 			Price = 80,
-			Colour = BoltColour,
+			Colour = "#41b6ff",
 			Drain = true
 		}, new LaserAmmo
 		{
@@ -476,7 +476,7 @@ namespace Norrerel.Shared;public static partial class Rules
 		Id = "rocket",
 		Label = "Roket",
 		Damage = 1000,
-		Price = SectorHalfSize,
+		Price = 1400,
 		Colour = "#ff8a4a"
 	};
 
@@ -519,7 +519,7 @@ namespace Norrerel.Shared;public static partial class Rules
 				Credits = 0,
 				Repair = 2200,
 				Charge = 0,
-				Weight = OutOfBoundsGrace
+				Weight = 14
 			}
 		},
 		{
@@ -531,7 +531,7 @@ namespace Norrerel.Shared;public static partial class Rules
 				ModelScale = 3.6,
 				Credits = 0,
 				Repair = 0,
-				Charge = HoldCapacity,
+				Charge = 3000,
 				Weight = 10
 			}
 		},
@@ -577,17 +577,17 @@ namespace Norrerel.Shared;public static partial class Rules
 
 	public static FixedList<BonusGrade> BonusGrades = new FixedList<BonusGrade>(new BonusGrade[6]
 	{
-		new() { StarsMin = 200, StarsMax = RankPointsLevel, Ammo = 2 },
-		new() { StarsMin = 350, StarsMax = BossRespawn, Ammo = 3 },
-		new() { StarsMin = StarPortalArrivalZ, StarsMax = SkinPalettePrice, Ammo = 4 },
+		new() { StarsMin = 200, StarsMax = 500, Ammo = 2 },
+		new() { StarsMin = 350, StarsMax = 1000, Ammo = 3 },
+		new() { StarsMin = 600, StarsMax = 1500, Ammo = 4 },
 		new() { StarsMin = 1000, StarsMax = 2500, Ammo = 6 },
-		new() { StarsMin = SkinPalettePrice, StarsMax = 3500, Ammo = 8 },
-		new() { StarsMin = HoldCapacity, StarsMax = 7000, Ammo = 12 }
+		new() { StarsMin = 1500, StarsMax = 3500, Ammo = 8 },
+		new() { StarsMin = 3000, StarsMax = 7000, Ammo = 12 }
 	});
 
 	public static double[] MainMergeStars = new double[4] { 10_000, 20_000, 40_000, 80_000 };
 
-	public static double[] MainMergeCrystal = new double[6] { TickMs, 100, StarPortalGateMargin, 200, 300, 400 };
+	public static double[] MainMergeCrystal = new double[6] { 50, 100, 150, 200, 300, 400 };
 
 	public static string[] MarketKinds = new string[4]
 	{
@@ -693,14 +693,14 @@ namespace Norrerel.Shared;public static partial class Rules
 				"aurora",
 				"carmine",
 				"elexis-1",
-				EmberEffect,
+				"ember",
 				"sinew",
 				"elexis-2"
 			},
 			Drops = new List<MaterialDrop>
 			{
-				NumericHelpers.Drop("bakir", 2, 3, BoltWidth),
-				NumericHelpers.Drop("demir", 3, 4, BoltWidth)
+				NumericHelpers.Drop("bakir", 2, 3, 1),
+				NumericHelpers.Drop("demir", 3, 4, 1)
 			}
 		}, new MaterialSectorRule
 		{
@@ -754,8 +754,8 @@ namespace Norrerel.Shared;public static partial class Rules
 			Drops = new List<MaterialDrop>
 			{
 				NumericHelpers.Drop("uranyum", 2, 4, 0.5),
-				NumericHelpers.Drop("plutonyum", 2, 4, EliteGlow),
-				NumericHelpers.Drop("notronyum", 1, 2, MinIncoming)
+				NumericHelpers.Drop("plutonyum", 2, 4, 0.4),
+				NumericHelpers.Drop("notronyum", 1, 2, 0.15)
 			}
 		}, new MaterialSectorRule
 		{
@@ -763,8 +763,8 @@ namespace Norrerel.Shared;public static partial class Rules
 			Sectors = new List<string> { "pale" },
 			Drops = new List<MaterialDrop>
 			{
-				NumericHelpers.Drop("notronyum", 2, 3, EliteGlow),
-				NumericHelpers.Drop("kuantum", 1, 2, DeathLossShare)
+				NumericHelpers.Drop("notronyum", 2, 3, 0.4),
+				NumericHelpers.Drop("kuantum", 1, 2, 0.25)
 			}
 		}
 	};
@@ -779,8 +779,8 @@ namespace Norrerel.Shared;public static partial class Rules
 			{
 				NumericHelpers.Drop("lityum", 100, 140),
 				NumericHelpers.Drop("titanyum", 100, 140),
-				NumericHelpers.Drop("uranyum", TickMs, ShadowStepBehind),
-				NumericHelpers.Drop("plutonyum", 30, TickMs),
+				NumericHelpers.Drop("uranyum", 50, 60),
+				NumericHelpers.Drop("plutonyum", 30, 50),
 				NumericHelpers.Drop("notronyum", 15, 25)
 			}
 		},
@@ -788,9 +788,9 @@ namespace Norrerel.Shared;public static partial class Rules
 			"arch",
 			new List<MaterialDrop>
 			{
-				NumericHelpers.Drop("uranyum", 130, BaseRadius),
+				NumericHelpers.Drop("uranyum", 130, 170),
 				NumericHelpers.Drop("plutonyum", 100, 140),
-				NumericHelpers.Drop("notronyum", ShadowStepBehind, 90),
+				NumericHelpers.Drop("notronyum", 60, 90),
 				NumericHelpers.Drop("kuantum", 8, 12)
 			}
 		},
@@ -799,8 +799,8 @@ namespace Norrerel.Shared;public static partial class Rules
 			new List<MaterialDrop>
 			{
 				NumericHelpers.Drop("plutonyum", 100, 140),
-				NumericHelpers.Drop("notronyum", 130, BaseRadius),
-				NumericHelpers.Drop("kuantum", LootLifetime, SpawnRingRadius)
+				NumericHelpers.Drop("notronyum", 130, 170),
+				NumericHelpers.Drop("kuantum", 30, 45)
 			}
 		}
 	};
@@ -848,8 +848,8 @@ namespace Norrerel.Shared;public static partial class Rules
 	public static FixedList<RankStep> Ranks = new FixedList<RankStep>(new RankStep[17]
 	{
 		new() { Id = "er", Label = "Er", Points = 0 },
-		new() { Id = "onbasi", Label = "Onbaşı", Points = SkinPalettePrice },
-		new() { Id = "cavus", Label = "Çavuş", Points = ShipTierBase },
+		new() { Id = "onbasi", Label = "Onbaşı", Points = 1500 },
+		new() { Id = "cavus", Label = "Çavuş", Points = 4000 },
 		new() { Id = "ustcavus", Label = "Üstçavuş", Points = 8000 },
 		new() { Id = "bascavus", Label = "Başçavuş", Points = 13000 },
 		new() { Id = "astegmen", Label = "Asteğmen", Points = 20000 },
@@ -875,10 +875,10 @@ namespace Norrerel.Shared;public static partial class Rules
 		new HelperPlan
 		{
 			Days = 7,
-			Crystal = SkinPalettePrice
+			Crystal = 1500
 		}, new HelperPlan
 		{
-			Days = OutOfBoundsGrace,
+			Days = 14,
 			Crystal = 2500
 		}, new HelperPlan
 		{
@@ -903,17 +903,17 @@ namespace Norrerel.Shared;public static partial class Rules
 
 	public static List<QuestDef> Quests = new List<QuestDef>
 	{
-		Quest("l1-kesif", "Keşif", 1, 10000, RankPointsLevel, new QuestGoal[3]
+		Quest("l1-kesif", "Keşif", 1, 10000, 500, new QuestGoal[3]
 		{
-			Visit("X-1", SkinBaseDesign, "X-1'de hangara (üsse) git"),
+			Visit("X-1", "base", "X-1'de hangara (üsse) git"),
 			Visit("X-1", "X-2", "X-1'de X-2 portalına git"),
 			Visit("X-1", "X-3", "X-1'de X-3 portalına git")
 		}),
-		Quest("l1-ilk-av", "İlk Av", 1, 10000, RankPointsLevel, new QuestGoal[1]
+		Quest("l1-ilk-av", "İlk Av", 1, 10000, 500, new QuestGoal[1]
 		{
 			Kill("skorax", 5, "Skorax kes")
 		}),
-		Quest("l1-materyal", "İlk Materyaller", 1, 10000, RankPointsLevel, new QuestGoal[2]
+		Quest("l1-materyal", "İlk Materyaller", 1, 10000, 500, new QuestGoal[2]
 		{
 			Collect("demir", 5, "Demir topla"),
 			Collect("bakir", 5, "Bakır topla")
@@ -949,17 +949,17 @@ namespace Norrerel.Shared;public static partial class Rules
 			Kill("zoraks", 10, "Zoraks kes"),
 			Kill("arch-zoraks", 5, "Arch Zoraks kes")
 		}),
-		Quest("l4-ikili-tehlike", "İkili Tehlike", 4, 50000, StarPortalArrivalZ, new QuestGoal[2]
+		Quest("l4-ikili-tehlike", "İkili Tehlike", 4, 50000, 600, new QuestGoal[2]
 		{
 			Kill("arch-skorax", 5, "Arch Skorax kes"),
 			Kill("arch-zoraks", 5, "Arch Zoraks kes")
 		}),
-		Quest("l4-sonraki-adimlar", "Sonraki Adımlar", 4, 50000, StarPortalArrivalZ, new QuestGoal[2]
+		Quest("l4-sonraki-adimlar", "Sonraki Adımlar", 4, 50000, 600, new QuestGoal[2]
 		{
 			Kill("zoraks", 5, "Zoraks kes"),
 			Kill("kryzox", 5, "Kryzox kes")
 		}),
-		Quest("l4-materyal", "Materyaller 3", 4, 50000, StarPortalArrivalZ, new QuestGoal[2]
+		Quest("l4-materyal", "Materyaller 3", 4, 50000, 600, new QuestGoal[2]
 		{
 			Collect("celik", 10, "Çelik topla"),
 			Collect("karbon", 10, "Karbon topla")
@@ -1009,27 +1009,27 @@ namespace Norrerel.Shared;public static partial class Rules
 			Kill("zoraks", 30, "Zoraks kes"),
 			Kill("kryzox", 20, "Kryzox kes")
 		}),
-		Quest("l8-gucluler", "Güçlüler", 8, 200000, HoldCapacity, new QuestGoal[2]
+		Quest("l8-gucluler", "Güçlüler", 8, 200000, 3000, new QuestGoal[2]
 		{
 			Kill("arch-raxion", 3, "Arch Raxion kes"),
 			Kill("arch-karnoks", 3, "Arch Karnoks kes")
 		}),
-		Quest("l8-kucuk-gucler", "Küçük Güçler", 8, 200000, HoldCapacity, new QuestGoal[2]
+		Quest("l8-kucuk-gucler", "Küçük Güçler", 8, 200000, 3000, new QuestGoal[2]
 		{
 			Kill("arch-kryzox", 5, "Arch Kryzox kes"),
 			Kill("arch-zoraks", 10, "Arch Zoraks kes")
 		}),
-		Quest("l8-materyal", "Materyaller 5", 8, 200000, HoldCapacity, new QuestGoal[2]
+		Quest("l8-materyal", "Materyaller 5", 8, 200000, 3000, new QuestGoal[2]
 		{
 			Collect("celik", 30, "Çelik topla"),
 			Collect("karbon", 30, "Karbon topla")
 		}),
-		Quest("l9-gucluler-2", "Güçlüler 2", 9, 280000, ShipTierBase, new QuestGoal[2]
+		Quest("l9-gucluler-2", "Güçlüler 2", 9, 280000, 4000, new QuestGoal[2]
 		{
 			Kill("arch-raxion", 5, "Arch Raxion kes"),
 			Kill("arch-karnoks", 5, "Arch Karnoks kes")
 		}),
-		Quest("l9-kucuk-gucler-2", "Küçük Güçler 2", 9, 280000, ShipTierBase, new QuestGoal[2]
+		Quest("l9-kucuk-gucler-2", "Küçük Güçler 2", 9, 280000, 4000, new QuestGoal[2]
 		{
 			Kill("arch-kryzox", 10, "Arch Kryzox kes"),
 			Kill("arch-zoraks", 20, "Arch Zoraks kes")
@@ -1040,15 +1040,15 @@ namespace Norrerel.Shared;public static partial class Rules
 			Kill("karnoks", 10, "Karnoks kes"),
 			Kill("kryzox", 20, "Kryzox kes")
 		}),
-		Quest("l10-kaos", "Kaos", 10, MarketMaxPrice, 12000, new QuestGoal[5]
+		Quest("l10-kaos", "Kaos", 10, 1000000, 12000, new QuestGoal[5]
 		{
 			Kill("raxion", 20, "Raxion kes"),
 			Kill("karnoks", 20, "Karnoks kes"),
 			Kill("kryzox", 30, "Kryzox kes"),
-			Kill("zoraks", ProtocolVersion, "Zoraks kes"),
-			Kill("skorax", TickMs, "Skorax kes")
+			Kill("zoraks", 40, "Zoraks kes"),
+			Kill("skorax", 50, "Skorax kes")
 		}),
-		Quest("l10-arch-kaosu", "Arch Kaosu", 10, MarketMaxPrice, 12000, new QuestGoal[5]
+		Quest("l10-arch-kaosu", "Arch Kaosu", 10, 1000000, 12000, new QuestGoal[5]
 		{
 			Kill("arch-raxion", 10, "Arch Raxion kes"),
 			Kill("arch-karnoks", 10, "Arch Karnoks kes"),
@@ -1056,12 +1056,12 @@ namespace Norrerel.Shared;public static partial class Rules
 			Kill("arch-zoraks", 20, "Arch Zoraks kes"),
 			Kill("arch-skorax", 25, "Arch Skorax kes")
 		}),
-		Quest("l10-materyal", "Materyaller 6", 10, 800000, SkinCostumePrice, new QuestGoal[4]
+		Quest("l10-materyal", "Materyaller 6", 10, 800000, 6000, new QuestGoal[4]
 		{
-			Collect("demir", TickMs, "Demir topla"),
-			Collect("bakir", TickMs, "Bakır topla"),
-			Collect("celik", TickMs, "Çelik topla"),
-			Collect("karbon", TickMs, "Karbon topla")
+			Collect("demir", 50, "Demir topla"),
+			Collect("bakir", 50, "Bakır topla"),
+			Collect("celik", 50, "Çelik topla"),
+			Collect("karbon", 50, "Karbon topla")
 		}),
 		Quest("l11-yeni-ufuklar", "Yeni Ufuklar", 11, 1300000, 15000, new QuestGoal[1]
 		{
@@ -1079,7 +1079,7 @@ namespace Norrerel.Shared;public static partial class Rules
 		Quest("l12-volterix-sinavi", "Volterix Sınavı", 12, 1700000, 20000, new QuestGoal[2]
 		{
 			Kill("rex-volterix", 20, "Rex Volterix kes"),
-			Kill("volterix", TickMs, "Volterix kes")
+			Kill("volterix", 50, "Volterix kes")
 		}),
 		Quest("l12-mextron-sinavi", "Mextron Sınavı", 12, 1700000, 20000, new QuestGoal[2]
 		{
@@ -1091,32 +1091,32 @@ namespace Norrerel.Shared;public static partial class Rules
 			Collect("lityum", 20, "Lityum topla"),
 			Collect("titanyum", 20, "Titanyum topla")
 		}),
-		Quest("l13-volterix-infazi", "Volterix İnfazı", MinAge, 2200000, 26000, new QuestGoal[2]
+		Quest("l13-volterix-infazi", "Volterix İnfazı", 13, 2200000, 26000, new QuestGoal[2]
 		{
-			Kill("rex-volterix", TickMs, "Rex Volterix kes"),
+			Kill("rex-volterix", 50, "Rex Volterix kes"),
 			Kill("volterix", 100, "Volterix kes")
 		}),
-		Quest("l13-mextron-infazi", "Mextron İnfazı", MinAge, 2200000, 26000, new QuestGoal[2]
+		Quest("l13-mextron-infazi", "Mextron İnfazı", 13, 2200000, 26000, new QuestGoal[2]
 		{
-			Kill("rex-mextron", TickMs, "Rex Mextron kes"),
+			Kill("rex-mextron", 50, "Rex Mextron kes"),
 			Kill("mextron", 100, "Mextron kes")
 		}),
-		Quest("l13-materyal", "Materyaller 8", MinAge, 1800000, 13000, new QuestGoal[2]
+		Quest("l13-materyal", "Materyaller 8", 13, 1800000, 13000, new QuestGoal[2]
 		{
-			Collect("lityum", TickMs, "Lityum topla"),
-			Collect("titanyum", TickMs, "Titanyum topla")
+			Collect("lityum", 50, "Lityum topla"),
+			Collect("titanyum", 50, "Titanyum topla")
 		}),
-		Quest("l14-ust-duzey-gelisim", "Üst Düzey Gelişim", OutOfBoundsGrace, 3000000, 34000, new QuestGoal[2]
+		Quest("l14-ust-duzey-gelisim", "Üst Düzey Gelişim", 14, 3000000, 34000, new QuestGoal[2]
 		{
 			Kill("rex-volterix", 100, "Rex Volterix kes"),
 			Kill("volterix", 200, "Volterix kes")
 		}),
-		Quest("l14-adim-adim", "Adım Adım", OutOfBoundsGrace, 3000000, 34000, new QuestGoal[2]
+		Quest("l14-adim-adim", "Adım Adım", 14, 3000000, 34000, new QuestGoal[2]
 		{
 			Kill("rex-mextron", 100, "Rex Mextron kes"),
 			Kill("mextron", 200, "Mextron kes")
 		}),
-		Quest("l14-materyal", "Materyaller 9", OutOfBoundsGrace, 2400000, 17000, new QuestGoal[2]
+		Quest("l14-materyal", "Materyaller 9", 14, 2400000, 17000, new QuestGoal[2]
 		{
 			Collect("lityum", 100, "Lityum topla"),
 			Collect("titanyum", 100, "Titanyum topla")
@@ -1154,19 +1154,19 @@ namespace Norrerel.Shared;public static partial class Rules
 			Kill("rex-volkrox", 10, "Rex Volkrox kes"),
 			Kill("volkrox", 20, "Volkrox kes")
 		}),
-		Quest("l17-buyuk-bela", "Büyük Bela", ProfileVersion, 6500000, 70000, new QuestGoal[1]
+		Quest("l17-buyuk-bela", "Büyük Bela", 17, 6500000, 70000, new QuestGoal[1]
 		{
 			Kill("zektor", 3, "Zektor kes")
 		}),
-		Quest("l17-kesintisiz", "Kesintisiz", ProfileVersion, 6500000, 70000, new QuestGoal[2]
+		Quest("l17-kesintisiz", "Kesintisiz", 17, 6500000, 70000, new QuestGoal[2]
 		{
 			Kill("rex-volkrox", 20, "Rex Volkrox kes"),
-			Kill("volkrox", TickMs, "Volkrox kes")
+			Kill("volkrox", 50, "Volkrox kes")
 		}),
-		Quest("l17-temizlik", "Temizlik", ProfileVersion, 13000000, 140000, new QuestGoal[2]
+		Quest("l17-temizlik", "Temizlik", 17, 13000000, 140000, new QuestGoal[2]
 		{
 			Kill("rex-volterix", 300, "Rex Volterix kes"),
-			Kill("volterix", StarPortalArrivalZ, "Volterix kes")
+			Kill("volterix", 600, "Volterix kes")
 		}),
 		Quest("l18-zektor-avi", "Zektor Avı", 18, 8000000, 85000, new QuestGoal[1]
 		{
@@ -1174,17 +1174,17 @@ namespace Norrerel.Shared;public static partial class Rules
 		}),
 		Quest("l18-sinir-korumasi", "Sınır Koruması", 18, 8000000, 85000, new QuestGoal[2]
 		{
-			Kill("rex-volkrox", TickMs, "Rex Volkrox kes"),
+			Kill("rex-volkrox", 50, "Rex Volkrox kes"),
 			Kill("volkrox", 100, "Volkrox kes")
 		}),
 		Quest("l18-titiz-calisma", "Titiz Çalışma", 18, 16000000, 170000, new QuestGoal[2]
 		{
-			Kill("rex-volterix", RankPointsLevel, "Rex Volterix kes"),
+			Kill("rex-volterix", 500, "Rex Volterix kes"),
 			Kill("volterix", 1000, "Volterix kes")
 		}),
 		Quest("l19-buyuk-darbe", "Büyük Darbe", 19, 20000000, 200000, new QuestGoal[1]
 		{
-			Kill("zektor", TickMs, "Zektor kes")
+			Kill("zektor", 50, "Zektor kes")
 		}),
 		Quest("l19-volkrox-temizligi", "Volkrox Temizliği", 19, 10000000, 100000, new QuestGoal[2]
 		{
@@ -1210,7 +1210,7 @@ namespace Norrerel.Shared;public static partial class Rules
 		Quest("l20-is-bitirici-2", "İş Bitirici 2", 20, 18000000, 180000, new QuestGoal[2]
 		{
 			Kill("rex-volkrox", 300, "Rex Volkrox kes"),
-			Kill("volkrox", StarPortalArrivalZ, "Volkrox kes")
+			Kill("volkrox", 600, "Volkrox kes")
 		})
 	};
 
@@ -1233,11 +1233,11 @@ namespace Norrerel.Shared;public static partial class Rules
 		},
 		new RetentionReward
 		{
-			Rockets = TickMs
+			Rockets = 50
 		},
 		new RetentionReward
 		{
-			Crystal = RankPointsLevel
+			Crystal = 500
 		}
 	};
 
@@ -1257,7 +1257,7 @@ namespace Norrerel.Shared;public static partial class Rules
 		{
 			Id = "dc150",
 			Kind = "creatures",
-			Target = StarPortalGateMargin,
+			Target = 150,
 			Label = "150 yaratık yok et",
 			Reward = new RetentionReward
 			{
@@ -1283,7 +1283,7 @@ namespace Norrerel.Shared;public static partial class Rules
 			Reward = new RetentionReward
 			{
 				AmmoTier = 2,
-				Ammo = StarPortalGateMargin
+				Ammo = 150
 			}
 		}, new TaskDef
 		{
@@ -1293,7 +1293,7 @@ namespace Norrerel.Shared;public static partial class Rules
 			Label = "1 görev tamamla",
 			Reward = new RetentionReward
 			{
-				Crystal = TickMs
+				Crystal = 50
 			}
 		}, new TaskDef
 		{
@@ -1362,7 +1362,7 @@ namespace Norrerel.Shared;public static partial class Rules
 			Label = "10 düşman pilot yok et",
 			Reward = new RetentionReward
 			{
-				Crystal = RankPointsLevel,
+				Crystal = 500,
 				Rockets = 100
 			}
 		}, new TaskDef
@@ -1392,7 +1392,7 @@ namespace Norrerel.Shared;public static partial class Rules
 		}, "Avcı"),
 		MakeAchievement("hunter-3", "creatures", 10000, "Avcı III", "10.000 yaratık yok et", new RetentionReward
 		{
-			Crystal = RankPointsLevel
+			Crystal = 500
 		}, "Yaratık Avcısı"),
 		MakeAchievement("hunter-4", "creatures", 50000, "Avcı IV", "50.000 yaratık yok et", new RetentionReward
 		{
@@ -1400,15 +1400,15 @@ namespace Norrerel.Shared;public static partial class Rules
 		}, "Boşluğun Kâbusu"),
 		MakeAchievement("ace-1", "pilots", 1, "İlk Kan", "Bir düşman pilotu yok et", new RetentionReward
 		{
-			Crystal = TickMs
+			Crystal = 50
 		}),
-		MakeAchievement("ace-2", "pilots", TickMs, "As Pilot", "50 düşman pilot yok et", new RetentionReward
+		MakeAchievement("ace-2", "pilots", 50, "As Pilot", "50 düşman pilot yok et", new RetentionReward
 		{
 			Crystal = 300
 		}, "As Pilot"),
-		MakeAchievement("ace-3", "pilots", RankPointsLevel, "Savaş Ağası", "500 düşman pilot yok et", new RetentionReward
+		MakeAchievement("ace-3", "pilots", 500, "Savaş Ağası", "500 düşman pilot yok et", new RetentionReward
 		{
-			Crystal = SkinPalettePrice
+			Crystal = 1500
 		}, "Savaş Ağası"),
 		MakeAchievement("level-10", "level", 10, "Çaylak Değil", "10. seviyeye ulaş", new RetentionReward
 		{
@@ -1426,7 +1426,7 @@ namespace Norrerel.Shared;public static partial class Rules
 		{
 			Stars = 50000
 		}),
-		MakeAchievement("quests-40", "quests", ProtocolVersion, "Görev Ustası", "40 görev tamamla", new RetentionReward
+		MakeAchievement("quests-40", "quests", 40, "Görev Ustası", "40 görev tamamla", new RetentionReward
 		{
 			Crystal = 400
 		}, "Görev Ustası"),
@@ -1447,7 +1447,7 @@ namespace Norrerel.Shared;public static partial class Rules
 		Kit = 1
 	};
 
-	public static Dictionary<string, System.ValueTuple<double, double>> CreatureHitRange = new Dictionary<string, System.ValueTuple<double, double>> { { "escort", new(StarPortalGateReach, 280) } };
+	public static Dictionary<string, System.ValueTuple<double, double>> CreatureHitRange = new Dictionary<string, System.ValueTuple<double, double>> { { "escort", new(250, 280) } };
 
 	public static Dictionary<string, double> PlainHitScale = new Dictionary<string, double> { { "escort", 1.25 } };
 
@@ -1494,17 +1494,17 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Portals = new List<PortalConfig>
               {
-                  SectorFactory.Gate(EmberEffect, -1570, -880),
+                  SectorFactory.Gate("ember", -1570, -880),
                   SectorFactory.Gate("cinder", -1570, 880, 2),
                   SectorFactory.Gate(DrillSector, -1770, 0)
               }
           },
           new()
           {
-              Id = EmberEffect,
+              Id = "ember",
               Belt = "aitarion",
               Label = "A-2",
-              Chart = new SectorChart { X = 1.95, Y = BoltWidth },
+              Chart = new SectorChart { X = 1.95, Y = 1 },
               Tier = 2,
               Backdrop = "A2",
               Bounds = new SectorBounds
@@ -1522,7 +1522,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("zoraks-a", SpawnRingRadius),
+                  SectorFactory.Pop("zoraks-a", 45),
                   SectorFactory.Pop("skorax-a", 16),
                   SectorFactory.Pop("arch-zoraks-a", 12),
                   SectorFactory.Pop("arch-skorax-a", 6)
@@ -1567,7 +1567,7 @@ namespace Norrerel.Shared;public static partial class Rules
               Portals = new List<PortalConfig>
               {
                   SectorFactory.Gate("aurora", 1570, 880),
-                  SectorFactory.Gate(EmberEffect, 1570, -880),
+                  SectorFactory.Gate("ember", 1570, -880),
                   SectorFactory.Gate("narrows", -1770, 0, 15)
               }
           },
@@ -1615,7 +1615,7 @@ namespace Norrerel.Shared;public static partial class Rules
               Id = "sinew",
               Belt = "varkon",
               Label = "V-2",
-              Chart = new SectorChart { X = -1.95, Y = BoltWidth },
+              Chart = new SectorChart { X = -1.95, Y = 1 },
               Tier = 2,
               Backdrop = "V2",
               Bounds = new SectorBounds
@@ -1633,7 +1633,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("zoraks-v", SpawnRingRadius),
+                  SectorFactory.Pop("zoraks-v", 45),
                   SectorFactory.Pop("skorax-v", 16),
                   SectorFactory.Pop("arch-zoraks-v", 12),
                   SectorFactory.Pop("arch-skorax-v", 6)
@@ -1692,7 +1692,7 @@ namespace Norrerel.Shared;public static partial class Rules
               Backdrop = "P4",
               Bounds = new SectorBounds
               {
-                  HalfX = HoldCapacity,
+                  HalfX = 3000,
                   HalfZ = 2140
               },
               Lanes = new List<SafeLane>
@@ -1708,21 +1708,21 @@ namespace Norrerel.Shared;public static partial class Rules
                   {
                       X1 = 2500,
                       Z1 = -2140,
-                      X2 = HoldCapacity,
+                      X2 = 3000,
                       Z2 = 2140
                   },
                   new()
                   {
                       X1 = -3000,
                       Z1 = 1640,
-                      X2 = HoldCapacity,
+                      X2 = 3000,
                       Z2 = 2140
                   },
                   new()
                   {
                       X1 = -3000,
                       Z1 = -2140,
-                      X2 = HoldCapacity,
+                      X2 = 3000,
                       Z2 = -1640
                   }
               },
@@ -1771,7 +1771,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("rex-mextron", OutOfBoundsGrace),
+                  SectorFactory.Pop("rex-mextron", 14),
                   SectorFactory.Pop("rex-volkrox", 10),
                   SectorFactory.Pop("rex-xenorith", 6),
                   SectorFactory.Pop("arch-zektor", 1),
@@ -1878,7 +1878,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("zoraks-e", SpawnRingRadius),
+                  SectorFactory.Pop("zoraks-e", 45),
                   SectorFactory.Pop("skorax-e", 16),
                   SectorFactory.Pop("arch-zoraks-e", 12),
                   SectorFactory.Pop("arch-skorax-e", 6)
@@ -1950,7 +1950,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("mextron-a", LootLifetime),
+                  SectorFactory.Pop("mextron-a", 30),
                   SectorFactory.Pop("volterix-a", 20),
                   SectorFactory.Pop("rex-mextron-a", 10),
                   SectorFactory.Pop("rex-volterix-a", 5)
@@ -2045,7 +2045,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("xenorith-a", ProtocolVersion),
+                  SectorFactory.Pop("xenorith-a", 40),
                   SectorFactory.Pop("rex-xenorith-a", 10)
               },
               Chart = new SectorChart { X = 3.3, Y = 0 },
@@ -2074,7 +2074,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("mextron-v", LootLifetime),
+                  SectorFactory.Pop("mextron-v", 30),
                   SectorFactory.Pop("volterix-v", 20),
                   SectorFactory.Pop("rex-mextron-v", 10),
                   SectorFactory.Pop("rex-volterix-v", 5)
@@ -2169,7 +2169,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("xenorith-v", ProtocolVersion),
+                  SectorFactory.Pop("xenorith-v", 40),
                   SectorFactory.Pop("rex-xenorith-v", 10)
               },
               Chart = new SectorChart { X = -3.3, Y = 0 },
@@ -2198,7 +2198,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("mextron-e", LootLifetime),
+                  SectorFactory.Pop("mextron-e", 30),
                   SectorFactory.Pop("volterix-e", 20),
                   SectorFactory.Pop("rex-mextron-e", 10),
                   SectorFactory.Pop("rex-volterix-e", 5)
@@ -2293,7 +2293,7 @@ namespace Norrerel.Shared;public static partial class Rules
               },
               Population = new List<SectorPopulation>
               {
-                  SectorFactory.Pop("xenorith-e", ProtocolVersion),
+                  SectorFactory.Pop("xenorith-e", 40),
                   SectorFactory.Pop("rex-xenorith-e", 10)
               },
               Chart = new SectorChart { X = 0, Y = -3 },
@@ -2364,15 +2364,15 @@ namespace Norrerel.Shared;public static partial class Rules
 			Pieces = 30,
 			Waves = 20,
 			Factor = 1,
-			Weight = TickMs,
+			Weight = 50,
 			RewardL4 = 20000,
-			RewardL5 = ClanCreateCrystal,
+			RewardL5 = 5000,
 			MaterialsTier = 5
 		}, new StarPortalDef
 		{
 			Id = "nyx",
 			Label = "Nyx Yarığı",
-			Pieces = SpawnRingRadius,
+			Pieces = 45,
 			Waves = 30,
 			Factor = 2,
 			Weight = 30,
@@ -2384,7 +2384,7 @@ namespace Norrerel.Shared;public static partial class Rules
 			Id = "omega",
 			Label = "Omega Çekirdeği",
 			Pieces = 60,
-			Waves = ProtocolVersion,
+			Waves = 40,
 			Factor = 3,
 			Weight = 20,
 			RewardL4 = 60000,
@@ -2397,7 +2397,7 @@ namespace Norrerel.Shared;public static partial class Rules
 
 	public static double[] StarPortalPrizeTiers = new double[3] { 1, 2, 3 };
 
-	public static double[] StarPortalPrizeWeights = new double[3] { TickMs, 30, 20 };
+	public static double[] StarPortalPrizeWeights = new double[3] { 50, 30, 20 };
 
 	public static double[] StarPortalPrizeMax = new double[3] { 300, 200, 100 };
 
