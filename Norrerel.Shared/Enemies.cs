@@ -205,7 +205,7 @@ namespace Norrerel.Shared
 
         public static double AimShot(EnemyState enemy, EnemyConfig cfg, EnemyTarget target, double speed)
         {
-            double chance = cfg.Aim ?? KiteBelow;
+            double chance = cfg.Aim ?? 0.35;
             if (JsNumbers.Random() < chance)
                 return Rules.InterceptYaw(enemy.Ship.X, enemy.Ship.Z, target.X, target.Z,
                     target.Vx ?? 0, target.Vz ?? 0, speed);
