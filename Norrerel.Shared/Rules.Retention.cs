@@ -472,15 +472,15 @@ namespace Norrerel.Shared
 		{
 			Dictionary<string, double> mods = RivalMainXp(hull.ShipClass, pilot);
 			bool maxGranted = pilot.Kit >= MainMaxLevel;
-			double sway = 0, fray = 0;
+			double hullBonus = 0, shieldBonus = 0;
 			foreach (MainModuleDef primary in MainModulesFor(hull.ShipClass))
 			{
 				if (primary.Trigger != "always" || primary.Weapon != null) continue;
-				sway += MainValue(primary, "hull", pilot.Kit, maxGranted);
-				fray += MainValue(primary, "shield", pilot.Kit, maxGranted);
+				hullBonus += MainValue(primary, "hull", pilot.Kit, maxGranted);
+				shieldBonus += MainValue(primary, "shield", pilot.Kit, maxGranted);
 			}
-			double hullMax = JsNumbers.Round(VitalsAtLevel(hull.Vitals.MaxHull, pilot.Level) * Math.Max(0.5, 1 + sway));
-			double shieldMax = JsNumbers.Round(VitalsAtLevel(hull.Vitals.MaxShield, pilot.Level) * Math.Max(0.5, 1 + fray));
+			double hullMax = JsNumbers.Round(VitalsAtLevel(hull.Vitals.MaxHull, pilot.Level) * Math.Max(0.5, 1 + hullBonus));
+			double shieldMax = JsNumbers.Round(VitalsAtLevel(hull.Vitals.MaxShield, pilot.Level) * Math.Max(0.5, 1 + shieldBonus));
 			MainModuleDef? laser = MainModuleById(LaserModule), rocket = MainModuleById(RocketModule);
 			double laserDamage = JsNumbers.Round(hull.Laser * (laser != null ? MainWeaponPower(laser, pilot.Weapon) : 1));
 			double rocketDamage = JsNumbers.Round(Rocket.Damage * (rocket != null ? MainWeaponPower(rocket, pilot.Weapon) : 1));
