@@ -506,9 +506,9 @@ public static partial class Rules
       cloned.AggroRange = CreatureAggroRange;
       cloned.Tenacity = @base.Tenacity * 2;
       /* Shared hull-mult scale (2.5): one constant, both bosses. */
-      var dealer = EnemyAi.CopyWeapon(@base.Weapon);
-      dealer.Damage = JsNumbers.Round(@base.Weapon.Damage * BossDamage);
-      cloned.Weapon = dealer;
+      var weapon = EnemyAi.CopyWeapon(@base.Weapon);
+      weapon.Damage = JsNumbers.Round(@base.Weapon.Damage * BossDamage);
+      cloned.Weapon = weapon;
       /* the full elite accuracy; an explicit higher Aim still wins */
       cloned.Aim = Math.Max(@base.Aim ?? 0.35, 0.75);
       cloned.RespawnDelay = BossRespawn;
