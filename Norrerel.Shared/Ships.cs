@@ -165,9 +165,9 @@ namespace Norrerel.Shared
     }
 
     /// <summary>A species template of the creature roster.</summary>
-    public sealed class EnemyConfig2
+    public sealed class SpeciesConfig
     {
-        public string Species_ = "";
+        public string Species = "";
         public double Level;
         public string Stance = "passive";
         public double MaxHealth;
