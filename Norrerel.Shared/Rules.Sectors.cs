@@ -68,7 +68,7 @@ public static partial class Rules
         return belt != "shared" && belt != race;
     }
 
-    /// <summary>Per-sector spawn-table install (V21 SECTOR_POPULATIONS): defaults to the sector's
+    /// <summary>Per-sector spawn-table install: defaults to the sector's
     /// own rows; once installed, sectors missing from the install take an empty row.</summary>
     public static List<SectorPopulation> PopulationOf(SectorConfig sector)
     {
@@ -105,8 +105,8 @@ public static partial class Rules
         return indices;
     }
 
-    /// <summary>Ascending distinct depth levels a sector's residents roll (V21
-    /// SECTOR_LEVELS): the HUD probe's level spread, derived from the population install.</summary>
+    /// <summary>Ascending distinct depth levels a sector's residents roll:
+    /// the HUD probe's level spread, derived from the population install.</summary>
     public static List<double> SectorLevels(SectorConfig sector)
     {
         var levels = new List<double>();
@@ -122,8 +122,8 @@ public static partial class Rules
         return levels;
     }
 
-    /// <summary>The point a Nucleus arrival lands the ship at in <paramref name="to"/> (V21
-    /// ARRIVAL_POINT): just inside the matching return gate. The door face is the direction
+    /// <summary>The point a Nucleus arrival lands the ship at in <paramref name="to"/>:
+    /// just inside the matching return gate. The door face is the direction
     /// the connection runs out of <paramref name="to"/>'s hub; a missing return reads as
     /// the centre.</summary>
     public static (double X, double Z) ArrivalPoint(string from, string to)
@@ -142,7 +142,7 @@ public static partial class Rules
         return (portal.X - portal.X / distance * landOffset, portal.Z - portal.Z / distance * landOffset);
     }
 
-    /// <summary>The portal (if any) within the activation reach of a point (V21 PORTAL_AT).</summary>
+    /// <summary>The portal (if any) within the activation reach of a point.</summary>
     public static PortalConfig? PortalAt(SectorConfig sector, double x, double z)
     {
         PortalConfig? found = null;
@@ -159,10 +159,10 @@ public static partial class Rules
         return found;
     }
 
-    /// <summary>A sector's nucleus defence base (V21 BASE_OF); absent on the Gateway hub.</summary>
+    /// <summary>A sector's nucleus defence base; absent on the Gateway hub.</summary>
     public static SectorBase? BaseOf(SectorConfig sector) => sector.Base;
 
-    /// <summary>Whether a point sits inside its sector's nucleus base (V21 IN_BASE).</summary>
+    /// <summary>Whether a point sits inside its sector's nucleus base.</summary>
     public static bool InBase(SectorConfig sector, double x, double z)
     {
         var baseSpot = sector.Base;
@@ -199,10 +199,10 @@ public static partial class Rules
         return zones;
     }
 
-    /// <summary>The sector's protected lanes (V21 LANES_OF); empty on the Gateway hub.</summary>
+    /// <summary>The sector's protected lanes; empty on the Gateway hub.</summary>
     public static List<SafeLane> LanesOf(SectorConfig sector) => sector.Lanes ?? new List<SafeLane>();
 
-    /// <summary>Whether a point sits in any protected lane, with an optional margin (V21 IN_LANE).</summary>
+    /// <summary>Whether a point sits in any protected lane, with an optional margin.</summary>
     public static bool InLane(SectorConfig sector, double x, double z, double margin = 0)
     {
         if (sector.Lanes == null)
@@ -219,14 +219,14 @@ public static partial class Rules
         return false;
     }
 
-    /// <summary>Yield multiplier for a kill - 1 plus the sector's yield bonus; safe lanes are flat 1.0 (V21 YIELD_AT).</summary>
+    /// <summary>Yield multiplier for a kill - 1 plus the sector's yield bonus; safe lanes are flat 1.0.</summary>
     public static double YieldAt(SectorConfig sector, double x, double z)
     {
         var yieldBonus = sector.YieldBonus ?? 0;
         return yieldBonus <= 0 || InLane(sector, x, z) ? 1 : 1 + yieldBonus;
     }
 
-    #region Races, wingmen and allegiance (V21) - RACES / RACE_LABEL / CLASS_LABEL
+    #region Races, wingmen and allegiance
 
     /// <summary>Pilot race ids, in pilot-selection order (NORREREL.races).</summary>
     public static List<string> Races
@@ -244,7 +244,7 @@ public static partial class Rules
         return value == "aitarion" || value == "varkon" || value == "elexis";
     }
 
-    /// <summary>V21.24: legacy race tokens map to their current race; current tokens return unchanged. Pure token map - no Sectors table involved.</summary>
+    /// <summary>Legacy race tokens map to their current race; current tokens return unchanged. Pure token map - no Sectors table involved.</summary>
     public static string CanonicalRace(string? value) => value != null && HullCatalog.LegacyRaces.TryGetValue(value, out var canonical) ? canonical : value;
 
     public static bool IsRace(JsonElement value)
@@ -335,7 +335,7 @@ public static partial class Rules
         }
     }
 
-    /// <summary>V21.24: pre-V21.24 fixed-race hull ids map to their race and class (NORREREL.legacyHulls).
+    /// <summary>Legacy fixed-race hull ids map to their race and class (NORREREL.legacyHulls).
     /// Pure token map, no Sectors involved.</summary>
     public static Dictionary<string, PilotChoice> LegacyHulls
     {
@@ -391,7 +391,7 @@ public static partial class Rules
     }
 
     /// <summary>The race AND class a shipId denotes, or null (NORREREL.ownerOf): the current id table
-    /// plus the frozen pre-V21.24 fixed-race ids.</summary>
+    /// plus the frozen legacy fixed-race ids.</summary>
     public static PilotChoice? OwnerOf(string? id)
     {
         var ship = FindShip(id);
@@ -517,8 +517,7 @@ public static partial class Rules
     public static SectorBounds PlayerBoundsOf(SectorBounds map) =>
         PilotBounds.GetValue(map, WidenBounds);
 
-    /// <summary>How far a position sits past the sector's trace bounds, in px (V21
-    /// OUTSIDE_BY).</summary>
+    /// <summary>How far a position sits past the sector's trace bounds, in px.</summary>
     public static double OutsideBy(double x, double z, SectorBounds map)
     {
         var outX = Math.Max(0, Math.Abs(x) - map.HalfX);
@@ -526,17 +525,17 @@ public static partial class Rules
         return outX != 0 ? outZ != 0 ? JsNumbers.Hypot(outX, outZ) : outX : outZ;
     }
 
-    /// <summary>The out-of-bounds burn for one pilot (V20 OUT_OF_BOUNDS_DPS): a share of the
+    /// <summary>The out-of-bounds burn for one pilot: a share of the
     /// max hull that ramps with how far past the bounds the hull sits, never below the floor.</summary>
     public static double OutOfBoundsDps(double maxHull, double outside)
     {
         return outside <= 0 ? 0 : maxHull * Math.Max(OutOfBoundsBurnFloor, 0.02 * outside / 100);
     }
 
-    /// <summary>A sector's initial spawn plan (V21 PLAN_SPAWNS): one entry per SECTOR_SPAWNS
+    /// <summary>A sector's initial spawn plan: one entry per SECTOR_SPAWNS
     /// index; every 5th draw of a non-species kind comes out elite. Coordinates are random
     /// inside the pocket, re-rolled until clear of the spawn exclusions and safe lanes. Zektors
-    /// draw inside their nest box when the sector installs one (V21 ZEKTOR_BOX). Deterministic
+    /// draw inside their nest box when the sector installs one. Deterministic
     /// per sector, so the client can mirror the field.</summary>
     public static List<SpawnPlan> PlanSpawns(SectorConfig sector)
     {
@@ -581,7 +580,7 @@ public static partial class Rules
         return plan;
     }
 
-    /// <summary>The sector's zektor-nest box for a roster ordinal (V21 ZEKTOR_BOX), clipped
+    /// <summary>The sector's zektor-nest box for a roster ordinal, clipped
     /// to the pocket;
     /// null when the sector installed no roomy boxes (legacy rows)</summary>
     public static RoamBox? ZektorBox(SectorConfig sector, int ordinal, SectorBounds bounds, double margin)
@@ -640,7 +639,7 @@ public static partial class Rules
         }
     }
 
-    /// <summary>Resolve a recorded spawn entry into its live hostile config (V21 CONFIG_FOR):
+    /// <summary>Resolve a recorded spawn entry into its live hostile config:
     /// entries with hull/bite overrides or a Rex flag are tuned; piloted entries fly the
     /// hull that shares the roster row's model; elites of non-boss rows roll the elite config.</summary>
     public static EnemyConfig ConfigFor(SpawnPlan entry)
@@ -661,7 +660,7 @@ public static partial class Rules
         return entry.Elite && @base.Boss != true ? EliteConfig(@base) : @base;
     }
 
-    /// <summary>The distinct enemy models a sector draws from, in spawn order (V21 MODELS_FOR).</summary>
+    /// <summary>The distinct enemy models a sector draws from, in spawn order.</summary>
     public static List<string> ModelsFor(SectorConfig sector)
     {
         var models = new List<string>();
@@ -677,27 +676,27 @@ public static partial class Rules
         return models;
     }
 
-    #region Star portal - the seal event arena (V22 10b)
+    #region Star portal - the seal event arena
 
     public static StarPortalDef? StarPortalById(string id)
     {
         return StarPortalDefs.FirstOrDefault(def => def.Id == id);
     }
 
-    /// <summary>The launch grace before an event wave is released onto the pocket (V22.20):
+    /// <summary>The launch grace before an event wave is released onto the pocket:
     /// 15s on every third wave after the first (4, 7, 10, ...), else 10s.</summary>
     public static double StarPortalPauseBefore(double wave)
     {
         return wave > 1 && (wave - 1) % 3 == 0 ? 15 : 10;
     }
 
-    /// <summary>Whether a sector is the star-portal seal event (V21 IS_STAR_PORTAL).</summary>
+    /// <summary>Whether a sector is the star-portal seal event.</summary>
     public static bool IsStarPortal(SectorConfig sector)
     {
         return sector.StarPortal ?? false;
     }
 
-    /// <summary>The sector a run id plays on (NORREREL.mapIdOf, V23 DEC-9): the '#nonce' suffix is the
+    /// <summary>The sector a run id plays on (NORREREL.mapIdOf): the '#nonce' suffix is the
     /// pooled-entry match token and carries no sector data.</summary>
     public static string MapIdOf(string sectorId)
     {
@@ -705,27 +704,27 @@ public static partial class Rules
         return nonce >= 0 ? sectorId.Substring(0, nonce) : sectorId;
     }
 
-    /// <summary>The wing one race flies in one arena (V21.24 STAR_PORTAL_WING).</summary>
+    /// <summary>The wing one race flies in one arena.</summary>
     public static string StarPortalWing(string race)
     {
         return race == "varkon" ? "v" : race == "elexis" ? "e" : "a";
     }
 
-    /// <summary>Invaders in an event wave (V21 PORTAL_WAVE_COUNT, NORREREL mirrored): 10, +5% per
+    /// <summary>Invaders in an event wave (NORREREL mirrored): 10, +5% per
     /// wave after the first.</summary>
     public static double PortalWaveCount(double wave)
     {
         return JsNumbers.Round(10 * (1 + 0.05 * (Math.Max(1, wave) - 1)));
     }
 
-    /// <summary>Invader strength factor (V21 PORTAL_WAVE_FACTOR): grows by
+    /// <summary>Invader strength factor: grows by
     /// StarPortalStrengthGrowth per wave after the first.</summary>
     public static double PortalWaveFactor(double wave)
     {
         return 1 + StarPortalStrengthGrowth * (Math.Max(1, wave) - 1);
     }
 
-    /// <summary>Hull / bite of an invader at an event wave (V21 PORTAL_WAVE_HULL/BITE): the
+    /// <summary>Hull / bite of an invader at an event wave: the
     /// wave-1 values (10000 / 400) times the portal's factor and the wave's strength factor.</summary>
     public static double PortalWaveHull(StarPortalDef portal, double wave)
     {
@@ -737,15 +736,15 @@ public static partial class Rules
         return JsNumbers.Round(400 * portal.Factor * PortalWaveFactor(wave));
     }
 
-    /// <summary>The rover species a wave draws (V21 PORTAL_SPECIES): one per wave,
+    /// <summary>The rover species a wave draws: one per wave,
     /// cycling through StarPortalSpecies.</summary>
     public static string PortalSpeciesFor(double wave)
     {
         return StarPortalSpecies[(int)((Math.Max(1, wave) - 1) % StarPortalSpecies.Count)];
     }
 
-    /// <summary>The shared-instance spawn plan for one portal event wave (V21.24
-    /// PLAN_PORTAL_WAVE): a Rex at StarPortalRexZ plus the wave's rovers in a ring around
+    /// <summary>The shared-instance spawn plan for one portal event wave:
+    /// a Rex at StarPortalRexZ plus the wave's rovers in a ring around
     /// it, every piece tuned via the hull/bite overrides. Unknown portals, waves below 1 and
     /// wings without a roster row plan nothing.</summary>
     public static List<SpawnPlan> PlanPortalWave(string portalId, double wave, string wing)
@@ -802,14 +801,14 @@ public static partial class Rules
         return plan;
     }
 
-    /// <summary>What a player meets right now (V21 PORTAL_FIELD): nothing before wave 1,
+    /// <summary>What a player meets right now: nothing before wave 1,
     /// else the wave's roster.</summary>
     public static List<SpawnPlan> PortalField(PortalRunView? run)
     {
         return run == null || run.FieldWave < 1 ? new List<SpawnPlan>() : PlanPortalWave(run.Kind, run.FieldWave, run.Wing);
     }
 
-    /// <summary>Resolve a recorded spawn entry into its live hostile config (V21 TUNED_CONFIG):
+    /// <summary>Resolve a recorded spawn entry into its live hostile config:
     /// the roster row's stats overridden by the entry's hull/bite, a faster fire cadence,
     /// a speed floor and an aggressive stance; no rocket, presence or elite, and a bounty of
     /// a tenth of the hull in XP. A Rex is relabelled and doubled in size.</summary>
@@ -869,7 +868,7 @@ public static partial class Rules
         return (0, StarPortalArrivalZ, Math.PI);
     }
 
-    /// <summary>A portal gate's live spot (V21 PORTAL_GATE_SPOT): 250 px ahead of
+    /// <summary>A portal gate's live spot: 250 px ahead of
     /// the launch point along the heading, clear of the sector's nucleus base (the spot
     /// moves out when it lands near one) and of earlier gates, on a 260 px lattice
     /// (alternating sides), clamped to the pocket.</summary>
@@ -914,7 +913,7 @@ public static partial class Rules
         return (JsNumbers.Round(spotX), JsNumbers.Round(spotZ));
     }
 
-    /// <summary>The inventory's gate for a portal id (V21 PORTAL_GATE_FOR).</summary>
+    /// <summary>The inventory's gate for a portal id.</summary>
     public static PortalGate? PortalGateFor(Inventory inventory, string portalId)
     {
         return inventory.PortalGates.FirstOrDefault(gate => gate.Kind == portalId);
