@@ -134,8 +134,7 @@ namespace Norrerel.Shared
             var random = rules.Random ?? JsNumbers.Random;
             var keepClear = rules.KeepClear ?? NoZones;
             var blocked = rules.Blocked ?? NeverBlocked;
-            var box = bounds;
-            double reachX = box.HalfX - 60, reachZ = box.HalfZ - 60;
+            double reachX = bounds.HalfX - 60, reachZ = bounds.HalfZ - 60;
             double fx = enemy.Ship.X, fz = enemy.Ship.Z;
             double tx = fx, tz = fz;
             bool chosen = false;

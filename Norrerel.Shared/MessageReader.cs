@@ -257,13 +257,12 @@ internal static class MessageReader {
                         return null;
                     }
 
-                    JsonElement p;
                     details = new AccountDetails {
-                        FirstName = (p = detailsValue.GetProperty("firstName")).GetString(),
-                        LastName = (p = detailsValue.GetProperty("lastName")).GetString(),
-                        BirthDate = (p = detailsValue.GetProperty("birthDate")).GetString(),
-                        Email = (p = detailsValue.GetProperty("email")).GetString(),
-                        Phone = (p = detailsValue.GetProperty("phone")).GetString(),
+                        FirstName = detailsValue.GetProperty("firstName").GetString(),
+                        LastName = detailsValue.GetProperty("lastName").GetString(),
+                        BirthDate = detailsValue.GetProperty("birthDate").GetString(),
+                        Email = detailsValue.GetProperty("email").GetString(),
+                        Phone = detailsValue.GetProperty("phone").GetString(),
                     };
                 }
 

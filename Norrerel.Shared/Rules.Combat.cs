@@ -525,7 +525,7 @@ public static partial class Rules
     public static Bounty BountyOf(EnemyConfig cfg)
     {
       if (cfg.Bounty != null) return new Bounty { Credits = JsNumbers.Round(cfg.Bounty.Credits * (1.0 / 3)), Xp = cfg.Bounty.Xp };
-      double factor=1+((double)cfg.Level-1)*0.6;
+      double factor=1+(cfg.Level-1)*0.6;
       return new Bounty { Credits = JsNumbers.Round(cfg.MaxHealth * 0.05 * factor * (1.0 / 3)), Xp = JsNumbers.Round(cfg.MaxHealth * MainMasteryBonus * factor) };
     }
 

@@ -128,10 +128,9 @@ public sealed class SnapshotDecoder
       {
         var was = prior?.Sections[id]
           ?? throw new InvalidDataException($"snapshot section {id} left out of a frame with nothing to repeat");
-        var at = was;
-        var cursor = new WireReader(at);
+        var cursor = new WireReader(was);
         WireLocal.ReadSection(ref cursor, id, sections);
-        now.Sections[id] = at;
+        now.Sections[id] = was;
       }
     if (!reader.Done) throw new InvalidDataException("snapshot has bytes left over");
 
