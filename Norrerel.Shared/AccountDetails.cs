@@ -41,7 +41,7 @@ namespace Norrerel.Shared
                 if (char.IsDigit(c)) return false;
                 if (char.IsLetter(c)) letters++;
             }
-            return letters >= 2;
+            return letters >= InputValidation.NameMin;
         }
     }
 }

@@ -106,7 +106,7 @@ namespace Norrerel.Shared
             double sized;
             size = !variantRow ? 1 : VariantSizeBySpecies.TryGetValue(new System.ValueTuple<string, string>(variant, speciesId), out sized) ? sized : VariantSize[variant];
             double? aim = variantRow ? Math.Max(spec.Aim ?? 0.35, 0.6) : spec.Aim;
-            EnemyConfig row = new EnemyConfig() { Id = Rules.CreatureRowId(speciesId, wing, variant), Label = Rules.CreatureDisplayName(speciesId, variant), Level = spec.Level, Model = look.Model, ModelScale = Round2(look.ModelScale * size), ModelYaw = 0, Stance = spec.Stance, MaxHealth = spec.MaxHealth * mult, HitRadius = Round2(look.HitRadius * size), BarHeight = Round2(look.BarHeight * size), Movement = spec.Movement, AggroRange = 180, Standoff = spec.Standoff };
+            EnemyConfig row = new EnemyConfig() { Id = Rules.CreatureRowId(speciesId, wing, variant), Label = Rules.CreatureDisplayName(speciesId, variant), Level = spec.Level, Model = look.Model, ModelScale = Round2(look.ModelScale * size), ModelYaw = 0, Stance = spec.Stance, MaxHealth = spec.MaxHealth * mult, HitRadius = Round2(look.HitRadius * size), BarHeight = Round2(look.BarHeight * size), Movement = spec.Movement, AggroRange = Rules.CreatureAggroRange, Standoff = spec.Standoff };
             row.Tenacity = JsNumbers.Round(spec.Tenacity * (variantRow ? 1.5 : 1));
             row.Weapon = Gun(spec.Damage * (deep ? DeepBiteFactor : 1) * mult, spec.FireInterval, speed: spec.BoltSpeed != 0 ? spec.BoltSpeed : null);
             row.Aim = aim;

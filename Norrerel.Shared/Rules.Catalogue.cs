@@ -370,7 +370,7 @@ public static partial class Rules
     /// <summary>
     /// A square of side 2 times half, centred on the sector's middle.
     /// </summary>
-    public static SectorBounds SquareBounds(double half = 1400.0)
+    public static SectorBounds SquareBounds(double half = SectorHalfSize)
     {
         return new SectorBounds { HalfX = half, HalfZ = half };
     }

@@ -158,9 +158,9 @@ public static partial class Rules
     public static List<SpawnPlan> PlanDrill(DrillSpec spec, SectorConfig sector)
     {
       var bounds= BoundsOf(sector);
-      var prng= Mulberry32(JsNumbers.ToInt32(885009) ^ JsNumbers.ToInt32(spec.Seed));
+      var prng= Mulberry32(JsNumbers.ToInt32(SpawnPlacement.DrillSeed) ^ JsNumbers.ToInt32(spec.Seed));
       var plan= new List<SpawnPlan>();
-      var avoid= sector.Portals.Select(portal => (portal.X, portal.Z, 144d)).ToList();
+      var avoid= sector.Portals.Select(portal => (portal.X, portal.Z, SpawnPlacement.GateClearance)).ToList();
       foreach (var entry in spec.Entries)
       {
         /* a rival a stale save names fights nobody — the roster is the vocabulary */
@@ -316,7 +316,7 @@ public static partial class Rules
         var entry = set.Active[i];
         double applied = Math.Min(dt, entry.Remaining);
         entry.Remaining -= dt;
-        if (entry.Remaining < 1e-6) entry.Remaining = 0;
+        if (entry.Remaining < EffectCatalog.ExpiryEpsilon) entry.Remaining = 0;
         switch (entry.Def.Kind)
         {
           case "slow": mobility *= 1 - Clamp(entry.Magnitude, 0, 1); break;
@@ -534,7 +534,7 @@ public static partial class Rules
     // =====================================================================
 
     /// <summary>EnemyAgent.HOLD_DISTANCE — the firing standoff: close enough to land, never a point blank dogfight.</summary>
-    public static double HoldDistance(EnemyConfig cfg) => Math.Min(cfg.Standoff, cfg.Weapon.Range * 0.8);
+    public static double HoldDistance(EnemyConfig cfg) => Math.Min(cfg.Standoff, cfg.Weapon.Range * EnemyAi.HoldReach);
 
     /// <summary>How far out a creature pursues before breaking off: aggro range + 50%.</summary>
     public static double AggroLeash(EnemyConfig cfg) => cfg.AggroRange * 1.5;

@@ -34,7 +34,7 @@ namespace Norrerel.Shared
             if (inventory.PortalGates.Count == 0) return "no-gate";
             if (!alive) return "not-alive";
             PortalGate gate = NearestPortalGate(inventory, mapId, x, z);
-            if (gate == null || JsNumbers.Hypot(gate.X - x, gate.Z - z) > 74.0) return "not-at-gate";
+            if (gate == null || JsNumbers.Hypot(gate.X - x, gate.Z - z) > PortalRadius) return "not-at-gate";
             if (level < 15) return "level-too-low";
             return null;
         }
@@ -240,15 +240,15 @@ namespace Norrerel.Shared
         public static double ClampTier(double? value) { return ClampTier(value ?? double.NaN); }   // null maps to 0
         public static double ClampTier(object value) { return ClampTier(NumberLadders.ToNumber(value)); }
 
-        public static double UpgradeCost(double tier, double @base = 4000)
+        public static double UpgradeCost(double tier, double @base = ShipTierBase)
         {
             if (tier < 1 || tier > 100) return 0;
             return JsNumbers.Round(@base * Math.Pow(TierGrowth, tier - 1));
         }
         /// <summary>Points needed to reach <paramref name="tier"/> from tier 0.</summary>
-        public static double TotalSpent(double tier, double @base = 4000) { return NumberLadders.Ladder(@base)[(int)ClampTier(tier)]; }
-        public static bool CanUpgrade(double tier, double points, double @base = 4000) { return false; }
-        public static TierClimb ClimbTiers(double tier, double points, double @base = 4000)
+        public static double TotalSpent(double tier, double @base = ShipTierBase) { return NumberLadders.Ladder(@base)[(int)ClampTier(tier)]; }
+        public static bool CanUpgrade(double tier, double points, double @base = ShipTierBase) { return false; }
+        public static TierClimb ClimbTiers(double tier, double points, double @base = ShipTierBase)
         {
             return new TierClimb { Tier = ClampTier(tier), Points = Math.Max(0, Math.Floor(points)) };
         }

@@ -150,7 +150,7 @@ public static partial class Rules
         foreach (var portal in sector.Portals)
         {
             var distance = JsNumbers.Hypot(portal.X - x, portal.Z - z);
-            if (distance <= 74 && distance < bestDistance)
+            if (distance <= PortalRadius && distance < bestDistance)
             {
                 found = portal;
                 bestDistance = distance;
