@@ -52,9 +52,9 @@ namespace Norrerel.Client.World
                 {
                     float a = (c + i / (float)steps) * Mathf.PI * 0.5f;
                     float co = Mathf.Cos(a), si = Mathf.Sin(a);
-                    float ro = Mathf.Max(0f, r + inner), ri = r + outer;
-                    v[n * 2]     = WorldSpace.ToUnity(x0 + co * ro, 0f, z0 + si * ro);
-                    v[n * 2 + 1] = WorldSpace.ToUnity(x0 + co * ri, 0f, z0 + si * ri);
+                    float rInner = Mathf.Max(0f, r + inner), rOuter = r + outer;
+                    v[n * 2]     = WorldSpace.ToUnity(x0 + co * rInner, 0f, z0 + si * rInner);
+                    v[n * 2 + 1] = WorldSpace.ToUnity(x0 + co * rOuter, 0f, z0 + si * rOuter);
                     float u = n / (float)ring;
                     uv[n * 2] = new Vector2(u, 0f);
                     uv[n * 2 + 1] = new Vector2(u, 1f);
