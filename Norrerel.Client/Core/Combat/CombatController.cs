@@ -1313,10 +1313,10 @@ namespace Norrerel.Client.Core.Combat
                 if (by != me || !ClaimPullAhead())
                     if (LocateShooter(by, out var sx, out var sz))
                     {
-                        float mine = 7f;
+                        float radius = 7f;
                         if (toHostile && world.TryHostile(id, out var drained) && drained.Config != null)
-                            mine = Mathf.Max(4f, (float)drained.Config.HitRadius * 0.8f);
-                        Drains.Spawn(hx, hz, by, sx, sz, mine);
+                            radius = Mathf.Max(4f, (float)drained.Config.HitRadius * 0.8f);
+                        Drains.Spawn(hx, hz, by, sx, sz, radius);
                     }
             }
 
@@ -2304,18 +2304,18 @@ namespace Norrerel.Client.Core.Combat
         private void PullAhead(float mx, float mz)
         {
             float fx, fz;
-            float mine = 7;
+            float radius = 7;
             if (!PilotAt(attackPilot, out fx, out fz))
             {
                 if (attackHostile >= 0 && world.TryHostile(attackHostile, out var h) && !h.Dead)
                 {
                     fx = (float)h.X; fz = (float)h.Z;
-                    if (h.Config != null) mine = Mathf.Max(4f, (float)h.Config.HitRadius * 0.8f);
+                    if (h.Config != null) radius = Mathf.Max(4f, (float)h.Config.HitRadius * 0.8f);
                 }
                 else return;
             }
             if (Mathf.Sqrt((fx - mx) * (fx - mx) + (fz - mz) * (fz - mz)) > WeaponRange) return;
-            Drains.Spawn(fx, fz, Link?.Id ?? -1, mx, mz, mine);
+            Drains.Spawn(fx, fz, Link?.Id ?? -1, mx, mz, radius);
             pullsAhead.Enqueue(elapsed);
         }
 
