@@ -576,11 +576,11 @@ namespace Norrerel.Client.Core
             if (ownsThumb && mapThumb != null) Destroy(mapThumb);
             mapThumb = null;
             ownsThumb = false;
-            Rect colours = default;
+            Rect window = default;
             if (environment != null)
             {
-                mapThumb = environment.MapThumbnail(ThumbnailSide, out colours, out ownsThumb);
-                minimap.SetBackdrop(mapThumb, ownsThumb ? null : (Rect?)colours);
+                mapThumb = environment.MapThumbnail(ThumbnailSide, out window, out ownsThumb);
+                minimap.SetBackdrop(mapThumb, ownsThumb ? null : (Rect?)window);
             }
             else
             {
