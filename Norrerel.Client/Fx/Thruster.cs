@@ -162,8 +162,8 @@ public sealed class Thruster {
         float level = intensity * flicker;
 
         // Folding back shortens the sheet as well as turning it.
-        float want500 = level * (1 - fold * 0.5f) * (1 - Mathf.Abs(sweep) * 0.2f);
-        reachVel += ((want500 - reach) * ReachStiffness - reachVel * ReachDamping) * dt;
+        float wantReach = level * (1 - fold * 0.5f) * (1 - Mathf.Abs(sweep) * 0.2f);
+        reachVel += ((wantReach - reach) * ReachStiffness - reachVel * ReachDamping) * dt;
         reach = Mathf.Max(0.001f, reach + reachVel * dt);
 
         float diameter = (SmokeFrom + level * 0.45f) * (1 + fold * 0.6f);
