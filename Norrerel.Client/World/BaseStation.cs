@@ -46,7 +46,7 @@ namespace Norrerel.Client.World {
         private FxSprite beaconGlow;
         private bool homeBeacon;
         private Material spriteMaterial;
-        private Mesh shuttleMesh0, shuttleMesh1, shuttleMesh3, shuttleGlass;
+        private Mesh shuttleHull, shuttleDark, shuttleGlow, shuttleGlass;
         // Name ids instead of string pokes — this runs every frame.
         private static readonly int EmissionId = Shader.PropertyToID("_EmissionColor");
         private static readonly int BaseColorId = Shader.PropertyToID("_BaseColor");
@@ -488,14 +488,14 @@ namespace Norrerel.Client.World {
 
         private Shuttle MakeShuttle(Transform parent) {
             // The shuttle meshes are built once and shared by every shuttle.
-            if (shuttleMesh0 == null) {
+            if (shuttleHull == null) {
                 var k = new StationKit();
                 ShuttleShape(k, Matrix4x4.Scale(Vector3.one * 1.15f));
-                shuttleMesh0 = k.Build(Hull, "Station Shuttle 0");
-                shuttleMesh1 = k.Build(Dark, "Station Shuttle 1");
-                shuttleMesh3 = k.Build(Glow3, "Station Shuttle 3");
+                shuttleHull = k.Build(Hull, "Station Shuttle 0");
+                shuttleDark = k.Build(Dark, "Station Shuttle 1");
+                shuttleGlow = k.Build(Glow3, "Station Shuttle 3");
                 var g = k.Build(Glass, "Station Shuttle 2");
-                meshes.Add(shuttleMesh0); meshes.Add(shuttleMesh1); meshes.Add(shuttleMesh3);
+                meshes.Add(shuttleHull); meshes.Add(shuttleDark); meshes.Add(shuttleGlow);
                 if (g != null) {
                     meshes.Add(g);
                     shuttleGlass = g;
@@ -503,9 +503,9 @@ namespace Norrerel.Client.World {
             }
             var root = EnvUtil.Child(parent, "Shuttle");
             var body = root.transform;
-            AddPart(body, shuttleMesh0, hull, true);
-            AddPart(body, shuttleMesh1, dark, true);
-            AddPart(body, shuttleMesh3, glow, false); // drive glow carries no shadow
+            AddPart(body, shuttleHull, hull, true);
+            AddPart(body, shuttleDark, dark, true);
+            AddPart(body, shuttleGlow, glow, false); // drive glow carries no shadow
             if (shuttleGlass != null) AddPart(body, shuttleGlass, glass, true);
             var engine = new FxSprite("Shuttle Engine", body, spriteMaterial, null, true);
             engine.Transform.localPosition = new Vector3(0f, 0f, -3.6f);
@@ -619,7 +619,7 @@ namespace Norrerel.Client.World {
             shuttles.Clear();
             foreach (var m in meshes) EnvUtil.Destroy(m);
             meshes.Clear();
-            shuttleMesh0 = shuttleMesh1 = shuttleMesh3 = shuttleGlass = null;
+            shuttleHull = shuttleDark = shuttleGlow = shuttleGlass = null;
         }
 
         private void OnDestroy() {
