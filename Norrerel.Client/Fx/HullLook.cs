@@ -219,7 +219,7 @@ namespace Norrerel.Client.Fx
         public Transform[] Muzzles { get; private set; } = new Transform[0];
 
         /// <summary>Emissive materials: the damage wear only touches these.</summary>
-        readonly List<(Material Material, Vector4 Emission)> hearts = new List<(Material, Vector4)>();
+        readonly List<(Material Material, Vector4 Emission)> emissives = new List<(Material, Vector4)>();
 
         readonly List<Material> owned = new List<Material>();
         FxSprite[] flashes = new FxSprite[0];
@@ -234,7 +234,7 @@ namespace Norrerel.Client.Fx
         public Vector3 Size { get; private set; }
 
         /// <summary>Emissive materials in the model: 0 means it rendered flat.</summary>
-        public int Lights => hearts.Count;
+        public int Lights => emissives.Count;
 
         public bool Cloaked => cloaked;
 
@@ -328,7 +328,7 @@ namespace Norrerel.Client.Fx
             shadowRest = new Vector3(0f, -(Size.y * 0.5f + 0.6f), 0f);
             shadow.localPosition = shadowRest;
 
-            if (hearts.Count == 0) sparks = new Sparks(root, Size);
+            if (emissives.Count == 0) sparks = new Sparks(root, Size);
 
             int count = muzzles?.Count ?? 0;
             Muzzles = new Transform[count];
@@ -353,7 +353,7 @@ namespace Norrerel.Client.Fx
             new Vector3(-(float)p.X * size.x, (float)p.Y * size.y, (float)p.Z * size.z);
 
         /// <summary>
-        /// Converts the model's materials and sorts them: glowing ones become <see cref="hearts"/>,
+        /// Converts the model's materials and sorts them: glowing ones become <see cref="emissives"/>,
         /// the rest <see cref="shells"/> with their rim and lift set; outlines are left alone.
         /// </summary>
         void WireDamage(GameObject model)
@@ -367,7 +367,7 @@ namespace Norrerel.Client.Fx
 
                 if (EndsWithAny(lower, Glowing))
                 {
-                    hearts.Add((copy, copy.GetVector(GltfMaterials.EmissionId)));
+                    emissives.Add((copy, copy.GetVector(GltfMaterials.EmissionId)));
                     return;
                 }
 
@@ -420,7 +420,7 @@ namespace Norrerel.Client.Fx
             float h = Mathf.Clamp01(health);
             h *= h;
             float scale = Dimmest + 0.88f * h;
-            foreach (var (material, emission) in hearts)
+            foreach (var (material, emission) in emissives)
                 material.SetVector(GltfMaterials.EmissionId,
                     new Vector4(emission.x * scale, emission.y * scale, emission.z * scale, emission.w));
             sparks?.SetDamage(health);
