@@ -60,17 +60,17 @@ namespace Norrerel.Client.World
         public void SetSky(Color? skyColour)
         {
             var ambient = Ambient;
-            var reflection = Bounce;
+            var bounceColour = Bounce;
             if (skyColour is { } c)
             {
                 Color.RGBToHSV(c, out float h, out float s, out _);
                 // Hue and saturation only, the ambient's value kept.
                 ambient = Color.Lerp(ambient, Tint(h, s, Ambient), SkyPullAmbient);
-                reflection = Color.Lerp(reflection, Tint(h, s, Bounce), SkyPullBounce);
+                bounceColour = Color.Lerp(bounceColour, Tint(h, s, Bounce), SkyPullBounce);
             }
             RenderSettings.ambientMode = AmbientMode.Flat;
             RenderSettings.ambientLight = ambient * WorldSpace.ThreeLightToUnity(AmbientIntensity);
-            if (bounce != null) bounce.color = reflection;
+            if (bounce != null) bounce.color = bounceColour;
         }
 
         static Color Tint(float h, float s, Color reference)
