@@ -166,16 +166,16 @@ namespace Norrerel.Client.World
                 Vector3 mid = (o + no) * 0.5f;
                 Vector3 outward = mid.normalized;
                 Vector3 along = (no - o).normalized;
-                float along_m = Vector3.Distance(o, no) * outer;
+                float edgeLength = Vector3.Distance(o, no) * outer;
                 Quaternion face = Quaternion.LookRotation(along, Vector3.up);
-                Vector3 along_at = outward * (outer * mid.magnitude);
+                Vector3 edgeCentre = outward * (outer * mid.magnitude);
 
-                frame.Box(Dark, 0, Matrix4x4.TRS(along_at + Vector3.up * 0.6f, face,
-                    new Vector3(plate * 0.12f, 2.6f, along_m * (round ? 1.02f : 0.84f))));          // the side
-                frame.Box(0, Matrix4x4.TRS(along_at + outward * 0.5f + Vector3.up * 2.05f, face,
-                    new Vector3(plate * 0.06f, 0.3f, along_m * (round ? 0.8f : 0.6f))));            // the lip
+                frame.Box(Dark, 0, Matrix4x4.TRS(edgeCentre + Vector3.up * 0.6f, face,
+                    new Vector3(plate * 0.12f, 2.6f, edgeLength * (round ? 1.02f : 0.84f))));       // the side
+                frame.Box(0, Matrix4x4.TRS(edgeCentre + outward * 0.5f + Vector3.up * 2.05f, face,
+                    new Vector3(plate * 0.06f, 0.3f, edgeLength * (round ? 0.8f : 0.6f))));         // the lip
                 trim.Box(Glow, Matrix4x4.TRS(outward * (rim * mid.magnitude + 0.25f) + Vector3.up * 1.95f,
-                    face, new Vector3(0.25f, 0.1f, along_m * (round ? 0.9f : 0.74f))));             // its light
+                    face, new Vector3(0.25f, 0.1f, edgeLength * (round ? 0.9f : 0.74f))));          // its light
 
                 // a carrier at every corner, or at every third on a round disc: a block with its cap,
                 // lamp and lip, and a chord down to a foot
