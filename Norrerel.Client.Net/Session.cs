@@ -241,8 +241,8 @@ namespace Norrerel.Client.Net
             settled = true;
 
             if (reason == "new pilot: choose a race and class first") { State = SessionState.AwaitingCharacter; if (CharacterRequired != null) CharacterRequired(); return; }
-            string gotten = Freshness.MismatchVersion(reason);
-            if (gotten != null) { State = SessionState.Outdated; if (UpdateRequired != null) UpdateRequired(gotten); return; }
+            string required = Freshness.MismatchVersion(reason);
+            if (required != null) { State = SessionState.Outdated; if (UpdateRequired != null) UpdateRequired(required); return; }
             Storage.Forget(); AskCredentials(reason);
         }
     }
