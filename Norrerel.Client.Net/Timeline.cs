@@ -283,8 +283,8 @@ namespace Norrerel.Client.Net
             // Speed eases along the span alongside position and yaw.
             pose.Vel = Rules.Lerp(a.Vel, b.Vel, alpha);
             // Turn rate over the span the two samples were taken, per second.
-            double span2 = (b.Tick - a.Tick) / ResyncTicks;
-            pose.TurnRate = span2 > 0 ? ShortestAngle(b.Heading - a.Heading) / span2 : 0;
+            double spanSeconds = (b.Tick - a.Tick) / ResyncTicks;
+            pose.TurnRate = spanSeconds > 0 ? ShortestAngle(b.Heading - a.Heading) / spanSeconds : 0;
             return pose;
         }
 
