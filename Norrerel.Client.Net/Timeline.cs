@@ -120,7 +120,7 @@ namespace Norrerel.Client.Net
             for (int i = 0; i < ships.Count; i++)
             {
                 ShipSnapshot sh = ships[i];
-                File(tick, sh.Id, ((ShipState)sh).X, ((ShipState)sh).Z, ((ShipState)sh).Heading, ((ShipState)sh).Yaw, ((ShipState)sh).Vel);
+                File(tick, sh.Id, sh.X, sh.Z, sh.Heading, sh.Yaw, sh.Vel);
             }
         }
 

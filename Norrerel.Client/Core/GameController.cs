@@ -844,7 +844,7 @@ namespace Norrerel.Client.Core
                 {
                     GateBlock.Race => Strings.Events.RaceLocked(target.Destination.Label),
                     GateBlock.Group => Strings.Events.GroupGate((int)target.BlockValue),
-                    GateBlock.Combat => Strings.Events.CombatLocked((double)target.BlockValue),
+                    GateBlock.Combat => Strings.Events.CombatLocked(target.BlockValue),
                     _ => Strings.Events.NeedLevel((int)target.BlockValue)
                 };
                 hud?.Announce(reason, false);

@@ -225,7 +225,7 @@ namespace Norrerel.Client.World
                         shape.Add(new Vector4(depth, banded, y, size));
                         rotation.Add(new Vector4(axis.x, axis.y, axis.z, strength));
                         quad.Add(new Vector2(phase, i < sway ? 1f : 0f));
-                        drag.Add(new Vector2((float)profile.Drags[band], 0f));
+                        drag.Add(new Vector2(profile.Drags[band], 0f));
                         colors.Add(tint);
                     }
                     // Each triangle's winding is chosen by checking it through the z mirror against its mirrored normal.

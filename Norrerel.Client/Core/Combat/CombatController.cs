@@ -2309,7 +2309,7 @@ namespace Norrerel.Client.Core.Combat
             {
                 if (attackHostile >= 0 && world.TryHostile(attackHostile, out var h) && !h.Dead)
                 {
-                    fx = (float)h.X; fz = (float)h.Z;
+                    fx = h.X; fz = h.Z;
                     if (h.Config != null) radius = Mathf.Max(4f, (float)h.Config.HitRadius * 0.8f);
                 }
                 else return;
