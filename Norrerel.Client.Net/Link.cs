@@ -810,7 +810,7 @@ namespace Norrerel.Client.Net
             var rtt = connection.Rtt;
             if (rtt == null) return LeadSafetyTicks;
 
-            const double tickMs = 50;
+            const double tickMs = Rules.TickMs;
 
             if (leadTrip is null)
             {
