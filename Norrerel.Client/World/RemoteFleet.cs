@@ -81,11 +81,11 @@ namespace Norrerel.Client.World
             string label = Labelled(info.Name, info.Clan), colour;
             switch (Tie(info.Id))
             {
-                case PilotTie.Wing: colour = "#ffe14a"; hull.SetLabel(label, colour, 6f); return;
-                case PilotTie.Foe: colour = "#ff4a4a"; hull.SetLabel(label, colour, 5.4f); return;
+                case PilotTie.Wing: colour = HullView.GroupLabelColour; hull.SetLabel(label, colour, HullView.LabelSize); return;
+                case PilotTie.Foe: colour = HullView.RivalLabelColour; hull.SetLabel(label, colour, HullView.OtherLabelSize); return;
             }
             bool mate = !string.IsNullOrEmpty(OwnClan) && info.Clan == OwnClan;
-            hull.SetLabel(label, mate ? "#7dff9a" : "#8fd8ff", mate ? 6f : 5.4f);
+            hull.SetLabel(label, mate ? HullView.ClanLabelColour : HullView.LabelColour, mate ? HullView.LabelSize : HullView.OtherLabelSize);
         }
 
         /// <summary>A pilot's clan changed; his nameplate follows on the next update.</summary>
