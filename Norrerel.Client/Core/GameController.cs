@@ -903,7 +903,7 @@ namespace Norrerel.Client.Core
                 bool show = live && !(combat?.BarsHidden ?? false);
                 ownBars.Root.SetActive(show);
                 ownHull.ShowLabel(show);
-                float raise = ownHull.BarsHeight + 1.185f / Mathf.Cos(0.99483764f);
+                float raise = ownHull.BarsHeight + StatusBars.HalfHeight / Mathf.Cos(0.99483764f);
                 ownBars.Root.transform.position = WorldSpace.ToUnity(px, pz) + Vector3.up * raise;
                 ownBars.Update(hCur / hMax, sCur / sMax);
             }
