@@ -187,7 +187,7 @@ namespace Norrerel.Client.Core.Combat
             Projectiles.Flares = Flares;
             Numbers = new DamageNumbers(fxRoot);
             Reticle = new TargetReticle(fxRoot, null, "Fx Target Reticle");
-            AllyReticle = new TargetReticle(fxRoot, "#3ddc84", "Fx Ally Reticle");
+            AllyReticle = new TargetReticle(fxRoot, TargetReticle.FriendColour, "Fx Ally Reticle");
             LifeRings = new LifeRings(fxRoot);
             ModuleFx = new ModuleFx(fxRoot);
             stats = Rules.LoadoutStats(inventory, loadout, Standing());
