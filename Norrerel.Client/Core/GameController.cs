@@ -1276,7 +1276,7 @@ namespace Norrerel.Client.Core
                 Debug.Log(string.Format("[game] link closed: {0} (reconnecting {1})", reason, session.Link?.Reconnecting));
                 remotes.Clear();
                 haveFix = false;
-                if (inWorld && reason == "signed in elsewhere" && session.Link?.Reconnecting != true)
+                if (inWorld && reason == Session.SignedInElsewhere && session.Link?.Reconnecting != true)
                     endedBy = reason;
             };
             AttachCombat();
