@@ -607,7 +607,7 @@ namespace Norrerel.Client.Core
             if (environment != null) environment.Apply(sector.Id);
             else if (cam != null) { Color? deep = Colour(sector.Palette?.Deep); if (deep.HasValue) cam.backgroundColor = deep.Value; }
             portals?.Destroy();
-            portals = new Portals(sector, () => GateMachine.Build(EnvironmentLibrary.Active) ?? models.Spawn("gates/Accelerator", null),
+            portals = new Portals(sector, () => GateMachine.Build(EnvironmentLibrary.Active) ?? models.Spawn(Portals.GateModel, null),
                 worldRoot, (sides, plate) => GateMachine.BuildPlatform(EnvironmentLibrary.Active, sides, plate));
             loot?.ApplySnapshot(System.Array.Empty<LootSnapshot>(), 0f, elapsed);
             pendingLoot = null;
