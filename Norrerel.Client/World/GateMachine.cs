@@ -281,8 +281,8 @@ namespace Norrerel.Client.World
         private readonly Material material, labelMaterial;
         private readonly Mesh mesh, labelMesh;
 
-        private float halfX = 1400f;
-        private float halfZ = 1400f;
+        private float halfX = WorldSpace.SectorHalfSize;
+        private float halfZ = WorldSpace.SectorHalfSize;
 
         public MagicZone(Transform parent, Shader shader, Shader labelShader)
         {

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using Norrerel.Client.Core;
 using Norrerel.Shared;
 
 namespace Norrerel.Client.World
@@ -27,8 +28,8 @@ namespace Norrerel.Client.World
         public string BaseRace = "";
         public bool BaseOutpost;
 
-        public float HalfX = 1400f;
-        public float HalfZ = 1400f;
+        public float HalfX = WorldSpace.SectorHalfSize;
+        public float HalfZ = WorldSpace.SectorHalfSize;
 
         /// <summary>How far the backdrop travels with the camera: per sector in deep
         /// space (0.9 by default), 0.75 otherwise.</summary>

@@ -23,7 +23,7 @@ namespace Norrerel.Client.World
             material = EnvUtil.NewMaterial(shader, "SectorWall");
             mesh = new Mesh { name = "SectorWall", hideFlags = HideFlags.DontSave };
             EnvUtil.AddRenderer(go, mesh, material);
-            SetBounds(1400f, 1400f);
+            SetBounds(WorldSpace.SectorHalfSize, WorldSpace.SectorHalfSize);
             SetColour(EnvUtil.Hex(0x47E0D0));
         }
 

@@ -1,4 +1,5 @@
 using UnityEngine;
+using Norrerel.Client.Core;
 
 namespace Norrerel.Client.World;
 
@@ -42,7 +43,7 @@ public sealed class Backdrop : System.IDisposable
         renderer = EnvUtil.AddRenderer(go, EnvUtil.UnitPlaneXZ("BackdropPlate"), material);
         go.transform.position = new Vector3(0f, Height, 0f);
         renderer.enabled = false;
-        SetBounds(1400f, 1400f);   // placeholder span until the sector's bounds are set
+        SetBounds(WorldSpace.SectorHalfSize, WorldSpace.SectorHalfSize);   // placeholder span until the sector's bounds are set
     }
 
     public bool Visible => renderer.enabled;
