@@ -430,7 +430,7 @@ namespace Norrerel.Client.Fx
                 bool locked = raceShut || level < gateLevel || tooSmall || stayLocked;
                 gate.Locked = locked;
                 gate.Near = d < 34;
-                gate.Guarded = d <= 74 && sheltered;
+                gate.Guarded = d <= Rules.PortalRadius && sheltered;
                 if (d > HintRadius) continue;
                 if (!any || d < nearest.Distance)
                 {
@@ -444,7 +444,7 @@ namespace Norrerel.Client.Fx
                     {
                         Config = gate.Config,
                         Destination = gate.Destination,
-                        Ready = d <= 74 && !locked,
+                        Ready = d <= Rules.PortalRadius && !locked,
                         BlockedBy = blockedBy,
                         BlockValue = blockValue,
                         Distance = d,
@@ -610,7 +610,7 @@ namespace Norrerel.Client.Fx
                 float d = Mathf.Sqrt(Sq((float)gate.Config.X - x) + Sq((float)gate.Config.Z - z));
                 if (d < best) { nearest = gate; best = d; }
             }
-            if (nearest == null || best > 74) return false;
+            if (nearest == null || best > Rules.PortalRadius) return false;
             gx = (float)nearest.Config.X; gz = (float)nearest.Config.Z;
             return true;
         }
@@ -620,7 +620,7 @@ namespace Norrerel.Client.Fx
         {
             foreach (var gate in gates)
             {
-                if (Mathf.Sqrt(Sq((float)gate.Config.X - x) + Sq((float)gate.Config.Z - z)) <= 74) return true;
+                if (Mathf.Sqrt(Sq((float)gate.Config.X - x) + Sq((float)gate.Config.Z - z)) <= Rules.PortalRadius) return true;
             }
             return false;
         }

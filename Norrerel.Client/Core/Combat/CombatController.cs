@@ -1651,7 +1651,7 @@ namespace Norrerel.Client.Core.Combat
             {
                 var (ax, az) = Rules.ArrivalPoint(from, id);
                 foreach (var gate in next.Portals)
-                    if (Distance(gate.X, gate.Z, ax, az) <= 74)
+                    if (Distance(gate.X, gate.Z, ax, az) <= Rules.PortalRadius)
                     {
                         sinceFired = 2f; sheltered = true; break;
                     }
@@ -1984,7 +1984,7 @@ namespace Norrerel.Client.Core.Combat
             portalPrompt.Destination = label;
             portalPrompt.Tier = 0;
             portalPrompt.Focusing = null;
-            portalPrompt.Ready = ownDistance <= 74 && !locked;
+            portalPrompt.Ready = ownDistance <= Rules.PortalRadius && !locked;
             portalPrompt.Blocked = locked ? PortalBlock.Level : PortalBlock.None;
             portalPrompt.BlockValue = 15;
             portalPrompt.Note = StarPortal.GateAhead(label, nearestOwn?.Wave ?? 0);
