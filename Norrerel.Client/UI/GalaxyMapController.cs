@@ -170,10 +170,10 @@ System.Collections.Generic.List<Placed> Collect()
 /// </summary>
 static float LinkGap(float linkSize)
 {
-    int damming = Math.Max(Strings.Galaxy.Open.Length, Strings.Galaxy.Shut.Length);
+    int longest = Math.Max(Strings.Galaxy.Open.Length, Strings.Galaxy.Shut.Length);
     foreach (SectorConfig sector in Rules.Sectors) foreach (PortalConfig portal in sector.Portals)
-        damming = Math.Max(damming, Strings.Galaxy.NeedsLevel((int)portal.MinLevel).Length);
-    return damming * Adv(linkSize) + 10f + 10f;
+        longest = Math.Max(longest, Strings.Galaxy.NeedsLevel((int)portal.MinLevel).Length);
+    return longest * Adv(linkSize) + 10f + 10f;
 }
 
 /// <summary>Every unordered pair of placed cards.</summary>
