@@ -31,11 +31,11 @@ namespace Norrerel.Client.UI
             var who = UiBuild.Div("dossier__who");
             var name = UiBuild.Text(host.PilotName, "dossier__name");
             who.Add(name);
-            var car = ClassText(host.ShipClass);
-            var kind = UiBuild.Text($"{RaceLabel(host.Race)} · {car.Label}", "dossier__kind");
+            var classText = ClassText(host.ShipClass);
+            var kind = UiBuild.Text($"{RaceLabel(host.Race)} · {classText.Label}", "dossier__kind");
             kind.style.color = tint;
             who.Add(kind);
-            who.Add(UiBuild.Text(car.Summary, "dossier__summary"));
+            who.Add(UiBuild.Text(classText.Summary, "dossier__summary"));
             var shipBox = UiBuild.Div("dossier__ship");
             shipBox.Add(UiBuild.Text(ship.Label, "dossier__ship-name"));
             shipBox.Add(UiBuild.Text(host.SectorLabel, "dossier__ship-where"));
