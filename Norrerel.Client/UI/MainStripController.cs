@@ -30,12 +30,12 @@ namespace Norrerel.Client.UI
             Show(_root, false);
         }
 
-        public void Draw(IReadOnlyList<string> ids, IReadOnlyList<MainView> rows, IReadOnlyList<EffectView> banes)
+        public void Draw(IReadOnlyList<string> ids, IReadOnlyList<MainView> rows, IReadOnlyList<EffectView> effects)
         {
             ids ??= System.Array.Empty<string>();
             rows ??= System.Array.Empty<MainView>();
-            banes ??= System.Array.Empty<EffectView>();
-            var bags = banes.Where(row => !MainModuleText.IsBoon(row)).ToList();
+            effects ??= System.Array.Empty<EffectView>();
+            var banes = effects.Where(row => !MainModuleText.IsBoon(row)).ToList();
 
             var cells = new List<(MainModuleDef M, MainView R)>();
             for (var i = 0; i < ids.Count; i++)
@@ -45,7 +45,7 @@ namespace Norrerel.Client.UI
                 cells.Add((Rules.MainModuleById(id), i < rows.Count && rows[i] != null ? rows[i] : Blank));
             }
 
-            var shape = string.Join("|", cells.Select(m => m.M?.Id ?? "?")) + "//" + string.Join("|", bags.Select(r => r.D));
+            var shape = string.Join("|", cells.Select(m => m.M?.Id ?? "?")) + "//" + string.Join("|", banes.Select(r => r.D));
             if (shape != _shape)
             {
                 _shape = shape;
@@ -58,7 +58,7 @@ namespace Norrerel.Client.UI
                     var box = new StripBox(Marks.ForMain(cell.M), trigger);
                     _boxes.Add(box);
                 }
-                foreach (var bag in bags)
+                foreach (var bag in banes)
                 {
                     var def = Rules.EffectById(bag.D);
                     var label = Strings.Effects.TryGetValue(bag.D, out var name) ? name : def?.Label ?? bag.D;
@@ -75,7 +75,7 @@ namespace Norrerel.Client.UI
                 _tip.Root.BringToFront();
             }
 
-            Show(_root, cells.Count > 0 || bags.Count > 0);
+            Show(_root, cells.Count > 0 || banes.Count > 0);
 
             for (var i = 0; i < cells.Count && i < _boxes.Count; i++)
             {
@@ -119,12 +119,12 @@ namespace Norrerel.Client.UI
                 if (m != null) box.Tip = MainModuleText.Tip(m, r, false);
             }
 
-            for (var i = 0; i < bags.Count; i++)
+            for (var i = 0; i < banes.Count; i++)
             {
                 var j = cells.Count + i;
                 if (j >= _boxes.Count) break;
                 var box = _boxes[j];
-                var row = bags[i];
+                var row = banes[i];
                 var span = Rules.EffectById(row.D)?.Duration ?? row.T;
                 box.SetFill(span > 0 ? Mathf.Clamp01((float)(row.T / span)) : 0f);
                 box.SetTime(MainModuleText.ClockText(row.T));
