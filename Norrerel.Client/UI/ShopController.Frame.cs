@@ -373,11 +373,11 @@ public sealed partial class ShopController
         _tooltip.Attach(ringHint, () => ringHelp);
         levelRow.Add(ringHint);
         level.Add(levelRow);
-        var ring = UiBuild.Inert("profile__ring-glow");
-        var knob = UiBuild.Inert("profile__ring");
-        knob.Add(UiBuild.Text(StringsExtra.Js(progress.Level), "profile__level-value"));
-        ring.Add(knob);
-        level.Add(ring);
+        var glow = UiBuild.Inert("profile__ring-glow");
+        var ring = UiBuild.Inert("profile__ring");
+        ring.Add(UiBuild.Text(StringsExtra.Js(progress.Level), "profile__level-value"));
+        glow.Add(ring);
+        level.Add(glow);
         level.Add(UiBuild.Bar((float)progress.Fraction, "profile__xpbar", "profile__xpfill"));
         pilot.Add(level);
 
@@ -400,10 +400,10 @@ public sealed partial class ShopController
             var chip = UiBuild.Div("profile__mat");
             if (depot + hold == 0) chip.AddToClassList("is-empty");
             chip.Add(MaterialMark(kind, "profile__mat-icon"));
-            var mname = UiBuild.Div("profile__mat-name");
-            mname.Add(UiBuild.Text(Rules.Materials.TryGetValue(kind, out var mat) ? mat.Label : kind, "profile__mat-label"));
-            if (hold > 0) mname.Add(UiBuild.Text(Strings.Depot.Menu.OnShip(N(hold)), "profile__mat-ship"));
-            chip.Add(mname);
+            var materialName = UiBuild.Div("profile__mat-name");
+            materialName.Add(UiBuild.Text(Rules.Materials.TryGetValue(kind, out var mat) ? mat.Label : kind, "profile__mat-label"));
+            if (hold > 0) materialName.Add(UiBuild.Text(Strings.Depot.Menu.OnShip(N(hold)), "profile__mat-ship"));
+            chip.Add(materialName);
             chip.Add(UiBuild.Text(N(depot), "profile__mat-count"));
             matGrid.Add(chip);
         }
