@@ -17,7 +17,6 @@ public sealed partial class ShopController
         var tabs = UiBuild.Div("shop__group");
         foreach (var group in Rail)
         {
-            var tab = group;
             var tabButton = new Button();
             tabButton.AddToClassList("shop__tab");
             tabButton.Add(UiBuild.Inert("shop__tab-icon", "shop__tab-icon--" + RailIcons[group]));
@@ -35,7 +34,7 @@ public sealed partial class ShopController
             tabButton.clicked += () =>
             {
                 _sound?.PreviewEngine(null); // leaving Settings hears nothing back
-                _tab = tab;
+                _tab = group;
                 Render();
             };
             tabs.Add(tabButton);
@@ -64,9 +63,8 @@ public sealed partial class ShopController
     private void Pages(string[] pages, string current, IReadOnlyDictionary<string, string> labels, Action<string> choose)
     {
         var strip = UiBuild.Div("shop__pages");
-        foreach (var pg in pages)
+        foreach (var page in pages)
         {
-            var page = pg;
             var tabButton = UiBuild.Btn("", () => { _sound?.PreviewEngine(null); choose(page); Render(); }, "shop__page");
             UiText.Set(tabButton, labels[page]);
             UiText.Toggle(tabButton, "is-active", page == current);
@@ -194,10 +192,9 @@ public sealed partial class ShopController
         var acts = UiBuild.Div("shop__actions");
         foreach (var action in actions)
         {
-            var a = action;
-            var button = UiBuild.Btn("", () => { a.OnClick?.Invoke(); Render(); }, "shop__action", "vs-upper");
-            UiText.Set(button, a.Label);
-            button.SetEnabled(a.Enabled);
+            var button = UiBuild.Btn("", () => { action.OnClick?.Invoke(); Render(); }, "shop__action", "vs-upper");
+            UiText.Set(button, action.Label);
+            button.SetEnabled(action.Enabled);
             acts.Add(button);
         }
         row.Add(acts);
@@ -277,8 +274,7 @@ public sealed partial class ShopController
         var actions = UiBuild.Div("shop__actions");
         foreach (var (language, label) in ClientLocale.Languages)
         {
-            var chosen = language;
-            var button = UiBuild.Btn(label, () => { ClientLocale.Set(chosen); Render(); }, "shop__action");
+            var button = UiBuild.Btn(label, () => { ClientLocale.Set(language); Render(); }, "shop__action");
             UiText.Toggle(button, "is-active", language == ClientLocale.Language);
             actions.Add(button);
         }

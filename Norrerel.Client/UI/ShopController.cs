@@ -19,9 +19,8 @@ public sealed partial class ShopController
     private void TaskList(string title, List<TaskDef> tasks, bool weekly, Inventory inv, double now)
     {
         Section(title, weekly ? Strings.Retention.WeekResets : Strings.Retention.DayResets);
-        foreach (var t0 in tasks)
+        foreach (var t in tasks)
         {
-            var t = t0;
             var progress = Math.Min(t.Target, Rules.TaskProgress(inv, t, weekly, now));
             bool done = progress >= t.Target;
             bool taken = Rules.TaskClaimed(inv, t, weekly, now);
@@ -48,18 +47,16 @@ public sealed partial class ShopController
                     () => Ask(new DepotActionTitleSet { Title = "" })) }, null);
             foreach (var name in owned)
             {
-                var t = name;
-                Row(t, "",
-                    new[] { new RowAction(worn == t ? Strings.Retention.Worn : Strings.Retention.Wear, worn != t,
-                        () => Ask(new DepotActionTitleSet { Title = t })) }, worn == t ? "owned" : null);
+                Row(name, "",
+                    new[] { new RowAction(worn == name ? Strings.Retention.Worn : Strings.Retention.Wear, worn != name,
+                        () => Ask(new DepotActionTitleSet { Title = name })) }, worn == name ? "owned" : null);
             }
         }
 
         // Achievements run continually.
         Section(Strings.Retention.AchievementsTitle, null);
-        foreach (var d0 in Rules.Achievements)
+        foreach (var d in Rules.Achievements)
         {
-            var d = d0;
             var progress = Math.Min(d.Target, Rules.AchievementStat(d.Stat, inv, _view.Ledger, _view.Level));
             bool taken = inv.Achieved.Contains(d.Id);
             bool done = progress >= d.Target;
@@ -78,9 +75,8 @@ public sealed partial class ShopController
     {
         // A leader board per kind; the rows and your own place come from the server.
         var boardTabs = Div("clan__search");
-        foreach (var kind0 in BoardKinds)
+        foreach (var kind in BoardKinds)
         {
-            var kind = kind0;
             var tab = Btn(Strings.Retention.BoardName(kind), () => { _boardKind = kind;
                 AskBoard(kind, true);
                 Render(); }, "clan__button");
@@ -171,10 +167,10 @@ public sealed partial class ShopController
         var designs = Div("skin__chips");
         foreach (var d0 in ship.Designs)
         {
-            var design0 = d0; bool owns = Rules.OwnsSkinDesign(inv, ship, d0);
+            bool owns = Rules.OwnsSkinDesign(inv, ship, d0);
             var word = !d0.Ready || !ship.Ready ? Strings.Skins.Soon
                 : owns ? "" : Strings.Skins.Price(N(d0.Price));
-            var c = Btn("", () => { _skinShip = ship.Id; _skinDesign = design0.Id; _skinPalette = null; Render(); }, "skin__chip");
+            var c = Btn("", () => { _skinShip = ship.Id; _skinDesign = d0.Id; _skinPalette = null; Render(); }, "skin__chip");
             UiText.Set(c, string.IsNullOrEmpty(word) ? d0.Label : d0.Label + " · " + word);
             UiText.Toggle(c, "is-active", d0 == design); UiText.Toggle(c, "is-locked", !owns || !d0.Ready);
             designs.Add(c);
@@ -184,8 +180,8 @@ public sealed partial class ShopController
         var chips = Div("skin__swatches");
         foreach (var p0 in design.Palettes)
         {
-            var p = p0; bool owns = Rules.OwnsSkinPalette(inv, ship, design, p0);
-            var c = new Button(() => { _skinShip = ship.Id; _skinDesign = design.Id; _skinPalette = p.Id; Render(); });
+            bool owns = Rules.OwnsSkinPalette(inv, ship, design, p0);
+            var c = new Button(() => { _skinShip = ship.Id; _skinDesign = design.Id; _skinPalette = p0.Id; Render(); });
             c.AddToClassList("skin__swatch");
             if (ColorUtility.TryParseHtmlString(p0.Swatch, out var tint)) c.style.backgroundColor = tint;
             UiText.Toggle(c, "is-active", p0 == colour); UiText.Toggle(c, "is-locked", !owns); UiText.Toggle(c, "is-soon", !p0.Ready);
