@@ -1075,7 +1075,7 @@ namespace Norrerel.Client.UI
             if (_allyNameText != null && !_allyGroupOff)
             {
                 if (_group == null) verb = Strings.Hud.Group.Create;
-                else if (_group.Leader == _selfId && _group.Members.Count < 5 && !IsMember(_allyId, _allyNameText))
+                else if (_group.Leader == _selfId && _group.Members.Count < UiCatalog.GroupMax && !IsMember(_allyId, _allyNameText))
                     verb = Strings.Hud.Group.Invite;
             }
             UiText.Show(_allyGroup, verb != null);

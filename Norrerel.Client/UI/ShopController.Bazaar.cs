@@ -344,7 +344,7 @@ namespace Norrerel.Client.UI
 
                 double price = Number(_bazaarPrice);
                 double count = pick.Kind == "material" ? Math.Floor(Number(_bazaarCount)) : 1;
-                bool valid = price >= 1 && price <= 1e6 && count >= 1 && count <= pick.Count;
+                bool valid = price >= 1 && price <= Rules.MarketMaxPrice && count >= 1 && count <= pick.Count;
 
                 detail.Add(UiBuild.Text(valid
                         ? Strings.Bazaar.YouGet(N(Rules.MarketProceeds(Math.Floor(price))))

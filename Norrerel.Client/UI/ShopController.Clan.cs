@@ -79,9 +79,9 @@ namespace Norrerel.Client.UI
         {
             var v = _view;
             bool got = v.Level >= 20;
-            bool wall = (v.Wallet?.Crystal ?? 0) >= 5000;
+            bool wall = (v.Wallet?.Crystal ?? 0) >= Rules.ClanCreateCrystal;
             var form = UiBuild.Div("clan__form");
-            form.Add(UiBuild.Text(Strings.Clan.CreateIntro(N(20), N(5000)), "clan__description"));
+            form.Add(UiBuild.Text(Strings.Clan.CreateIntro(N(20), N(Rules.ClanCreateCrystal)), "clan__description"));
             form.Add(UiBuild.Upper(Strings.Clan.NameLabel, "skin__group"));
             form.Add(Field(_clanName, Strings.Clan.NameHint, 24, v2 => _clanName = v2, "clan__field"));
             form.Add(UiBuild.Upper(Strings.Clan.TagLabel, "skin__group"));
@@ -90,9 +90,9 @@ namespace Norrerel.Client.UI
             form.Add(Field(_clanText, Strings.Clan.DescriptionHint, 300, v2 => _clanText = v2,
                            "clan__field", "clan__field--area"));
             string why = !got ? Strings.Clan.NeedLevel(N(20), N(v.Level))
-                       : !wall ? Strings.Clan.NeedCrystal(N(5000 - (v.Wallet?.Crystal ?? 0))) : null;
+                       : !wall ? Strings.Clan.NeedCrystal(N(Rules.ClanCreateCrystal - (v.Wallet?.Crystal ?? 0))) : null;
             if (why != null) form.Add(UiBuild.Text(why, "shop__status"));
-            var go = UiBuild.Btn(Strings.Clan.CreateFor(N(5000)), () =>
+            var go = UiBuild.Btn(Strings.Clan.CreateFor(N(Rules.ClanCreateCrystal)), () =>
             {
                 if (Rules.CleanClanName(_clanName) == null) { Notice(Strings.Clan.Refusal("clan-bad-name")); return; }
                 if (Rules.CleanClanTag(_clanTagText) == null) { Notice(Strings.Clan.Refusal("clan-bad-tag")); return; }

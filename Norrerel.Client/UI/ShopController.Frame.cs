@@ -56,7 +56,7 @@ public sealed partial class ShopController
     {
         var loot = Rules.MaterialTotal(_view.Inventory?.Hold ?? new());
         UiText.Set(_holdHave!, N(loot));
-        UiText.Set(_holdCap!, $"/ {N(3000)}");
+        UiText.Set(_holdCap!, $"/ {N(UiCatalog.HoldCapacity)}");
     }
 
     // The page strip under a tab that holds more than one screen.

@@ -46,7 +46,7 @@ namespace Norrerel.Client.UI
         {
             Notice(Strings.Depot.Atlas.Note);
             var race = _view.Race;
-            var maps = Rules.Sectors.Where(s => s.Id != "proving"
+            var maps = Rules.Sectors.Where(s => s.Id != Rules.DrillSector
                 && (s.Belt == race || string.IsNullOrEmpty(s.Belt) || Rules.BeltOf(s) == "shared"))
                 .Where(s => s.Belt == race || s.Label.StartsWith("Z-", StringComparison.Ordinal)
                     || s.Label.StartsWith("P-", StringComparison.Ordinal)).OrderBy(MapOrder).ToList();
