@@ -120,9 +120,9 @@ public sealed class PortalSigil : VisualElement
 
         // Horizontal scan lines across the plate.
         p.BeginPath();
-        for (int row = 0; row < 44; row++)
+        for (int row = 0; row < StarPortalLook.Scanlines; row++)
         {
-            float y = 1f - (row + 0.5f) * 2f / 44f;
+            float y = 1f - (row + 0.5f) * 2f / StarPortalLook.Scanlines;
             float w = HalfWidth(sides, y) * 0.995f;
             if (w <= 0f)
             {
@@ -196,7 +196,7 @@ public sealed class PortalSigil : VisualElement
 
     private static void ForEachCell(int sides, Action<float, float, float, float> each)
     {
-        float cell = 0.13f;
+        float cell = StarPortalLook.HexCell;
         int rows = Mathf.CeilToInt(1f / (cell * 0.8660254f));
         int cols = Mathf.CeilToInt(1f / cell) + 1;
         for (int row = -rows; row <= rows; row++)
@@ -377,13 +377,13 @@ public sealed class PortalSigil : VisualElement
             StarPortalLook.Trace(lane, out float start, out float endDeg, out float first, out float second, out float rim);
             float sweep = endDeg - start;
             float leg = second - first;
-            float ringPx = second * 0.01745329251994329576923690766743f * Mathf.Abs(sweep);
+            float ringPx = second * Mathf.Deg2Rad * Mathf.Abs(sweep);
             float radialPx = rim - second;
             float travel = Frac(_time * 0.35f + lane * 0.37f) * (leg + ringPx + radialPx);
             Vector2 at = travel < leg
                 ? Polar(c, (first + travel) * R, start)
                 : travel < leg + ringPx
-                    ? Polar(c, second * R, start + Mathf.Sign(sweep) * (travel - leg) / (second * 0.01745329251994329576923690766743f))
+                    ? Polar(c, second * R, start + Mathf.Sign(sweep) * (travel - leg) / (second * Mathf.Deg2Rad))
                     : Polar(c, (second + travel - leg - ringPx) * R, endDeg);
             Dot(p, at, R * 0.045f, WithAlpha(_look.Accent, 0.22f));
             Dot(p, at, R * 0.022f, WithAlpha(_look.Accent, 0.85f));
@@ -687,11 +687,11 @@ public sealed class PortalSigil : VisualElement
 
     private static void Tick(Painter2D p, Vector2 c, float R, int i)
     {
-        float slice = 360f / 48;
+        float slice = 360f / StarPortalLook.Ticks;
         float a0 = (i + 0.3f) * slice;
         float a1 = (i + 0.7f) * slice;
-        float r0 = 0.785f * R;
-        float r1 = 0.825f * R;
+        float r0 = StarPortalLook.TickInner * R;
+        float r1 = StarPortalLook.TickOuter * R;
         p.BeginPath();
         p.MoveTo(Polar(c, r0, a0));
         p.LineTo(Polar(c, r1, a0));
