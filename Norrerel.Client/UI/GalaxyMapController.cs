@@ -81,8 +81,8 @@ public void Hide() { if (!_open) return; _open = false; UiText.Show(_overlay, fa
 
 // Text is measured in script because the layout needs widths before anything is on screen:
 // advance = size * (0.586 + 0.07 when bold), line = ceil(size * 1.17).
-static float Adv(float size, bool bold = true) => size * (0.586f + (bold ? 0.07f : 0f));
-static float Line(float size) => Mathf.Ceil(size * 1.17f);
+static float Adv(float size, bool bold = true) => size * (Advance + (bold ? BoldExtra : 0f));
+static float Line(float size) => Mathf.Ceil(size * LineShare);
 static float TextWidth(string text, float size, bool bold = true)
 => (text?.Length ?? 0) * Adv(size, bold);
 
@@ -109,7 +109,7 @@ float chrome = Safe(p.paddingTop) + Safe(p.paddingBottom)
 // The host's own slot already counts in `chrome`; every other row takes height + margins.
 foreach (var child in _panel.Children()) if (child != _host) chrome += Height(child);
 // The panel may use 99% of the overlay; the chart never gets less than 120px.
-height = Mathf.Max(120f, overlay * 0.99f - chrome - 2f);
+height = Mathf.Max(120f, overlay * PanelHeightShare - chrome - 2f);
 return true;
 }
 
@@ -124,7 +124,7 @@ if (Math.Abs(width - _builtW) > 1f
  static float StretchFor(SectorConfig config)
 {
     SectorBounds bounds = Rules.BoundsOf(config);
-    return Mathf.Min(1.5f, Mathf.Max(1f / 1.5f, Mathf.Sqrt((float)(bounds.HalfX / bounds.HalfZ))));
+    return Mathf.Min(MaxStretch, Mathf.Max(1f / MaxStretch, Mathf.Sqrt((float)(bounds.HalfX / bounds.HalfZ))));
 }
 
 sealed class Placed
@@ -295,7 +295,7 @@ float ax = a.X * step + off; float l = ax - a.CapW / 2f, r = ax + a.CapW / 2f;
 if (l < leftEdge - 0.5f || r > rightEdge + 0.5f) return true;
 foreach (Placed b in placed) { if (ReferenceEquals(b, a)) continue; float bx = b.X * step;
     float dy = b.Y - a.Y;
- if (Math.Abs(dy) < 0.5f) { if (Overlap(l, r, bx + b.CapOff - b.CapW / 2f - CardClear * 2, bx + b.CapOff + b.CapW / 2f + CardClear * 2)) return true; }
+ if (Math.Abs(dy) < SameBand) { if (Overlap(l, r, bx + b.CapOff - b.CapW / 2f - CardClear * 2, bx + b.CapOff + b.CapW / 2f + CardClear * 2)) return true; }
  else if (dy > 0f && dy <= 1f) { float bhw = sheet.Hw0 * b.Stretch + CardClear; if (Overlap(l, r, bx - bhw, bx + bhw)) return true; } }
 return false; }
 }
