@@ -104,7 +104,7 @@ namespace Norrerel.Client.UI
                 }
                 else if (cold)
                 {
-                    var span = m != null ? m.Cooldown : (double)r.Cooldown;
+                    var span = m != null ? m.Cooldown : r.Cooldown;
                     share = span > 0 ? 1f - Mathf.Clamp01((float)(r.Cooldown / span)) : 0f;
                     time = MainModuleText.ClockText(r.Cooldown);
                 }
