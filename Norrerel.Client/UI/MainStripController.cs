@@ -58,11 +58,11 @@ namespace Norrerel.Client.UI
                     var box = new StripBox(Marks.ForMain(cell.M), trigger);
                     _boxes.Add(box);
                 }
-                foreach (var bag in banes)
+                foreach (var bane in banes)
                 {
-                    var def = Rules.EffectById(bag.D);
-                    var label = Strings.Effects.TryGetValue(bag.D, out var name) ? name : def?.Label ?? bag.D;
-                    var box = new StripBox(MainModuleText.EffectMark(bag), "chip--bane");
+                    var def = Rules.EffectById(bane.D);
+                    var label = Strings.Effects.TryGetValue(bane.D, out var name) ? name : def?.Label ?? bane.D;
+                    var box = new StripBox(MainModuleText.EffectMark(bane), "chip--bane");
                     box.Tip = $"{label}\n{StringsExtra.Strip.BaneNote}";
                     _boxes.Add(box);
                 }
