@@ -1238,7 +1238,7 @@ namespace Norrerel.Client.Core
             session.Events.Rank += (id, rank) => remotes.Rerank(id, rank);
             session.Events.ClanTag += (id, tag) =>
             {
-                if (id == selfId) { ownClan = tag; remotes.OwnClan = tag; if (pilotName != null) ownHull.SetLabel(RemoteFleet.Labelled(pilotName, tag), "#8fd8ff", 6f); }
+                if (id == selfId) { ownClan = tag; remotes.OwnClan = tag; if (pilotName != null) ownHull.SetLabel(RemoteFleet.Labelled(pilotName, tag), HullView.LabelColour, HullView.LabelSize); }
                 else remotes.Retag(id, tag);
             };
             session.Events.ClanInfo += info => shop?.SetClan(info);
@@ -1515,7 +1515,7 @@ namespace Norrerel.Client.Core
             if (Net.PageDoor.Active) { Net.PageDoor.Return(endedBy ?? ""); return; }
             inWorld = false;
             ownHull.SetVisible(false);
-            ownHull.SetLabel(null, "#8fd8ff", 6f);
+            ownHull.SetLabel(null, HullView.LabelColour, HullView.LabelSize);
             ownHull.SetRank(null);
             ownGate?.Reset(ownHull?.Look);
             remotes.Clear();
@@ -1543,7 +1543,7 @@ namespace Norrerel.Client.Core
                     pilotName = p.Name;
                     ownClan = p.Clan;
                     remotes.OwnClan = p.Clan;
-                    ownHull.SetLabel(RemoteFleet.Labelled(p.Name, p.Clan), "#8fd8ff", 6f);
+                    ownHull.SetLabel(RemoteFleet.Labelled(p.Name, p.Clan), HullView.LabelColour, HullView.LabelSize);
                     minimap?.SetOwner(p.Name);
                     ownHull.SetLook(p.Look);
                     FlyHull(Rules.FindShip(p.Ship));
