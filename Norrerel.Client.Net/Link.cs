@@ -810,18 +810,16 @@ namespace Norrerel.Client.Net
             var rtt = connection.Rtt;
             if (rtt == null) return LeadSafetyTicks;
 
-            const double tickMs = Rules.TickMs;
-
             if (leadTrip is null)
             {
-                leadTrip = (int)Math.Ceiling(rtt.Value / tickMs);
+                leadTrip = (int)Math.Ceiling(rtt.Value / Rules.TickMs);
                 return leadTrip.Value + LeadSafetyTicks;
             }
 
             var held = leadTrip.Value;
             var target = held;
-            var grown = (int)Math.Ceiling((rtt.Value - LeadMarginMs) / tickMs);
-            var shrunk = (int)Math.Ceiling((rtt.Value + LeadMarginMs) / tickMs);
+            var grown = (int)Math.Ceiling((rtt.Value - LeadMarginMs) / Rules.TickMs);
+            var shrunk = (int)Math.Ceiling((rtt.Value + LeadMarginMs) / Rules.TickMs);
 
             if (grown > held) target = grown;
             else if (shrunk < held) target = shrunk;
