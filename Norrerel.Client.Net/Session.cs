@@ -119,7 +119,7 @@ namespace Norrerel.Client.Net
             username = username == null ? "" : username.Trim();
             password = password == null ? "" : password;
             if (username.Length == 0 || password.Length == 0) return false;
-            if (remember) Storage.RememberCredentials(username, password); else Storage.ForgetCredentials();
+            if (remember) Storage.RememberCredentials(username); else Storage.ForgetCredentials();
             Knock(Identity.WithCredentials(new CredentialsPassword { Username = username, Password = password }, Storage.StoredChoice()));
             return true;
         }

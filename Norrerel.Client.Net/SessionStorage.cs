@@ -57,10 +57,10 @@ namespace Norrerel.Client.Net
             });
         }
 
-        /// <summary>Saves the login the player asked to be remembered.</summary>
-        public void RememberCredentials(string username, string password)
+        /// <summary>Saves the name the player asked to be remembered; the password is not kept.</summary>
+        public void RememberCredentials(string username)
         {
-            Try(() => store.Set(RememberKey, Json.Stringify(new RememberedCredentials { Username = username, Password = password })));
+            Try(() => store.Set(RememberKey, Json.Stringify(new RememberedCredentials { Username = username })));
         }
 
         public void ForgetCredentials()

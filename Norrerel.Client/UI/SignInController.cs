@@ -189,7 +189,7 @@ namespace Norrerel.Client.UI
             var name = (_username.value ?? "").Trim();
             var pass = _password.value ?? "";
             if (name.Length == 0 || pass.Length == 0) { UiText.Set(_error, Strings.SignIn.BothRequired); return; }
-            if (_remember.value) SignInStore.RememberCredentials(name, pass);
+            if (_remember.value) SignInStore.RememberCredentials(name);
             else SignInStore.ForgetCredentials();
             _awaiting = false;
             UiText.Set(_error, "");
@@ -398,8 +398,8 @@ namespace Norrerel.Client.UI
         [Serializable]
         private sealed class Remembered { public string username; public string password; }
 
-        // A copy on disk so the form is filled in next time; forgotten when the
-        // box is unticked at the next sign-in.
+        // The name on disk so the form is filled in next time (the password is
+        // not kept); forgotten when the box is unticked at the next sign-in.
         public static bool StoredCredentials(out string username, out string password)
         {
             username = password = null;
@@ -416,9 +416,9 @@ namespace Norrerel.Client.UI
             catch (ArgumentException) { return false; }
         }
 
-        public static void RememberCredentials(string username, string password)
+        public static void RememberCredentials(string username)
         {
-            PlayerPrefs.SetString(RememberKey, JsonUtility.ToJson(new Remembered { username = username, password = password }));
+            PlayerPrefs.SetString(RememberKey, JsonUtility.ToJson(new Remembered { username = username, password = "" }));
             PlayerPrefs.Save();
         }
 

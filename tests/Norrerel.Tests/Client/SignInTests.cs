@@ -14,17 +14,25 @@ public class SignInTests
         Assert.Contains("Label#sector-name \"A-1\"", first.LastScreen);
         Assert.DoesNotContain("Exception", first.Log + first.Out);
 
+        string data = Directory.CreateTempSubdirectory("norrerel-").FullName;
         var again = PlayerRun.Play($"""
             wait 6
             screen
             type signin-username {pilot}
             type signin-password secret-{pilot}
+            click signin-remember
             click signin-submit
             wait 5
             screen
-            """);
+            """, data: data);
         Assert.Contains("TextField#signin-username", again.Out);
         Assert.Contains($"Label#stat-pilot \"{pilot}\"", again.LastScreen);
+
+        // Remembered: the next start fills in the name and ticks the box, but no password is kept on disk.
+        var third = PlayerRun.Play("wait 6\nscreen\n", data: data);
+        Assert.Contains($"TextField#signin-username \"{pilot}\"", third.LastScreen);
+        Assert.Contains("Toggle#signin-remember \"[x]", third.LastScreen);
+        Assert.DoesNotContain($"secret-{pilot}", string.Concat(Directory.GetFiles(data, "*", SearchOption.AllDirectories).Select(File.ReadAllText)));
     }
 
     [Fact]
